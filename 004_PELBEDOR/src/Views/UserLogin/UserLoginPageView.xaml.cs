@@ -1,0 +1,31 @@
+using System;
+using PELBEDOR.Core.Portable;
+using PELBEDOR.Core.Portable.Adapter;
+using PELBEDOR.Core.Portable.Adapter.SystemView;
+using PELBEDOR.Core.Portable.Services;
+using PELBEDOR.Core.Portable.ViewModels;
+using PELBEDOR.MasterEntities;
+using PELBEDOR.Resx.i18n;
+using GalaSoft.MvvmLight.Ioc;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using MELTAZA.LANLEBEX.StandardControls.Resources;
+
+namespace PELBEDOR.Views.UserLogin
+{
+    public partial class UserLoginPageView : ContentView
+    {
+        public UserLoginPageView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Pressing enter on the user name moves focus to the PIN or password field.
+        /// </summary>
+        private void UserLoginEntry_OnCompleted(object sender, EventArgs e)
+        {
+            UnlockPinOrPasswordEntry.Focus();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using PELBEDOR.Core.Portable.Constants;
+
+namespace PELBEDOR.Core.Portable.Services {
+    public class TextParsingService : ITextParsingService {
+        private readonly ITranslator translator;
+
+        public TextParsingService(ITranslator translator) {
+            this.translator = translator;
+        }
+
+        public string BuildMinOrMaxRangeErrorString(string rangeMinOrMax, UserParamsKeys.ErrorType errType) {
+            string translationKey = string.Empty;
+
+            switch (errType) {
+                case UserParamsKeys.ErrorType.Min:
+                    translationKey = translator.Translate("err_user_min_parameter");
+                    translationKey = translationKey.Replace("%rangeMin%", rangeMinOrMax);
+                    break;
+                case UserParamsKeys.ErrorType.Max:
+                    translationKey = translator.Translate("err_user_max_parameter");
+                    translationKey = translationKey.Replace("%rangeMax%", rangeMinOrMax);
+                    break;
+            }
+
+            return translationKey;
+        }
+
+        public string BuildInvalidInputErrorString(string limitParam) {
+            return translator.Translate("err_invalid_input").Replace("%characters%", limitParam);
+        }
+
+        public string BuildInvalidStringInputError(string minLimit, string maxLimit) {
+            return translator.Translate("err_invalid_string_input").Replace("%minLimit%", minLimit).Replace("%maxLimit%", maxLimit);
+        }
+
+        public string BuildOverallStepCountString(string stepCount, string initOperationDate) {
+            return (translator.Translate("lbl_overview_steps_overall") + ": " + translator.Translate("str_since")).Replace("%steps%", stepCount).Replace("%date%", initOperationDate);
+        }
+
+        public string BuildOverallStepCountStringInPdf(string stepCount, string initOperationDate) {
+            return translator.Translate("str_since").Replace("%steps%", stepCount).Replace("%date%", initOperationDate);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
+{
+    /// <summary>
+    /// Raised with the entry whose page should be shown next.
+    /// </summary>
+    public delegate void PageChangedHandle(WizardEntryModel model);
+}

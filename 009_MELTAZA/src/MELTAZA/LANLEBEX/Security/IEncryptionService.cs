@@ -1,0 +1,7 @@
+namespace MELTAZA.LANLEBEX.Security
+{    
+    public interface IEncryptionService
+    {
+        string GetMd5Hash(string value);
+    }
+}

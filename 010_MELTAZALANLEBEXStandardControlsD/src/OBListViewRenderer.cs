@@ -1,0 +1,68 @@
+using Android.Content;
+using Android.Views;
+using Xamarin.Forms.Platform.Android;
+
+namespace MELTAZA.LANLEBEX.StandardControls.Droid
+{
+    internal class OBListViewRenderer : ListViewRenderer
+    {
+        /// <summary>
+        /// Row under the finger at Down, used to tell a tap from a release on a different row.
+        /// </summary>
+        private int mPosition;
+        private bool isScrollable = true;
+
+        public OBListViewRenderer(Context context) : base(context)
+        { }
+
+        public override bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (e.ActionMasked == MotionEventActions.Down)
+            {
+                mPosition = Control.PointToPosition((int)e.GetX(), (int)e.GetY());
+                return base.DispatchTouchEvent(e);
+            }
+            else if (e.ActionMasked == MotionEventActions.Move)
+            {
+                // When scrolling is disabled, moves are swallowed so the list neither scrolls nor
+                // passes them on.
+                if (!isScrollable)
+                {
+                    return true;
+                }
+                else
+                    return base.DispatchTouchEvent(e);
+            }
+            else if (e.ActionMasked == MotionEventActions.Up)
+            {
+                // A release over another row is consumed and the press cleared, so no item is
+                // selected after a drag.
+                if (Control.PointToPosition((int)e.GetX(), (int)e.GetY()) == mPosition)
+                {
+                    base.DispatchTouchEvent(e);
+                }
+                else
+                {
+                    // clear the pressed item and state.
+                    Pressed = false;
+                    Invalidate();
+                    return true;
+                }
+            }
+
+            return base.DispatchTouchEvent(e);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            // isScrollable changes only through this property; it starts as true.
+            if (e.PropertyName == OBListView.IsScrollableProperty.PropertyName)
+            {
+                isScrollable = ((OBListView)Element).IsScrollable;
+                Control.VerticalScrollBarEnabled = isScrollable;
+            }
+        }
+    }
+}
