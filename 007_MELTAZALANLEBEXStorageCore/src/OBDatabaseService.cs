@@ -113,9 +113,10 @@ namespace MELTAZA.LANLEBEX.Storage.Core
         public async Task<bool> DropTableAsync<T>() where T : new()
         {
             if (_connection == null) return false;
-            // The result is compared to zero, so true here does not reflect how many rows the drop
-            // touched.
-            return (await _connection.DropTableAsync<T>()) == 0;
+            // sqlite-net returns the change count of the last row statement, not of the drop, so
+            // a drop that did not throw succeeded.
+            await _connection.DropTableAsync<T>();
+            return true;
         }
         /// <summary>
         /// Gets record by primary key

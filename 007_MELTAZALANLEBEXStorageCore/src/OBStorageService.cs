@@ -211,6 +211,7 @@ namespace MELTAZA.LANLEBEX.Storage.Core
         public async Task Initialize()
         {
             await databaseService.OpenDatabaseAsync(DatabaseName);
+            await databaseService.CreateTableAsync<BlobStorageEntity>();
         }
     }
 }
