@@ -74,7 +74,7 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
 
         /// <summary>
         /// The 3000 ms WhenAny bound throws TimeoutException if the authenticator has not finished.
-        /// Each Failed result is counted, and any other result authenticates and resets the count.
+        /// Each Failed result is counted, and a Success authenticates and resets the count.
         /// </summary>
         public async Task<AuthenticationResult>
             SendPinAsync(string key)
@@ -99,7 +99,7 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
             {
                 FailedSimpleAuthentications++;
             }
-            else
+            else if (result.Result == AuthenticationResultType.Success)
             {
                 SetAuthenticated();
                 FailedSimpleAuthentications = 0;
