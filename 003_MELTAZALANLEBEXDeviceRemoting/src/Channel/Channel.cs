@@ -24,8 +24,6 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.Channel
 
         public event ChannelStatusChangeEventHandler StatusChange;
 
-        public event EventHandler<ChannelException> ChannelExceptionRaised;
-
         public IVirtualDataSource Source
         {
             get => source;
@@ -77,10 +75,10 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.Channel
             }
         }
 
+        /// <summary>Reports an error that occurred while the channel's data was handled.</summary>
         public void RaiseChannelException(ChannelException exception)
         {
             OBTrace.LogException(exception.SourceException ?? exception);
-            ChannelExceptionRaised?.Invoke(this, exception);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using MELTAZA.LANLEBEX.DeviceRemoting.ProtocolHandling;
 
@@ -13,8 +12,6 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.Channel
     /// </summary>
     public interface IChannel
     {
-        event EventHandler<ProtocolEvent> ProtocolReceived;
-
         event ChannelStatusChangeEventHandler StatusChange;
 
         IVirtualDataSource Source { get; }
@@ -25,8 +22,6 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.Channel
         bool Accepted { get; set; }
 
         DataSourceStatus SourceStatus { get; }
-
-        Task StartAsync();
 
         Task StopAsync();
 
