@@ -1,0 +1,33 @@
+using System;
+using Xamarin.Forms;
+
+namespace MELTAZA.LANLEBEX.StandardControls.Behaviors
+{
+    /// <summary>
+    /// A behavior that knows its element and shares the element's binding context.
+    /// </summary>
+    public class BehaviorBase<T> : Behavior<T> where T : BindableObject
+    {
+        public T AssociatedObject { get; private set; }
+
+        protected override void OnAttachedTo(T bindable)
+        {
+            base.OnAttachedTo(bindable);
+            AssociatedObject = bindable;
+            if (bindable.BindingContext != null) BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnBindingContextChanged;
+        }
+
+        protected override void OnDetachingFrom(T bindable)
+        {
+            base.OnDetachingFrom(bindable);
+            bindable.BindingContextChanged -= OnBindingContextChanged;
+            AssociatedObject = null;
+        }
+
+        private void OnBindingContextChanged(object sender, EventArgs e)
+        {
+            BindingContext = AssociatedObject.BindingContext;
+        }
+    }
+}
