@@ -177,7 +177,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
             var items = new ObservableCollection<string>();
             items.CollectionChanged += (s, e) =>
             {
-                CoerceValue(SelectedIndexProperty);
+                if (SelectedIndex >= Items.Count) SelectedIndex = Items.Count - 1;
                 ItemsChanged?.Invoke(this, EventArgs.Empty);
             };
             Items = items;
