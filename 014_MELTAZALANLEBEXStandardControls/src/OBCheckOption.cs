@@ -12,7 +12,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
 
     /// <summary>
     /// A column of options of which one is checked: the one at <see cref="SelectedIndex"/>.
-    /// Choosing an option sets <see cref="OptionItemSelected"/> and raises <see cref="ItemSelected"/>;
+    /// Choosing an option sets <see cref="OptionItemSelected"/> and raises <see cref="OptionSelected"/>;
     /// the owner decides whether <see cref="SelectedIndex"/> follows.
     /// </summary>
     public class OBCheckOption : StackLayout
@@ -23,7 +23,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int),
             typeof(OBCheckOption), -1, BindingMode.TwoWay, propertyChanged: (b, o, n) => ((OBCheckOption)b).UpdateChecks());
 
-        public event OBCheckOptionItemSelectedHandler ItemSelected;
+        public event OBCheckOptionItemSelectedHandler OptionSelected;
 
         /// <summary>
         /// The texts of the options.
@@ -53,7 +53,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         internal void Select(OBCheckOptionItem item)
         {
             OptionItemSelected = item.Index;
-            ItemSelected?.Invoke(item);
+            OptionSelected?.Invoke(item);
         }
 
         private void CreateItems()

@@ -35,7 +35,7 @@ namespace Tests.StandardControls
         {
             var option = new OBCheckOption { ItemsSource = new[] { "kg", "lb" } };
             OBCheckOptionItem chosen = null;
-            option.ItemSelected += item => chosen = item;
+            option.OptionSelected += item => chosen = item;
 
             var second = option.Items[1];
             second.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(second);

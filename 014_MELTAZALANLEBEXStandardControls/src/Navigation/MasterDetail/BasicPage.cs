@@ -18,7 +18,6 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
         private readonly ContentView statusBarContainer = new ContentView();
         private readonly ActivityIndicator busyIndicator = new ActivityIndicator { Color = OBCorporateStandards.OboGreen };
         private bool isRoot;
-        private bool disableMenuSliding;
 
         public BasicPage()
         {
@@ -66,19 +65,6 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
             {
                 isRoot = value;
                 NavigationBar.IsRoot = value;
-            }
-        }
-
-        /// <summary>
-        /// When true, the menu cannot be swiped open.
-        /// </summary>
-        public bool DisableMenuSliding
-        {
-            get => disableMenuSliding;
-            set
-            {
-                disableMenuSliding = value;
-                if (Application.Current?.MainPage is MasterDetailPage page) page.IsGestureEnabled = !value;
             }
         }
 
