@@ -48,7 +48,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         /// </summary>
         public int OptionItemSelected { get; private set; } = -1;
 
-        public IList<OBCheckOptionItem> Items => Children.OfType<OBCheckOptionItem>().ToList();
+        private IEnumerable<OBCheckOptionItem> Items => Children.OfType<OBCheckOptionItem>();
 
         internal void Select(OBCheckOptionItem item)
         {
@@ -83,7 +83,6 @@ namespace MELTAZA.LANLEBEX.StandardControls
         internal OBCheckOptionItem(OBCheckOption owner, int index, string text)
         {
             Index = index;
-            Text = text;
             Orientation = StackOrientation.Horizontal;
             Children.Add(checkBox);
             Children.Add(new OBLabel { Text = text, VerticalOptions = LayoutOptions.Center });
@@ -93,8 +92,6 @@ namespace MELTAZA.LANLEBEX.StandardControls
         }
 
         public int Index { get; }
-
-        public string Text { get; }
 
         public bool IsChecked
         {

@@ -37,7 +37,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         public static readonly FontAttributes OboFontAttributeNone = FontAttributes.None;
         public static readonly FontAttributes OboFontAttributeBold = FontAttributes.Bold;
 
-        public const double DefaultLabelFontSize = 14;
+        public const float DefaultLabelFontSize = 14;
         public const string SubHeadlineFontFamily = "Arial";
         public const string SubHeadlineFontFamilyIOS = "Arial";
 

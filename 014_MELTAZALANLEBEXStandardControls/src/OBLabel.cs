@@ -51,7 +51,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         /// <summary>
         /// The font size of a style.
         /// </summary>
-        public static double FontSizeOf(LabelType type)
+        private static double FontSizeOf(LabelType type)
         {
             switch (type)
             {

@@ -37,14 +37,15 @@ namespace Tests.StandardControls
             OBCheckOptionItem chosen = null;
             option.OptionSelected += item => chosen = item;
 
-            var second = option.Items[1];
+            var items = option.Children.OfType<OBCheckOptionItem>().ToList();
+            var second = items[1];
             second.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(second);
             Assert.Same(second, chosen);
             Assert.Equal(1, option.OptionItemSelected);
             Assert.False(second.IsChecked);
 
             option.SelectedIndex = option.OptionItemSelected;
-            Assert.Equal(new[] { false, true }, option.Items.Select(i => i.IsChecked));
+            Assert.Equal(new[] { false, true }, items.Select(i => i.IsChecked));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
@@ -13,6 +14,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Localization
     /// </summary>
     public abstract class TranslateExtensionBase : IMarkupExtension
     {
+        private static readonly ConcurrentDictionary<string, ResourceManager> resourceManagers = new ConcurrentDictionary<string, ResourceManager>();
+
         /// <summary>
         /// The full name of the resource set, e.g. "App.Localization.Resx.App".
         /// </summary>
@@ -35,7 +38,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Localization
         {
             if (id == null) return string.Empty;
             var culture = Localizer.CurrentCulture ?? CultureInfo.CurrentUICulture;
-            return new ResourceManager(instance.ResourceId, instance.Assembly).GetString(id, culture) ?? id;
+            var resources = resourceManagers.GetOrAdd(instance.ResourceId, name => new ResourceManager(name, instance.Assembly));
+            return resources.GetString(id, culture) ?? id;
         }
     }
 }

@@ -25,8 +25,6 @@ namespace Xamarin.Forms
         /// </summary>
         public static Context Context { get; private set; }
 
-        public static bool IsInitialized { get; private set; }
-
         /// <summary>
         /// The title bar visibility last set; the stand-in draws no title bar.
         /// </summary>
@@ -43,7 +41,6 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-            IsInitialized = true;
         }
 
         public static void SetTitleBarVisibility(Context activity, AndroidTitleBarVisibility visibility)
