@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.StandardControls;
 using MELTAZA.LANLEBEX.StandardControls.Dialogs;
@@ -106,6 +107,32 @@ namespace Tests.StandardControls
 
             Assert.Equal(DialogResult.Yes, await answer);
             Assert.Empty(FormsFixture.Tree(Detail.CurrentPage).OfType<AskDialog>());
+
+            var closed = dialogs.ShowCustomDialog("ask", "again?");
+            dialogs.CloseDialog();
+            Assert.Equal(DialogResult.Aborted, await closed);
+            Assert.Empty(FormsFixture.Tree(Detail.CurrentPage).OfType<AskDialog>());
+        }
+
+        private class Listener : IPageLifeCycleListener
+        {
+            public string Calls = "";
+
+            public void OnAppearing() => Calls += "A";
+
+            public void OnDisappearing() => Calls += "D";
+        }
+
+        [Fact]
+        public void PageTellsItsViewModelOfAppearingAndDisappearing()
+        {
+            var listener = new Listener();
+            var page = new PageA { MainContentView = new ContentView { BindingContext = listener } };
+
+            ((IPageController)page).SendAppearing();
+            ((IPageController)page).SendDisappearing();
+
+            Assert.Equal("AD", listener.Calls);
         }
 
         [Theory]
