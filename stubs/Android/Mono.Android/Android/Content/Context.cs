@@ -4,7 +4,7 @@ namespace Android.Content
     /// <summary>
     /// An app context: activities and the application derive from it.
     /// </summary>
-    public abstract class Context : Java.Lang.Object
+    public abstract partial class Context : Java.Lang.Object
     {
     }
 }

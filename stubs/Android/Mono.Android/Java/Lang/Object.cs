@@ -10,6 +10,15 @@ namespace Java.Lang
     {
         public virtual void Dispose() { }
 
+        /// <summary>The Java class of this object.</summary>
+        public Class Class => Class.FromType(GetType());
+
+        public IntPtr Handle => IntPtr.Zero;
+
+        public static explicit operator int(Object value) => ((Integer)value).Value;
+
+        public static explicit operator bool(Object value) => ((Boolean)value).Value;
+
         public static implicit operator Object(int value) => new Integer(value);
 
         public static implicit operator Object(string value) => new String(value);
@@ -23,6 +32,11 @@ namespace Java.Lang
         public Integer(int value) { Value = value; }
 
         public int Value { get; }
+
+        /// <summary>The class of the primitive int.</summary>
+        public static Class Type => Class.FromType(typeof(int));
+
+        public int IntValue() => Value;
 
         public override string ToString() => Value.ToString();
     }
@@ -43,6 +57,8 @@ namespace Java.Lang
         public Boolean(bool value) { Value = value; }
 
         public bool Value { get; }
+
+        public bool BooleanValue() => Value;
 
         public override string ToString() => Value ? "true" : "false";
     }
