@@ -22,6 +22,10 @@ namespace Android.Content
 
         public virtual PackageManager PackageManager => new PackageManager();
 
+        public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
+
+        public virtual Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
+
         /// <summary>The app's private files folder.</summary>
         public virtual Java.IO.File FilesDir => AndroidSystem.Folder("files");
 

@@ -404,6 +404,7 @@ namespace Android.Host
                 case Context.KeyguardService: return new KeyguardManager();
                 case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 case Context.WindowService: return (Java.Lang.Object)WindowManager;
+                case Context.CameraService: return new Android.Hardware.Camera2.CameraManager();
                 default: return null;
             }
         }
