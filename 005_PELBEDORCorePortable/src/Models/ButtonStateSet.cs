@@ -48,10 +48,10 @@ namespace PELBEDOR.Core.Portable.Models {
         }
 
         public static ButtonStateSet FromResource(string baseRessourcePath, string normalKey, string selectedKey, string disabledKey, string onPressKey) {
-            var normal = ImageSource.FromResource(baseRessourcePath + normalKey + ".png", null);
-            var selected = ImageSource.FromResource(baseRessourcePath + selectedKey + ".png", null);
-            var disabled = ImageSource.FromResource(baseRessourcePath + disabledKey + ".png", null);
-            var onPress = ImageSource.FromResource(baseRessourcePath + onPressKey + ".png", null);
+            var normal = ImageSource.FromResource(baseRessourcePath + normalKey + ".png");
+            var selected = ImageSource.FromResource(baseRessourcePath + selectedKey + ".png");
+            var disabled = ImageSource.FromResource(baseRessourcePath + disabledKey + ".png");
+            var onPress = ImageSource.FromResource(baseRessourcePath + onPressKey + ".png");
 
             return new ButtonStateSet(normal, selected, disabled, onPress);
         }

@@ -195,7 +195,7 @@ namespace PELBEDOR.Core.Portable.Services
         }
 
         public Task<DateTime> GetLastServiceDateAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default)
-            => InDemoMode ? Task.FromResult(DateTime.Now) : driver.ServiceDateReadAsync(ServiceDate.Service, timeout, cancellationToken);
+            => InDemoMode ? Task.FromResult(DateTime.Now) : driver.ServiceDateReadAsync(ServiceDate.LastService, timeout, cancellationToken);
 
         public Task<DateTime> GetInitialOperationDateAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default)
             => InDemoMode ? Task.FromResult(DateTime.Now) : driver.ServiceDateReadAsync(ServiceDate.InitialOperation, timeout, cancellationToken);
@@ -591,7 +591,7 @@ namespace PELBEDOR.Core.Portable.Services
 
             State requestOverallStepCountState = new State()
             {
-                DisplayMode = State.DisplayModes.Always,
+                DisplayMode = State.DisplayModes.OneInt,
                 GetCmd = new Command() { Cmd = "bd", Parameter = new byte[] { 0x04 } }
             };
             await driver.GetStatusValueAsync(requestOverallStepCountState, null, cancellationToken);

@@ -9,6 +9,7 @@ using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.Security;
 using MELTAZA.LANLEBEX.Storage.Core;
 using PELBEDOR.Core.Portable.Models;
+using Security.Data;
 
 namespace PELBEDOR.Core.Portable.Services {
     public class UserManagementService : IUserManagementService {
@@ -28,7 +29,7 @@ namespace PELBEDOR.Core.Portable.Services {
 
         public int CurrentlyRegisteredUserId { get; set; }
         public LoginData CurrentlyRegisteredUser { get; set; }
-        public MELTAZA.LANLEBEX.Security.Data.UnlockPinResult UnlockPinResult { get; set; }
+        public UnlockPinResult UnlockPinResult { get; set; }
         public UserLoginState LoginState { get; set; }
 
         #endregion
@@ -73,8 +74,9 @@ namespace PELBEDOR.Core.Portable.Services {
         public bool CheckUnlockPin(string userName, string unlockPinOrPassword) {
             try {
                 UnlockPinResult = unlockPinService.CheckUnlockPin("AOSA", userName, unlockPinOrPassword);
-                if (UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.Ok || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.LockedButUnlockPinSuccess ||
-                    (UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.UserLocked && UnlockPinResult != MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.NotAllowed && UnlockPinResult != MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.GroupLocked)) {
+                // Priority0 to Priority15 are the priorities of an accepted PIN; WrongPin and
+                // WrongFormat reject it.
+                if (UnlockPinResult <= UnlockPinResult.Priority15) {
                     return true;
                 }
             } catch (Exception ex) {
@@ -117,12 +119,9 @@ namespace PELBEDOR.Core.Portable.Services {
                 return UserLoginState.LoggedIn;
             }
 
-            var errorMessagetranslationKey = UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.OtherErrors || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.ConfigIdNotFound
-                || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.ConfigLoadError || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.ConfigNotReady
-                || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.FileNotFound || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.InternalError
-                || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.InvalidPin || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.KeyPairAreEqual || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.NoGroupId
-                || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.NoPublicGroupKeyFound || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.NoUserId || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.ReadFromFileFailed
-                || UnlockPinResult == MELTAZA.LANLEBEX.Security.Data.UnlockPinResult.ReadOnlyOrDataCorrupt ?
+            // A PIN of the right form that 009 rejects gets the invalid-PIN message; any other
+            // input was taken as a password, and its login failed.
+            var errorMessagetranslationKey = UnlockPinResult == UnlockPinResult.WrongPin ?
                 "err_invalid_unlock_pin" : "str_login_failed";
 
             await dialogService.ShowError(translator.Translate(errorMessagetranslationKey), translator.Translate("str_login_failed_title"), translator.Translate("str_ok"), null);

@@ -29,6 +29,7 @@ namespace PELBEDOR.Core.Portable.Services {
             SimpleIoc.Default.Register<OpenSourceLicensesViewModel>();
             SimpleIoc.Default.Register<StatusBarViewModel>();
             SimpleIoc.Default.Register<AppSettingsViewModel>();
+            SimpleIoc.Default.Register<CancelDialogViewModel>();
         }
 
         #endregion
@@ -156,6 +157,12 @@ namespace PELBEDOR.Core.Portable.Services {
         #region Calibration Overview Page
 
         public IWizardViewModel WizardViewModel => SimpleIoc.Default.GetInstance<IWizardViewModel>();
+
+        #endregion
+
+        #region Dialogs
+
+        public CancelDialogViewModel CancelDialogViewModel => SimpleIoc.Default.GetInstance<CancelDialogViewModel>();
 
         #endregion
 

@@ -359,8 +359,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
             if (loginData != null)
             {
                 // The strategy byte is 0x01 only when the stored login priority is the primary
-                // user's correct offline credential, otherwise 0x00.
-                byte strat = loginData.Priority == UnlockPinResult.OfflineCredentialCorrectPrimaryUser ? (byte)0x01 : (byte)0x00;
+                // user's (the highest, Priority0), otherwise 0x00.
+                byte strat = loginData.Priority == UnlockPinResult.Priority0 ? (byte)0x01 : (byte)0x00;
                 await service.WriteServiceStrategy(strat, TimeSpan.FromMilliseconds(5000), ct);
                 await service.SetUserDataAsync(loginData.UserName, TimeSpan.FromMilliseconds(5000), ct);
             }

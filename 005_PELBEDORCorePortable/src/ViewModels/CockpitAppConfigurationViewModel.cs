@@ -459,7 +459,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
 
                 // The write is allowed up to two minutes and honours the token, so an abort from
                 // the dialog can end it early.
-                bool res = await Task.Run(async () => await service.WriteXmlAsync(index: 1, xml: xmlBytes, timeout: TimeSpan.FromMinutes(2), ct: ct));
+                bool res = await Task.Run(async () => await service.WriteXmlAsync(index: 1, xmlData: xmlBytes, timeout: TimeSpan.FromMinutes(2), cancellationToken: ct));
 
                 // A cancelled write counts as a failure even if the device reported success, so
                 // the caller never stores values the user aborted.
@@ -473,7 +473,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
 
                 // FromSeconds(5000) is about 83 minutes, so in practice this wait ends on
                 // cancellation or on the device's answer.
-                bool confirmRes = await service.ConfirmXmlWrite(timeout: TimeSpan.FromSeconds(5000), ct: ct);
+                bool confirmRes = await service.ConfirmXmlWrite(timeout: TimeSpan.FromSeconds(5000), cancellationToken: ct);
                 if(confirmRes) {
                     // The cached driver XML is replaced only after the device confirms the write.
                     // The next write then starts from what the device actually holds.

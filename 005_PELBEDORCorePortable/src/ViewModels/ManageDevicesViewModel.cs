@@ -1,5 +1,4 @@
 using System;
-using PELBEDOR.Core.Portable.Extensions;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Models.Entities;
 using PELBEDOR.Core.Portable.Services;
@@ -355,7 +354,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                 systemService.IdleSettings(false);
                 connectionManager.StopConnectionManager();
-                await btService.DisconnectAsync();
+                await btService.DisconnectAsync(false);
                 // If the old link is still up after the disconnect, it returns here, leaving
                 // isConnectionInProgress and IsConnecting set and the menu disabled.
                 if (btService.State == PelbedorBluetoothService.ConnectionState.Connected)
@@ -423,7 +422,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     Analytics.TrackEvent("Connect was Canceled or went wrong, disconnecting...");
 
                     connectionManager.StopConnectionManager();
-                    await btService.DisconnectAsync();
+                    await btService.DisconnectAsync(false);
                     btService.StartScan();
                 }
 
@@ -436,7 +435,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 Analytics.TrackEvent("Exception: Connect was Canceled or went wrong " + ex.Message);
                 Crashes.TrackError(ex);
                 connectionManager.StopConnectionManager();
-                await btService.DisconnectAsync();
+                await btService.DisconnectAsync(false);
                 btService.StartScan();
                 systemService.IdleSettings(true);
                 pelbedorBluetoothManagement.IsConnecting = false;
@@ -545,8 +544,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
             var loginData = await storageService.ReadFromDatabaseAsync<LoginData>(e => e.Id == userManager.CurrentlyRegisteredUserId);
             if (loginData != null)
             {
-                // Instructors get strategy 1, everyone else 0.
-                var userprio = loginData.Priority == UnlockPinResult.Instructor ? (byte)1 : (byte)0;
+                // Instructors, whose unlock PIN gave the highest priority (Priority0), get
+                // strategy 1, everyone else 0.
+                var userprio = loginData.Priority == UnlockPinResult.Priority0 ? (byte)1 : (byte)0;
                 await service.WriteServiceStrategy(userprio, TimeSpan.FromMilliseconds(5000), ct);
                 await service.SetUserDataAsync(loginData.UserName, TimeSpan.FromMilliseconds(5000), ct);
             }

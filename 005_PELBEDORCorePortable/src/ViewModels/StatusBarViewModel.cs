@@ -3,7 +3,6 @@ using PELBEDOR.Core.Portable.Adapter;
 using PELBEDOR.Core.Portable.Models;
 using GalaSoft.MvvmLight;
 using MELTAZA.LANLEBEX.Core.Services;
-using MELTAZA.LANLEBEX.Storage.Core.Services;
 using MELTAZA.LANLEBEX.StandardControls;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Data;
 using System;

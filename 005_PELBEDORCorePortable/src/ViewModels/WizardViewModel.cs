@@ -11,7 +11,6 @@ using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using PELBEDOR.Core.Portable.Adapter;
 using MELTAZA.LANLEBEX.StandardControls;
-using PELBEDOR.Core.Portable.Resources;
 
 namespace PELBEDOR.Core.Portable.ViewModels {
     /// <summary>

@@ -100,7 +100,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                 return;
             }
 
-            if (transferException.SliderError == SliderErrorType.NotCompatible)
+            if ((SliderErrorType)transferException.SliderError == SliderErrorType.NotCompatible)
             {
                 await this.dialogService.ShowDialog(this.translator.Translate("message_bt_connection_failed"),
                     this.translator.Translate("err_xml_read"), null, this.translator.Translate("str_ok"), null);
@@ -168,7 +168,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                     return;
                 }
 
-                if (await SimpleIoc.Default.GetInstance<PelbedorNavigationService>().NavigateToAndCheckResult("User Login")) //Navigate to LoginPage
+                if (await SimpleIoc.Default.GetInstance<PelbedorNavigationService>().NavigateToAndCheckResult("User Login", null)) //Navigate to LoginPage
                 {
                     service.InDemoMode = false;
 
