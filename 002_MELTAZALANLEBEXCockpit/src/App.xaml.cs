@@ -11,14 +11,13 @@ using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Cockpit.Localization;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Cockpit.Services;
-using MELTAZA.LANLEBEX.Storage;
-using MELTAZA.LANLEBEX.Storage.Services;
+using MELTAZA.LANLEBEX.Storage.Core;
 using MELTAZA.LANLEBEX.StandardControls.Localization;
 using MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail;
 using MELTAZA.LANLEBEX.StandardControls.Services;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Views;
 using Xamarin.Forms;
 

@@ -24,11 +24,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Services
                         return OperatingSystem.Android;
                     case Device.iOS:
                         return OperatingSystem.iOS;
-                    case Device.WinPhone:
-                        return OperatingSystem.WinPhone;
-                    case Device.WinRT:
-                        return OperatingSystem.WinRT;
-                    case Device.Windows:
+                    case Device.UWP:
                         return OperatingSystem.UWP;
                     case Device.macOS:
                         return OperatingSystem.macOS;

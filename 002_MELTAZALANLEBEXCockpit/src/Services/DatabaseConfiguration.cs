@@ -1,6 +1,6 @@
 using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
 using MELTAZA.LANLEBEX.Cockpit.Services.Database;
-using MELTAZA.LANLEBEX.Storage;
+using MELTAZA.LANLEBEX.Storage.Core;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -22,9 +22,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Services
         /// </summary>
         public async Task ConfigureDatabase()
         {
-            await databaseService.GetConfigurationsAsync();
-            await databaseService.CreateDatabaseAsync(DatabaseConstants.DATABASE_NAME, DatabaseConstants.DATABASE_VERSION);
-            await databaseService.OpenDatabase(DatabaseConstants.DATABASE_NAME);
+            // Opening creates the database file when it does not exist yet.
+            await databaseService.OpenDatabaseAsync(DatabaseConstants.DATABASE_NAME);
             await databaseService.CreateTableAsync<Setting>();
             await databaseService.CreateTableAsync<OBDevice>();
             await MigrateLegacyData();
@@ -40,7 +39,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Services
                 return;
             }
 
-            var databaseMigrationService = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IDatabaseMigrationService>();
+            var databaseMigrationService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDatabaseMigrationService>();
             var components = databaseMigrationService.Migrate();
 
             // Migrate from SQLite with "Component" Table

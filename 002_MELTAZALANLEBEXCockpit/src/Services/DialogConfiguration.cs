@@ -2,7 +2,7 @@ using MELTAZA.LANLEBEX.Cockpit.Views.Eula;
 using MELTAZA.LANLEBEX.Cockpit.Views.ImprintInfo;
 using MELTAZA.LANLEBEX.StandardControls.Services;
 using GalaSoft.MvvmLight.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Services

@@ -1,8 +1,7 @@
 using System;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
-using MELTAZA.LANLEBEX.Cockpit.Services.NavigationService;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.StandardControls;
 using MELTAZA.LANLEBEX.StandardControls.Dialogs;

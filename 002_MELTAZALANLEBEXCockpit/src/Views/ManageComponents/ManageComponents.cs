@@ -2,11 +2,8 @@ using Xamarin.Forms;
 
 using MELTAZA.LANLEBEX.Cockpit.Common;
 using MELTAZA.LANLEBEX.Cockpit.Core.ViewModel;
-using MELTAZA.LANLEBEX.Cockpit.Core.Mock;
 using MELTAZA.LANLEBEX.Cockpit.Localization;
 using GalaSoft.MvvmLight.Ioc;
-using MELTAZA.LANLEBEX.Cockpit.Common.Control;
-using MELTAZA.LANLEBEX.Cockpit.Views.LibraryComponents;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Views.ManageComponents
 {

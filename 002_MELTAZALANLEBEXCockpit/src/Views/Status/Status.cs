@@ -1,5 +1,4 @@
 using MELTAZA.LANLEBEX.Cockpit.Common;
-using MELTAZA.LANLEBEX.Cockpit.Common.Extensions;
 using MELTAZA.LANLEBEX.Cockpit.Core.ViewModel;
 using MELTAZA.LANLEBEX.Cockpit.Localization;
 using MELTAZA.LANLEBEX.StandardControls;

@@ -1,4 +1,5 @@
 using MELTAZA.LANLEBEX.Cockpit.Common;
+using PELBEDOR.MasterEntities;
 using Xamarin.Forms.Xaml;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Views.Status

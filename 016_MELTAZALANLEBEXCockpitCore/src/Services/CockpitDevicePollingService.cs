@@ -1,0 +1,67 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Core.Trace;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
+
+namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
+{
+    /// <summary>
+    /// Reads the battery level every few seconds while started; a failed read ends the connection,
+    /// which the device service reports as offline.
+    /// </summary>
+    public class CockpitDevicePollingService : ICockpitDevicePollingService
+    {
+        private static readonly TimeSpan Interval = TimeSpan.FromSeconds(5);
+
+        private readonly IViennaBluetoothService bluetoothService;
+        private CancellationTokenSource cancellation;
+
+        public CockpitDevicePollingService(IViennaBluetoothService bluetoothService)
+        {
+            this.bluetoothService = bluetoothService;
+        }
+
+        public int BatteryPercentage { get; private set; }
+
+        public void Start()
+        {
+            Stop();
+            cancellation = new CancellationTokenSource();
+            var token = cancellation.Token;
+            Task.Run(() => PollAsync(token));
+        }
+
+        public void Stop()
+        {
+            cancellation?.Cancel();
+            cancellation = null;
+        }
+
+        private async Task PollAsync(CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    BatteryPercentage = await bluetoothService.Driver.GetBatteryPercentageAsync(null, token);
+                }
+                catch (Exception e) when (!token.IsCancellationRequested)
+                {
+                    OBTrace.LogException(e, nameof(CockpitDevicePollingService));
+                    await bluetoothService.DisconnectAsync();
+                    return;
+                }
+
+                try
+                {
+                    await Task.Delay(Interval, token);
+                }
+                catch (TaskCanceledException)
+                {
+                    return;
+                }
+            }
+        }
+    }
+}

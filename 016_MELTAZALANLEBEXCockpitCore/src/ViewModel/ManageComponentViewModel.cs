@@ -1,0 +1,99 @@
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Messaging;
+using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
+using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
+using MELTAZA.LANLEBEX.Cockpit.Core.Messages;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Core.Services;
+
+namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
+{
+    /// <summary>
+    /// The stored devices: select one, delete one (after asking), or add one with the wizard.
+    /// </summary>
+    public class ManageComponentViewModel : CockpitViewModelBase
+    {
+        private readonly IDeviceDatabaseService deviceDatabaseService;
+        private readonly ICockpitDeviceService deviceService;
+        private readonly IDialogServiceAdapter dialogService;
+        private bool editMode;
+
+        public ManageComponentViewModel(IDeviceDatabaseService deviceDatabaseService, ICockpitDeviceService deviceService,
+            IDialogServiceAdapter dialogService, IOBNavigationService navigationService)
+        {
+            this.deviceDatabaseService = deviceDatabaseService;
+            this.deviceService = deviceService;
+            this.dialogService = dialogService;
+            EditModeCommand = new RelayCommand(() => EditMode = !EditMode);
+            AddDeviceCommand = new RelayCommand(async () => await navigationService.NavigateTo("DEVICEBINDING_PAGE"));
+        }
+
+        public ObservableCollection<OBDevice> Devices { get; } = new ObservableCollection<OBDevice>();
+
+        public bool EditMode
+        {
+            get { return editMode; }
+            set { Set(ref editMode, value); }
+        }
+
+        public RelayCommand EditModeCommand { get; }
+
+        public RelayCommand AddDeviceCommand { get; }
+
+        public async void OnAppearing()
+        {
+            await LoadDevicesAsync();
+        }
+
+        public void OnDisappearing()
+        {
+            EditMode = false;
+        }
+
+        /// <summary>
+        /// Makes the device the selected one; the menu is built again for it.
+        /// </summary>
+        public async void DeviceSelected(OBDevice device)
+        {
+            if (EditMode || device.IsSelected)
+            {
+                return;
+            }
+
+            foreach (var stored in await deviceDatabaseService.GetDevicesAsync())
+            {
+                stored.IsSelected = stored.DeviceId == device.DeviceId;
+                await deviceDatabaseService.SaveDeviceAsync(stored);
+            }
+
+            await deviceService.GetSelectedDevice(true);
+            await LoadDevicesAsync();
+            Messenger.Default.Send(new CreateMasterDetailMessage());
+        }
+
+        public async Task DeleteDevice(OBDevice device)
+        {
+            if (!await dialogService.ShowConfirmation("msg_confirm_component_delete", "title_dialog_component_delete"))
+            {
+                return;
+            }
+
+            await deviceDatabaseService.DeleteDeviceAsync(device);
+            await deviceService.GetSelectedDevice(true);
+            await LoadDevicesAsync();
+            Messenger.Default.Send(new CreateMasterDetailMessage());
+        }
+
+        private async Task LoadDevicesAsync()
+        {
+            var devices = await deviceDatabaseService.GetDevicesAsync();
+            Devices.Clear();
+            foreach (var device in devices)
+            {
+                Devices.Add(device);
+            }
+        }
+    }
+}
