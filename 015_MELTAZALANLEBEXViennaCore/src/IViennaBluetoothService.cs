@@ -46,11 +46,17 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         Task<bool> ConnectAsync(string targetAddress, CancellationToken cancellationToken = default);
 
         /// <summary>
-        /// Opens the link and authenticates with a token of an earlier connection.
+        /// Opens the link and, where the device takes a PIN, authenticates with the token of an
+        /// earlier connection.
         /// </summary>
         Task<bool> ConnectAsync(string targetAddress, byte[] token, CancellationToken cancellationToken = default);
 
         Task<AuthenticationResult> SendPinAsync(string btPin);
+
+        /// <summary>
+        /// Authenticates with the device's password and loads its configuration into the driver.
+        /// </summary>
+        Task<bool> AuthenticateAndLoadConfigAsync(Action<double> progress, CancellationToken cancellationToken = default);
 
         Task DisconnectAsync();
     }

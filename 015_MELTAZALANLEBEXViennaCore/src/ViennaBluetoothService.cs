@@ -9,6 +9,7 @@ using MELTAZA.LANLEBEX.DeviceRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.Authentication;
 using MELTAZA.LANLEBEX.DeviceRemoting.Channel;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Parser;
 
 namespace MELTAZA.LANLEBEX.Vienna.Core.Services
 {
@@ -110,6 +111,9 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
             }
 
             bluetoothChannel = channel;
+            // The device's name tells whether it takes a PIN in the app (simple authentication) or
+            // pairs through the phone's Bluetooth settings.
+            driver.SupportsSimpleAuthentication = BluetoothNameParser.ParseBluetoothName(channel.Source?.Name)?.SupportsSimpleAuthentication ?? false;
             State = ConnectionState.Connecting;
             bluetoothChannel.StatusChange += ChannelOnStatusChange;
 
@@ -134,8 +138,9 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         }
 
         /// <summary>
-        /// Links (a second try after a failed first one) and authenticates with the token; false
-        /// when the link fails or the device refuses the token.
+        /// Links (a second try after a failed first one) and, for a device with simple
+        /// authentication, authenticates with the token; false when the link fails or the device
+        /// refuses the token.
         /// </summary>
         public async Task<bool> ConnectAsync(string targetAddress, byte[] token, CancellationToken cancellationToken = default)
         {
@@ -162,14 +167,34 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
                 return false;
             }
 
-            var result = await driver.SendTokenAsync(token);
-            if (result.Result != AuthenticationResultType.Success)
+            if (driver.SupportsSimpleAuthentication)
             {
-                await DisconnectAsync();
+                var result = token == null ? null : await driver.SendTokenAsync(token);
+                if (result == null || result.Result != AuthenticationResultType.Success)
+                {
+                    await DisconnectAsync();
+                    return false;
+                }
+
+                Token = token;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// The device's own authentication (it hands out the password it then expects), followed by
+        /// loading its configuration; false when the device refuses.
+        /// </summary>
+        public async Task<bool> AuthenticateAndLoadConfigAsync(Action<double> progress, CancellationToken cancellationToken = default)
+        {
+            var password = await driver.RequestPasswordAsync(null, cancellationToken);
+            if (!await driver.AuthenticateAsync(password, null, cancellationToken))
+            {
                 return false;
             }
 
-            Token = token;
+            await driver.LoadDeviceConfigAsync(progress ?? (value => { }), null, cancellationToken);
             return true;
         }
 

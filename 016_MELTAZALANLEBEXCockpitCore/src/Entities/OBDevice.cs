@@ -33,5 +33,10 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Entities
         public string RulesetVersion { get; set; }
 
         public string FirmwareVersion { get; set; }
+
+        /// <summary>
+        /// Token the device issued when its PIN was accepted; it authenticates later connections.
+        /// </summary>
+        public byte[] Token { get; set; }
     }
 }

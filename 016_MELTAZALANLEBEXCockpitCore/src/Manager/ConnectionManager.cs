@@ -29,13 +29,12 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
         }
 
         /// <summary>
-        /// Needs the token of an earlier authentication; without one the device stays offline
-        /// until it is bound again. Once authenticated the configuration is read from the device.
+        /// Connects to the selected device (with its token where it takes a PIN), authenticates and
+        /// reads its configuration; the device service then reports the app online.
         /// </summary>
         public async Task ConnectSelectedDeviceAsync()
         {
-            if (deviceService == null || bluetoothService.Token == null
-                || bluetoothService.State != ViennaBluetoothService.ConnectionState.Disconnected)
+            if (deviceService == null || bluetoothService.State != ViennaBluetoothService.ConnectionState.Disconnected)
             {
                 return;
             }
@@ -48,9 +47,10 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
 
             try
             {
-                if (await bluetoothService.ConnectAsync(device.Address, bluetoothService.Token))
+                if (await bluetoothService.ConnectAsync(device.Address, device.Token)
+                    && await bluetoothService.AuthenticateAndLoadConfigAsync(null))
                 {
-                    await bluetoothService.Driver.LoadDeviceConfigAsync(progress => { });
+                    await deviceService.RefreshSelectedDeviceAsync();
                     deviceService.UpdateOnlineState();
                     pollingService.Start();
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
 
@@ -86,6 +87,25 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
             }
 
             return Driver.MuteStateSupportedByMode(modeIndex) || Driver.SleepModeSupportedByMode(modeIndex) || mode.DeactivateBluetooth;
+        }
+
+        /// <summary>
+        /// Copies what the connected device reports (language caption, versions, current mode)
+        /// into the selected device and stores it.
+        /// </summary>
+        public async Task RefreshSelectedDeviceAsync()
+        {
+            var device = await GetSelectedDevice(false);
+            if (device == null || Driver?.DriverConfig == null)
+            {
+                return;
+            }
+
+            device.Language = Driver.DriverConfig.Language;
+            device.FirmwareVersion = await Driver.FirmwareVersionReadAsync();
+            device.RulesetVersion = await Driver.RulesetVersionReadAsync();
+            await deviceDatabaseService.SaveDeviceAsync(device);
+            CurrentlySelectedModeIndex = await Driver.GetModeAsync();
         }
 
         /// <summary>
