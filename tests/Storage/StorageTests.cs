@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.Storage
 {
+    [Collection("Database")]
     public class StorageTests : IAsyncLifetime
     {
         public class Item

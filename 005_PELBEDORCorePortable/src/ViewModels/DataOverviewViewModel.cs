@@ -13,7 +13,6 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
-using MELTAZA.LANLEBEX.StandardControls.Helpers;
 using MELTAZA.LANLEBEX.StandardControls.Localization;
 using MELTAZA.LANLEBEX.Storage.Core;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Parser;
