@@ -3,10 +3,17 @@ using Android.Content;
 using Android.Runtime;
 using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
 using MELTAZA.LANLEBEX.Bluetooth.Events;
+using MELTAZA.LANLEBEX.Bluetooth.Exceptions;
+using MELTAZA.LANLEBEX.Core.Trace;
 using System;
 
 namespace MELTAZA.LANLEBEX.Bluetooth.Droid
 {
+  /// <summary>
+  /// Signature for a raw Android device reported by the broadcast receiver.
+  /// </summary>
+  internal delegate void DeviceDiscoveredEventHandler(object sender, BluetoothDevice device);
+
   /// <summary>
   /// Turns system Bluetooth broadcasts into events for bond changes, adapter state, discovery and
   /// pairing requests.

@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Bluetooth;
+using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
 using MELTAZA.LANLEBEX.DeviceRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.Authentication;
 using MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting;
@@ -14,9 +17,37 @@ namespace Tests.Device
     /// Connecting, pairing by PIN and token, Vienna traffic and disconnecting, against the simulated
     /// device.
     /// </summary>
+    [Collection("Bluetooth")]
     public class ConnectionTests
     {
-        private readonly SimulatedUneDevice device = new SimulatedUneDevice(new UneDeviceSettings());
+        private readonly SimulatedUneDevice device = DeviceRig.NewDevice();
+
+        [Fact]
+        public async Task ScanFindsTheSimulatedDeviceByName()
+        {
+            var manager = new BluetoothClassicManager_Droid();
+            var found = new TaskCompletionSource<IBluetoothDataSource>();
+            manager.DeviceDiscovered += (s, d) => { if (d.Name == device.Settings.Name) found.TrySetResult(d); };
+
+            manager.StartScan();
+            var source = await found.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            manager.StopScan();
+
+            Assert.Equal(device.Settings.Address, source.Address);
+        }
+
+        [Fact]
+        public async Task RequestSpecificChannelGivesAChannelWhoseSourceConnects()
+        {
+            var channel = await DeviceRig.RequestChannelAsync(device);
+
+            await channel.StartAsync();
+
+            Assert.IsType<SppDataSource_Droid>(channel.Source);
+            Assert.Equal(DataSourceStatus.Connected, channel.SourceStatus);
+            Assert.Equal(BluetoothBondState.Bonded, ((SppDataSource_Droid)channel.Source).BluetoothBondState);
+            await channel.StopAsync();
+        }
 
         [Fact]
         public async Task ConnectAsyncReachesConnected()
@@ -78,7 +109,7 @@ namespace Tests.Device
             driver.ViennaProtocolReceived += ev => reply.TrySetResult(ev);
 
             Assert.True(driver.SendCommand("be", null));
-            var ev = await reply.Task.WaitAsync(System.TimeSpan.FromSeconds(3));
+            var ev = await reply.Task.WaitAsync(TimeSpan.FromSeconds(3));
 
             Assert.Equal("be" + device.Settings.Password, Encoding.ASCII.GetString(ev.Data.ToArray()));
             Assert.Same(driver.Channel, ev.Channel);

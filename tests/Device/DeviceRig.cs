@@ -1,9 +1,13 @@
 using System;
-using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using MELTAZA.LANLEBEX.DeviceRemoting;
+using Android.Bluetooth;
+using Android.Host;
+using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
+using MELTAZA.LANLEBEX.Core;
+using MELTAZA.LANLEBEX.Core.Trace;
 using MELTAZA.LANLEBEX.DeviceRemoting.Channel;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
 using UneDeviceStandIn;
@@ -11,20 +15,54 @@ using UneDeviceStandIn;
 namespace Tests.Device
 {
     /// <summary>
-    /// Connects a driver to the simulated device as the app does: a Channel over the device's data
-    /// source, then the driver's ConnectAsync.
+    /// Joins the device path as the app does: 001's manager on the Android stand-in hands out a
+    /// Channel to a simulated device, and the driver connects over it.
     /// </summary>
     internal static class DeviceRig
     {
+        private static int devices;
+
         static DeviceRig()
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            if (DIProvider.Container == null || !DIProvider.Container.IsRegistered<ITrace>())
+            {
+                DIProvider.Init(new TraceContainer());
+            }
+
+            AndroidSystem.StartMainThread();
         }
+
+        /// <summary>A simulated device of its own, in range of the phone's adapter.</summary>
+        public static SimulatedUneDevice NewDevice()
+        {
+            var n = Interlocked.Increment(ref devices);
+            var device = new SimulatedUneDevice(new UneDeviceSettings
+            {
+                Name = $"OB_17KO1[3]70{n:D5}",
+                Address = $"00:17:0E:70:{n / 256:X2}:{n % 256:X2}"
+            });
+            BluetoothAdapter.DefaultAdapter.AddDevice(device);
+            return device;
+        }
+
+        public static Task<Channel> RequestChannelAsync(SimulatedUneDevice device) =>
+            new BluetoothClassicManager_Droid().RequestSpecificChannel(new ChannelFilter
+            {
+                AddressFilter = device.Settings.Address,
+                AddressCompareMethod = CompareMethod.Equals
+            });
 
         public static async Task<UneAdminDeviceDriver> ConnectAsync(SimulatedUneDevice device)
         {
             var driver = new UneAdminDeviceDriver { SupportsSimpleAuthentication = true };
-            await driver.ConnectAsync(new Channel { Source = new LoopbackSource(device) });
+            await driver.ConnectAsync(await RequestChannelAsync(device));
+            // As 005 does: the channel links when its Connected status arrives, after ConnectAsync.
+            for (var i = 0; driver.Channel == null && i < 200; i++)
+            {
+                await Task.Delay(10);
+            }
+
             return driver;
         }
 
@@ -36,55 +74,19 @@ namespace Tests.Device
             return driver;
         }
 
-        /// <summary>The phone's end of a socket to the device; reads arrive on a reader thread.</summary>
-        private class LoopbackSource : IVirtualDataSource
+        /// <summary>Resolves the trace 001 asks for.</summary>
+        private class TraceContainer : IDependencyRegistrationContainer, ITrace
         {
-            private readonly SimulatedUneDevice device;
-            private readonly BlockingCollection<byte[]> inbox = new BlockingCollection<byte[]>();
-            private SimulatedUneDevice.Connection link;
-
-            public LoopbackSource(SimulatedUneDevice device)
-            {
-                this.device = device;
-                Name = device.Settings.Name;
-            }
-
-            public event BytesReceivedEventHandler BytesReceived;
-            public event StatusChangedEventHandler StatusChanged;
-            public string Name { get; set; }
-            public string Address => device.Settings.Address;
-            public DataSourceStatus Status { get; private set; }
-
-            public Task StartAsync()
-            {
-                link = device.Open(inbox.Add);
-                new Thread(() =>
-                {
-                    var buffer = new byte[1024];
-                    foreach (var bytes in inbox.GetConsumingEnumerable())
-                    {
-                        bytes.CopyTo(buffer, 0);
-                        BytesReceived?.Invoke(this, buffer, (uint)bytes.Length);
-                    }
-                }) { IsBackground = true }.Start();
-                SetStatus(DataSourceStatus.Connected);
-                return Task.CompletedTask;
-            }
-
-            public Task StopAsync()
-            {
-                inbox.CompleteAdding();
-                SetStatus(DataSourceStatus.Disconnected);
-                return Task.CompletedTask;
-            }
-
-            public void SendBytes(byte[] bytes, uint size) => link.Write(bytes, 0, (int)size);
-
-            private void SetStatus(DataSourceStatus status)
-            {
-                Status = status;
-                StatusChanged?.Invoke(this, status);
-            }
+            public void Register<TInterface, TClass>() where TInterface : class where TClass : class, TInterface { }
+            public void Register<TClass>() where TClass : class { }
+            public void Register<TClass>(Func<TClass> factory) where TClass : class { }
+            public bool IsRegistered<TInterface>() => typeof(TInterface) == typeof(ITrace);
+            public TInterface Resolve<TInterface>() where TInterface : class => this as TInterface;
+            public void LogInfo(string message, string tag = null) { }
+            public void LogWarning(string message, string tag = null) { }
+            public void LogError(string message, string tag = null) { }
+            public void LogException(Exception exception, string tag = null) { }
+            public void LogLine(string message, string tag) { }
         }
     }
 }
