@@ -155,12 +155,16 @@ namespace Tests.Device
         }
 
         [Fact]
-        public async Task UnansweredCommandTimesOutAndTheNextOneIsSent()
+        public async Task UnansweredCommandTimesOutAfterTheRulesetTimeoutAndTheNextOneIsSent()
         {
-            device.Settings.Fail = "silent:vv";
+            device.Settings.Fail = "silent:sa";
             var driver = await DeviceRig.AuthenticatedAsync(device);
+            var slider = (await driver.LoadDeviceConfigAsync(null)).AllSliders[Stf];
+            var started = DateTime.UtcNow;
 
-            await Assert.ThrowsAsync<TimeoutException>(() => driver.FirmwareVersionReadAsync(TimeSpan.FromMilliseconds(200)));
+            await Assert.ThrowsAsync<TimeoutException>(() => driver.GetSliderActualAsync(slider));
+
+            Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 1900, 4000); // <oua>07D0</oua>
             Assert.Equal(80, await driver.GetBatteryPercentageAsync());
         }
 
