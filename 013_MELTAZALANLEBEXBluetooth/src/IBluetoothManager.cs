@@ -67,8 +67,6 @@ namespace MELTAZA.LANLEBEX.Bluetooth
     /// </summary>
     public interface IBluetoothAdapterService
     {
-        bool IsEnabled { get; }
-
         /// <summary>Asks the user to switch Bluetooth on; true if it is already on.</summary>
         Task<bool> ShowBluetoothEnableDialog();
     }
