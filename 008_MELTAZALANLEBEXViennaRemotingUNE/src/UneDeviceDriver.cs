@@ -17,7 +17,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
     /// The driver of a UNE device. Commands go out one at a time: the next is sent only when the
     /// previous one has its answer, timed out or was cancelled, and each Vienna event goes to the
     /// command that is outstanding. Where a caller gives no timeout, the ruleset's timeout of the
-    /// command is used, else <see cref="DefaultTimeout"/>.
+    /// command is used, else 3 s.
     /// </summary>
     public class UneDeviceDriver : ViennaDevice, IUneDeviceDriver
     {
@@ -25,6 +25,9 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
         private const byte XML1_INDEX = 0;
         private const byte XML2_INDEX = 1;
         private const byte SLIDERS_INDEX = 2;
+
+        /// <summary>The timeout of a command that neither the caller nor the ruleset times.</summary>
+        private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(3);
 
         private readonly object queueLock = new object();
         private Task queue = Task.CompletedTask;
@@ -34,8 +37,6 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
         {
             ViennaProtocolReceived += ev => outstanding?.OnProtocolEventReceived(ev);
         }
-
-        public static TimeSpan DefaultTimeout { get; set; } = TimeSpan.FromSeconds(3);
 
         public UneDevice DriverConfig { get; set; }
 
