@@ -63,15 +63,15 @@ namespace UneDeviceStandIn
 
         public UneDeviceSettings Settings { get; }
 
-        public int Mode { get; private set; }
+        private int Mode { get; set; }
 
         public bool Charging { get; set; }
 
-        public byte SleepModeCode { get; private set; } = 1;
+        private byte SleepModeCode { get; set; } = 1;
 
-        public byte ServiceStrategy { get; private set; }
+        private byte ServiceStrategy { get; set; }
 
-        public byte[] UserData { get; private set; }
+        private byte[] UserData { get; set; }
 
         /// <summary>Opens a connection; <paramref name="send"/> gets the bytes the device writes back.</summary>
         public Connection Open(Action<byte[]> send) => new Connection(this, send);
