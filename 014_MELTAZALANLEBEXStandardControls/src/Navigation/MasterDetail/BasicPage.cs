@@ -45,6 +45,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
                 if (mainContainer.Content != null) mainContainer.Content.BindingContextChanged -= OnMainContentBindingContextChanged;
                 mainContainer.Content = value;
                 if (value != null) value.BindingContextChanged += OnMainContentBindingContextChanged;
+                NavigationBar.SetBinding(NavigationBar.TitleProperty, new Binding("PageTitle") { FallbackValue = Title, TargetNullValue = Title });
                 BindBar();
             }
         }
@@ -120,7 +121,6 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
         {
             NavigationBar.BindingContext = ViewModel;
             busyIndicator.BindingContext = ViewModel;
-            NavigationBar.SetBinding(NavigationBar.TitleProperty, new Binding("PageTitle") { FallbackValue = Title, TargetNullValue = Title });
         }
     }
 }
