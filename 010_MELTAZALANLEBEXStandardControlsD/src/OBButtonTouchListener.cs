@@ -34,11 +34,13 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 				{
 					var button = (OBButton)renderer.Element;
 					button?.SendClick();
+					// Consumed, so the native click does not send Clicked a second time.
+					return true;
 				}
 
 			}
 
-			// Returning false lets the native view keep handling the touch as usual.
+			// Otherwise returning false lets the native view keep handling the touch as usual.
 			return false;
 		}
 	}

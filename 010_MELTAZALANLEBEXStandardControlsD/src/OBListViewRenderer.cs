@@ -39,7 +39,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
                 // selected after a drag.
                 if (Control.PointToPosition((int)e.GetX(), (int)e.GetY()) == mPosition)
                 {
-                    base.DispatchTouchEvent(e);
+                    return base.DispatchTouchEvent(e);
                 }
                 else
                 {

@@ -54,6 +54,7 @@ int width, int height) { }
 
       player?.Stop();
       player?.Release();
+      player = null;
 
       if(surfaceHolder == holder) {
         surfaceHolder = null;

@@ -75,28 +75,4 @@ namespace Android.Views
         Rotation180 = 2,
         Rotation270 = 3
     }
-
-    /// <summary>
-    /// Builds views from layout resources. The stand-in builds an empty view group unless a
-    /// layout builder is registered for the id.
-    /// </summary>
-    public class LayoutInflater : Java.Lang.Object
-    {
-        private readonly Android.Content.Context context;
-
-        private LayoutInflater(Android.Content.Context context) { this.context = context; }
-
-        /// <summary>Layout builders by resource id.</summary>
-        public static System.Collections.Generic.Dictionary<int, Func<Android.Content.Context, View>> Layouts { get; } =
-            new System.Collections.Generic.Dictionary<int, Func<Android.Content.Context, View>>();
-
-        public static LayoutInflater From(Android.Content.Context context) => new LayoutInflater(context);
-
-        public View Inflate(int resource, ViewGroup root)
-        {
-            var view = Layouts.TryGetValue(resource, out var build) ? build(context) : new ViewGroup(context);
-            root?.AddView(view);
-            return view;
-        }
-    }
 }

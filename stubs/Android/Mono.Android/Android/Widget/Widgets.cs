@@ -76,7 +76,25 @@ namespace Android.Widget
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
-        public event EventHandler<EditorActionEventArgs> EditorAction;
+        private IOnEditorActionListener editorActionListener;
+        private EventHandler<EditorActionEventArgs> editorAction;
+
+        /// <summary>The keyboard's action key; subscribing replaces a listener set by SetOnEditorActionListener, as in the binding.</summary>
+        public event EventHandler<EditorActionEventArgs> EditorAction
+        {
+            add
+            {
+                editorActionListener = null;
+                editorAction += value;
+            }
+            remove => editorAction -= value;
+        }
+
+        public void SetOnEditorActionListener(IOnEditorActionListener listener)
+        {
+            editorAction = null;
+            editorActionListener = listener;
+        }
 
         public void SetText(string value, BufferType type) => Text = value;
 
@@ -101,8 +119,17 @@ namespace Android.Widget
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
 
         /// <summary>The keyboard's action key was pressed: raises <see cref="EditorAction"/>.</summary>
-        public virtual void OnEditorAction(ImeAction actionCode) =>
-            EditorAction?.Invoke(this, new EditorActionEventArgs(true, actionCode, null));
+        public virtual void OnEditorAction(ImeAction actionCode)
+        {
+            if (editorActionListener != null) editorActionListener.OnEditorAction(this, actionCode, null);
+            else editorAction?.Invoke(this, new EditorActionEventArgs(true, actionCode, null));
+        }
+
+        /// <summary>Told of the keyboard's action key.</summary>
+        public interface IOnEditorActionListener
+        {
+            bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e);
+        }
 
         /// <summary>How text is kept.</summary>
         public enum BufferType

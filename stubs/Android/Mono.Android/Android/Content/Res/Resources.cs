@@ -13,6 +13,12 @@ namespace Android.Content.Res
         public Configuration Configuration { get; } = new Configuration();
 
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+
+        /// <summary>Thrown for an unknown resource id.</summary>
+        public class NotFoundException : Android.Util.AndroidException
+        {
+            public NotFoundException(string message) : base(message) { }
+        }
     }
 
     /// <summary>The device configuration.</summary>
