@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using Android.Content;
-using Android.Content.Res;
 using Android.OS;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
@@ -47,7 +46,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
             title.SetTextColor(EvvodorLogoColor.ToAndroid());
             FindViewById<TextView>(Resource.Id.textViewTagLine).Text = TagLine;
             FindViewById<ImageView>(Resource.Id.imageViewBackground).SetImageResource(
-                Resources.Configuration.Orientation == Orientation.Landscape ? BackgroundImageLandscapeResId : BackgroundImagePortraitResId);
+                Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape ? BackgroundImageLandscapeResId : BackgroundImagePortraitResId);
 
             StartActivity(new Intent(this, MainActivityType));
         }

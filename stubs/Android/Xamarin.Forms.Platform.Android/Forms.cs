@@ -32,7 +32,8 @@ namespace Xamarin.Forms
 
         /// <summary>
         /// Sets <see cref="Device.PlatformServices"/> (main-thread calls go to the synchronization context
-        /// current at this call, if any), the device info and idiom, and registers the system resources.
+        /// current at this call, if any), the device info and idiom, registers the system resources and
+        /// the renderers the loaded assemblies export.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
@@ -41,6 +42,7 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
 
         public static void SetTitleBarVisibility(Context activity, AndroidTitleBarVisibility visibility)
