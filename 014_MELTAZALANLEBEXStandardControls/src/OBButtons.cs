@@ -74,9 +74,14 @@ namespace MELTAZA.LANLEBEX.StandardControls
         void IOBTouchElement.OnTouchStarted() => Opacity = 0.5;
 
         /// <summary>
-        /// The native button raises the click itself; the touch only ends the pressed look.
+        /// Ends the pressed look; a touch released on the button clicks it (the renderer's touch
+        /// handler consumes the touch, so the native button does not).
         /// </summary>
-        void IOBTouchElement.OnTouchStopped(bool clicked) => Opacity = 1;
+        void IOBTouchElement.OnTouchStopped(bool clicked)
+        {
+            Opacity = 1;
+            if (clicked) SendClicked();
+        }
     }
 
     /// <summary>

@@ -76,7 +76,11 @@ namespace Xamarin.Forms.Platform.Android
         public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
         {
             var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context);
-            renderer?.SetElement(element);
+            if (renderer != null)
+            {
+                renderer.SetElement(element);
+                SetRenderer(element, renderer);
+            }
             return renderer;
         }
     }
@@ -93,12 +97,12 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>
     /// A renderer: an Android view group that follows its element's properties. Without a size
-    /// from the element's layout it takes a phone row (360 x 48).
+    /// from the element's layout it takes the screen (360 x 640).
     /// </summary>
     public abstract class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IVisualElementRenderer where TElement : VisualElement
     {
         public const int DefaultWidth = 360;
-        public const int DefaultHeight = 48;
+        public const int DefaultHeight = 640;
 
         protected VisualElementRenderer(Context context) : base(context) { }
 
@@ -131,7 +135,6 @@ namespace Xamarin.Forms.Platform.Android
             if (element != null)
             {
                 element.PropertyChanged += OnElementPropertyChanged;
-                Platform.SetRenderer(element, this);
             }
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
             if (element != null)

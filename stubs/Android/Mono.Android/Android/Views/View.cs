@@ -175,7 +175,7 @@ namespace Android.Views
             return OnTouchEvent(e);
         }
 
-        /// <summary>Presses on Down and, on an Up inside the view, clicks.</summary>
+        /// <summary>Presses on Down and, on an Up inside the view, clicks (a clickable view).</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
             bool clickable = Clickable || Click != null || clickListener != null;
@@ -189,7 +189,8 @@ namespace Android.Views
                     Pressed = true;
                     break;
                 case MotionEventActions.Up:
-                    if (Pressed && e.GetX() >= 0 && e.GetY() >= 0 && e.GetX() < Math.Max(Width, 1) && e.GetY() < Math.Max(Height, 1))
+                    // A view not laid out (no size) takes the release as on it.
+                    if (Pressed && (Width <= 0 || Height <= 0 || (e.GetX() >= 0 && e.GetY() >= 0 && e.GetX() < Width && e.GetY() < Height)))
                     {
                         Pressed = false;
                         PerformClick();
@@ -261,8 +262,10 @@ namespace Android.Views
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
+        /// <summary>Adds the child; one without layout parameters gets the default (wrap content).</summary>
         public virtual void AddView(View child)
         {
+            child.LayoutParameters ??= new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             (child.Parent as ViewGroup)?.RemoveView(child);
             child.Parent = this;
             children.Add(child);
