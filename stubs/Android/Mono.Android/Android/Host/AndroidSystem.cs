@@ -129,14 +129,36 @@ namespace Android.Host
         public static Type FindLauncher(Assembly assembly) =>
             assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
-        /// <summary>Starts the activity as the launcher does, on the main thread, and waits until it is shown.</summary>
+        /// <summary>
+        /// Starts the activity as the launcher does, on the main thread, and waits until it is shown.
+        /// The package name and version come from the app's manifest (AndroidManifest.xml embedded in
+        /// the activity's assembly), if it has one.
+        /// </summary>
         public static void Launch(Type activityType)
         {
+            ReadManifest(activityType.Assembly);
             StartMainThread();
             InBackground = false;
             var intent = new Intent(Application.Context, activityType).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
             StartActivity(Application.Context, intent, -1);
             WaitForIdle();
+        }
+
+        private static void ReadManifest(Assembly assembly)
+        {
+            var name = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith("AndroidManifest.xml", StringComparison.Ordinal));
+            if (name == null)
+            {
+                return;
+            }
+            using (var stream = assembly.GetManifestResourceStream(name))
+            {
+                var manifest = System.Xml.Linq.XDocument.Load(stream).Root;
+                System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+                PackageName = (string)manifest.Attribute("package") ?? PackageName;
+                VersionCode = (int?)manifest.Attribute(android + "versionCode") ?? VersionCode;
+                VersionName = (string)manifest.Attribute(android + "versionName") ?? VersionName;
+            }
         }
 
         /// <summary>The back key.</summary>
