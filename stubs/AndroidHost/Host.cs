@@ -196,11 +196,11 @@ namespace AndroidHost
             switch (page)
             {
                 case MasterDetailPage md:
-                    if (md.IsPresented) { text.AppendLine("-- menu --"); RenderPage(md.Master, text); text.AppendLine("-- --"); }
+                    RenderMenu(md.IsPresented, md.Master, text);
                     RenderPage(md.Detail, text);
                     return;
                 case FlyoutPage fp:
-                    if (fp.IsPresented) { text.AppendLine("-- menu --"); RenderPage(fp.Flyout, text); text.AppendLine("-- --"); }
+                    RenderMenu(fp.IsPresented, fp.Flyout, text);
                     RenderPage(fp.Detail, text);
                     return;
                 case NavigationPage np when np.CurrentPage != null:
@@ -219,6 +219,23 @@ namespace AndroidHost
             {
                 RenderElement(child, text);
             }
+        }
+
+        /// <summary>An open side menu with its elements; a closed one as a line of its texts (open it with "menu").</summary>
+        private void RenderMenu(bool open, Page menu, StringBuilder text)
+        {
+            if (menu == null)
+            {
+                return;
+            }
+            if (!open)
+            {
+                text.AppendLine("-- menu (closed): " + string.Join(" | ", Labels(menu)));
+                return;
+            }
+            text.AppendLine("-- menu --");
+            RenderPage(menu, text);
+            text.AppendLine("-- --");
         }
 
         private void RenderElement(Element element, StringBuilder text)
