@@ -88,7 +88,12 @@ namespace Android.App
         /// <summary>Sends the app to the background (paused and stopped, not finished).</summary>
         public virtual bool MoveTaskToBack(bool nonRoot) => Android.Host.AndroidSystem.MoveTaskToBack(this, nonRoot);
 
-        public void RunOnUiThread(Action action) => Looper.MainLooper.Post(action);
+        /// <summary>Runs the action now on the main thread, else posts it there.</summary>
+        public void RunOnUiThread(Action action)
+        {
+            if (Looper.MainLooper.IsCurrentThread) action();
+            else Looper.MainLooper.Post(action);
+        }
 
         public virtual void SetContentView(View view) => ContentView = view;
 
