@@ -1,12 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.Security;
 using MELTAZA.LANLEBEX.Storage.Core;
 using PELBEDOR.Core.Portable.Helper;
 using PELBEDOR.Core.Portable.Models.Entities;
 using PELBEDOR.Core.Portable.Services;
+using PELBEDOR.Core.Portable.ViewModels;
 using PELBEDOR.Droid.Services;
 using Security.Data;
 using Xunit;
@@ -47,26 +49,33 @@ namespace Tests.Pelbedor
         private string ShownError => (string)dialogs.Recorder.Calls.Last(c => c.Method == nameof(IOBDialogService.ShowError)).Args[0];
 
         [Fact]
-        public async Task StoredUser_LogsInWithItsPasswordOnly()
+        public async Task LoginPage_StoredUserWithPassword_GoesOnToTheAppSettings()
         {
             // Stored as the login dialog stores a user after a passed PIN check: the salted hash
             // and the priority the PIN gave.
-            await userManagement.CreateOrUpdateUserDataAsync(new LoginData
-            {
-                UserName = "fitter",
-                Password = platform.Sha512StringHash("Secret123", Salt),
-                Priority = UnlockPinResult.Priority3
-            });
+            await userManagement.CreateOrUpdateUserDataAsync(new LoginData { UserName = "fitter", Password = platform.Sha512StringHash("Secret123", Salt), Priority = UnlockPinResult.Priority3 });
             var stored = await storage.ReadFromDatabaseAsync<LoginData>(u => u.UserName == "fitter");
+            var navigation = Recorder<IOBNavigationService>.Create();
+            var page = new UserLoginViewModel(navigation.Instance, userManagement, storage, new TextParsingService(translator), dialogs.Instance, null, translator,
+                null, null, null, null, Recorder<IBurgerMenuStatesService>.Create().Instance, new UnlockPinService(), platform, new FixedKeySecurityService());
 
-            Assert.Equal(UserLoginState.LoggedIn, await userManagement.Login(new LoginData { UserName = "fitter", Password = platform.Sha512StringHash("Secret123", Salt) }));
+            page.UserName = "fitter";
+            page.UnlockPinOrPassword = "Secret124";
+            await page.ExecuteNextStageTask();
+            Assert.Empty(navigation.Recorder.Calls);
+            Assert.Equal(translator.Translate("str_login_failed"), ShownError);
+
+            page.UserName = "other";
+            page.UnlockPinOrPassword = "Secret123";
+            await page.ExecuteNextStageTask();
+            Assert.Empty(navigation.Recorder.Calls);
+
+            page.UserName = "fitter";
+            await page.ExecuteNextStageTask();
+            Assert.Equal("App Settings", navigation.Recorder.Calls.Single(c => c.Method == nameof(IOBNavigationService.NavigateTo)).Args[0]);
+            Assert.Equal(UserLoginState.LoggedIn, userManagement.LoginState);
             Assert.Equal(stored.Id, userManagement.CurrentlyRegisteredUserId);
             Assert.Equal(UnlockPinResult.Priority3, userManagement.CurrentlyRegisteredUser.Priority);
-
-            Assert.Equal(UserLoginState.Failed, await userManagement.Login(new LoginData { UserName = "fitter", Password = platform.Sha512StringHash("Secret124", Salt) }));
-            Assert.Equal(UserLoginState.Failed, await userManagement.Login(new LoginData { UserName = "other", Password = platform.Sha512StringHash("Secret123", Salt) }));
-            Assert.Equal(UserLoginState.Failed, userManagement.LoginState);
-            Assert.Equal(translator.Translate("str_login_failed"), ShownError);
         }
 
         [Fact]
@@ -91,6 +100,7 @@ namespace Tests.Pelbedor
 
             Assert.Equal(UserLoginState.Failed, await userManagement.ProcessLoginResult(null));
             Assert.Equal(translator.Translate(messageKey), ShownError);
+            Assert.NotEqual(messageKey, ShownError);
         }
 
         [Theory]
