@@ -46,7 +46,7 @@ namespace MELTAZA.LANLEBEX.StandardControls
         /// <summary>
         /// The index of the option the user chose last; -1 before any.
         /// </summary>
-        public int OptionItemSelected { get; private set; } = -1;
+        public int OptionItemSelected { get; set; } = -1;
 
         private IEnumerable<OBCheckOptionItem> Items => Children.OfType<OBCheckOptionItem>();
 

@@ -3,7 +3,6 @@ using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels;
 using PELBEDOR.MasterEntities;
 using GalaSoft.MvvmLight.Ioc;
-using MELTAZA.LANLEBEX.StandardControls.Resources;
 
 namespace PELBEDOR.Views.OptimizationOfLevelWalking
 {

@@ -1,7 +1,6 @@
 using PELBEDOR.MasterEntities;
 using GalaSoft.MvvmLight.Ioc;
 using PELBEDOR.Core.Portable.Adapter;
-using PELBEDOR.Core.Portable.Adapter.SystemView;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels;
 using Xamarin.Forms;

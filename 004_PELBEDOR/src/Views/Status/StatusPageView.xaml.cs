@@ -1,14 +1,9 @@
 using PELBEDOR.Core.Portable.Adapter;
-using PELBEDOR.Core.Portable.Model.Device;
-using PELBEDOR.Core.Portable.Model.Device.Connection;
 using PELBEDOR.Core.Portable.Services;
-using MELTAZA.LANLEBEX.Core.Logging;
 using MELTAZA.LANLEBEX.StandardControls;
-using MELTAZA.LANLEBEX.StandardControls.Resources;
 using PELBEDOR.MasterEntities;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
-using MELTAZA.LANLEBEX.Core.Stream;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,18 +1,12 @@
 using PELBEDOR.Core.Portable.Adapter;
-using PELBEDOR.Core.Portable.Model.Device;
 using PELBEDOR.Core.Portable.Services;
-using PELBEDOR.Core.Portable.Services.EventBroker;
-using PELBEDOR.Core.Portable.Services.EventBroker.Events;
 using PELBEDOR.Core.Portable.ViewModels;
 using PELBEDOR.MasterEntities;
 using GalaSoft.MvvmLight.Ioc;
-using MELTAZA.LANLEBEX.Core.Constants;
 using MELTAZA.LANLEBEX.StandardControls;
 using MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail;
-using MELTAZA.LANLEBEX.StandardControls.Pages.UserLogin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MELTAZA.LANLEBEX.StandardControls.Resources;
 
 namespace PELBEDOR.Views.UserLogin
 {

@@ -1,15 +1,12 @@
 using System;
 using PELBEDOR.Core.Portable;
 using PELBEDOR.Core.Portable.Adapter;
-using PELBEDOR.Core.Portable.Adapter.SystemView;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels;
 using PELBEDOR.MasterEntities;
-using PELBEDOR.Resx.i18n;
 using GalaSoft.MvvmLight.Ioc;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MELTAZA.LANLEBEX.StandardControls.Resources;
 
 namespace PELBEDOR.Views.UserLogin
 {
