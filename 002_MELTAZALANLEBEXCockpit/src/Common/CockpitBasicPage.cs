@@ -13,7 +13,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Common
     /// </summary>
     public class CockpitBasicPage : BasicPage
     {
-        private static bool eulaChecked;
+        private static Application eulaCheckedFor;
 
         private bool disableMenuSliding;
 
@@ -48,17 +48,17 @@ namespace MELTAZA.LANLEBEX.Cockpit.Common
         public bool DeepSleepModeSupport { get; set; }
 
         /// <summary>
-        /// The first page shown asks for the EULA until it has been accepted; the answer is stored.
+        /// The first page shown after the app starts asks for the EULA until it has been accepted; the answer is stored.
         /// </summary>
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (eulaChecked)
+            if (eulaCheckedFor == Application.Current)
             {
                 return;
             }
 
-            eulaChecked = true;
+            eulaCheckedFor = Application.Current;
             var settingsService = SimpleIoc.Default.GetInstance<ISettingsService>();
             if (!await settingsService.GetEulaAcceptedAsync())
             {
