@@ -2,6 +2,7 @@ namespace PELBEDOR.AttachedProperties
 {
     using MELTAZA.LANLEBEX.StandardControls.Behaviors;
     using Xamarin.Forms;
+    using Xamarin.Forms.Internals;
 
     /// <summary>
     /// AutomationBinding, for automation scripts
