@@ -46,8 +46,7 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         Task<bool> ConnectAsync(string targetAddress, CancellationToken cancellationToken = default);
 
         /// <summary>
-        /// Opens the link and, where the device takes a PIN, authenticates with the token of an
-        /// earlier connection.
+        /// Opens the link and authenticates with the token of an earlier connection.
         /// </summary>
         Task<bool> ConnectAsync(string targetAddress, byte[] token, CancellationToken cancellationToken = default);
 

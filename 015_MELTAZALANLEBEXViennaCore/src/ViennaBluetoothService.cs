@@ -9,7 +9,6 @@ using MELTAZA.LANLEBEX.DeviceRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.Authentication;
 using MELTAZA.LANLEBEX.DeviceRemoting.Channel;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
-using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Parser;
 
 namespace MELTAZA.LANLEBEX.Vienna.Core.Services
 {
@@ -43,6 +42,8 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         /// </summary>
         public ViennaBluetoothService(UneDeviceDriver driver)
         {
+            // The devices take the Bluetooth PIN in the app (simple authentication), then a token.
+            driver.SupportsSimpleAuthentication = true;
             this.driver = driver;
         }
 
@@ -111,9 +112,6 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
             }
 
             bluetoothChannel = channel;
-            // The device's name tells whether it takes a PIN in the app (simple authentication) or
-            // pairs through the phone's Bluetooth settings.
-            driver.SupportsSimpleAuthentication = BluetoothNameParser.ParseBluetoothName(channel.Source?.Name)?.SupportsSimpleAuthentication ?? false;
             State = ConnectionState.Connecting;
             bluetoothChannel.StatusChange += ChannelOnStatusChange;
 
@@ -138,9 +136,8 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         }
 
         /// <summary>
-        /// Links (a second try after a failed first one) and, for a device with simple
-        /// authentication, authenticates with the token; false when the link fails or the device
-        /// refuses the token.
+        /// Links (a second try after a failed first one) and authenticates with the token; false
+        /// when the link fails or the device refuses the token.
         /// </summary>
         public async Task<bool> ConnectAsync(string targetAddress, byte[] token, CancellationToken cancellationToken = default)
         {
@@ -167,18 +164,14 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
                 return false;
             }
 
-            if (driver.SupportsSimpleAuthentication)
+            var result = token == null ? null : await driver.SendTokenAsync(token);
+            if (result == null || result.Result != AuthenticationResultType.Success)
             {
-                var result = token == null ? null : await driver.SendTokenAsync(token);
-                if (result == null || result.Result != AuthenticationResultType.Success)
-                {
-                    await DisconnectAsync();
-                    return false;
-                }
-
-                Token = token;
+                await DisconnectAsync();
+                return false;
             }
 
+            Token = token;
             return true;
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
+using MELTAZA.LANLEBEX.Bluetooth;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Cockpit;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
@@ -12,6 +13,7 @@ using MELTAZA.LANLEBEX.Cockpit.Services.Database;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Storage.Core;
 using Xamarin.Forms;
+using UneDeviceStandIn;
 using Xunit;
 
 namespace Tests.Cockpit
@@ -27,8 +29,15 @@ namespace Tests.Cockpit
         private readonly Looper looper;
         private readonly Handler main;
 
-        public CockpitRig()
+        private readonly SimulatedUneDevice device;
+
+        /// <summary>
+        /// With a device, the phone's Bluetooth reaches it.
+        /// </summary>
+        public CockpitRig(SimulatedUneDevice device = null)
         {
+            this.device = device;
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Folder = Path.Combine(Path.GetTempPath(), "cockpit-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Android.Host.AndroidSystem.DataFolder = Folder;
@@ -128,14 +137,23 @@ namespace Tests.Cockpit
             SimpleIoc.Default.Register<IDatabaseMigrationService>(() => new DatabaseMigrationService_Droid(Android.App.Application.Context));
             SimpleIoc.Default.Register<IDeviceInformationService, PackageInformation>();
             SimpleIoc.Default.Register<IDispatcherService, DispatcherService_Droid>();
+            if (device != null)
+            {
+                SimpleIoc.Default.Register<IBluetoothManager>(() => new LoopbackBluetooth(device));
+            }
         }
 
         /// <summary>
-        /// Forms goes back to running main-thread work inline, as the other Forms tests expect;
-        /// what the app still posts to its main thread is dropped.
+        /// The device polling stops, and Forms goes back to running main-thread work inline, as
+        /// the other Forms tests expect; what the app still posts to its main thread is dropped.
         /// </summary>
         public void Dispose()
         {
+            if (App != null && SimpleIoc.Default.IsRegistered<ICockpitDevicePollingService>())
+            {
+                SimpleIoc.Default.GetInstance<ICockpitDevicePollingService>().Stop();
+            }
+
             looper.Quit();
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);

@@ -10,8 +10,10 @@ using MELTAZA.LANLEBEX.Cockpit.Views.ImprintInfo;
 using MELTAZA.LANLEBEX.Cockpit.Views.ManageComponents;
 using MELTAZA.LANLEBEX.Cockpit.Views.MyModes;
 using MELTAZA.LANLEBEX.StandardControls;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using SQLite;
 using Tests.StandardControls;
+using UneDeviceStandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -31,6 +33,7 @@ namespace Tests.Cockpit
 
         private static async Task OpenMenu(CockpitRig rig)
         {
+            ((MasterDetailPage)rig.App.MainPage).IsPresented = false;
             ((MasterDetailPage)rig.App.MainPage).IsPresented = true;
             await Task.Delay(100);
         }
@@ -150,6 +153,41 @@ namespace Tests.Cockpit
                     Assert.Equal("AA:BB:CC:DD:EE:FF", device.Address);
                     Assert.Equal("UNE_SN4711", device.Name);
                     Assert.False(File.Exists(legacyStore));
+                });
+            }
+        }
+        [Fact]
+        public async Task MenuFollowsTheConnectedDeviceIntoSafetyMode()
+        {
+            var device = new SimulatedUneDevice(new UneDeviceSettings());
+            using (var rig = new CockpitRig(device))
+            {
+                using (var db = new SQLiteConnection(Path.Combine(rig.Folder, "ObCockpit.db3")))
+                {
+                    db.CreateTable<OBDevice>();
+                    db.Insert(new OBDevice
+                    {
+                        DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                        IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
+                    });
+                }
+
+                await rig.Run(async () =>
+                {
+                    var page = await rig.Start();
+                    var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
+                    await CockpitRig.WaitFor(() => deviceService.AppIsOnline);
+                    await OpenMenu(rig);
+                    await CockpitRig.WaitFor(() => LineEnabled(rig, "SETTINGS"));
+                    Assert.True(LineEnabled(rig, "STATUS"));
+
+                    // The device goes into its safety mode; the app's polling reads the mode.
+                    await SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver.SetModeAsync(6);
+                    await CockpitRig.WaitFor(() => device.Mode == 6);
+                    await OpenMenu(rig);
+                    await CockpitRig.WaitFor(() => !LineEnabled(rig, "SETTINGS"));
+                    Assert.False(LineEnabled(rig, "STATUS"));
+                    Assert.True(LineEnabled(rig, "MYMODES_PAGE"));
                 });
             }
         }

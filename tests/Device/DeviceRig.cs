@@ -37,7 +37,7 @@ namespace Tests.Device
         }
 
         /// <summary>The phone's end of a socket to the device; reads arrive on a reader thread.</summary>
-        private class LoopbackSource : IVirtualDataSource
+        internal class LoopbackSource : IVirtualDataSource
         {
             private readonly SimulatedUneDevice device;
             private readonly BlockingCollection<byte[]> inbox = new BlockingCollection<byte[]>();

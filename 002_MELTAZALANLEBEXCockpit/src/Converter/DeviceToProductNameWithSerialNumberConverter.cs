@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace MELTAZA.LANLEBEX.Cockpit.Converter
 {
     /// <summary>
-    /// Product name and serial number of a found device, read from its Bluetooth name.
+    /// Product name and serial number of a found device, read from its Bluetooth name (product name, bracketed type code, serial number).
     /// </summary>
     public class DeviceToProductNameWithSerialNumberConverter : IValueConverter
     {
@@ -26,7 +26,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Converter
                 return device.Name;
             }
 
-            return $"{name.DeviceType} {AppTranslate.Translate("lbl_serial_number_abbrev")} {name.SerialNumber}";
+            var productName = device.Name.Substring(0, device.Name.IndexOf('['));
+            return $"{productName} {AppTranslate.Translate("lbl_serial_number_abbrev")} {name.SerialNumber}";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

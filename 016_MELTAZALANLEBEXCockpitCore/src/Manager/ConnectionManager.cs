@@ -29,7 +29,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
         }
 
         /// <summary>
-        /// Connects to the selected device (with its token where it takes a PIN), authenticates and
+        /// Connects to the selected device with its token, authenticates and
         /// reads its configuration; the device service then reports the app online.
         /// </summary>
         public async Task ConnectSelectedDeviceAsync()

@@ -7,19 +7,22 @@ using MELTAZA.LANLEBEX.Vienna.Core.Services;
 namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
 {
     /// <summary>
-    /// Reads the battery level every few seconds while started; a failed read ends the connection,
-    /// which the device service reports as offline.
+    /// Reads the battery level and the current mode every few seconds while started, so that a
+    /// mode the device changes to by itself (e.g. a safety mode) reaches the app; a failed read
+    /// ends the connection, which the device service reports as offline.
     /// </summary>
     public class CockpitDevicePollingService : ICockpitDevicePollingService
     {
         private static readonly TimeSpan Interval = TimeSpan.FromSeconds(5);
 
         private readonly IViennaBluetoothService bluetoothService;
+        private readonly CockpitDeviceService deviceService;
         private CancellationTokenSource cancellation;
 
-        public CockpitDevicePollingService(IViennaBluetoothService bluetoothService)
+        public CockpitDevicePollingService(IViennaBluetoothService bluetoothService, ICockpitDeviceService deviceService)
         {
             this.bluetoothService = bluetoothService;
+            this.deviceService = deviceService as CockpitDeviceService;
         }
 
         public int BatteryPercentage { get; private set; }
@@ -45,6 +48,11 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
                 try
                 {
                     BatteryPercentage = await bluetoothService.Driver.GetBatteryPercentageAsync(null, token);
+                    var mode = await bluetoothService.Driver.GetModeAsync(null, token);
+                    if (deviceService != null)
+                    {
+                        deviceService.CurrentlySelectedModeIndex = mode;
+                    }
                 }
                 catch (Exception e) when (!token.IsCancellationRequested)
                 {

@@ -3,6 +3,7 @@ using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
@@ -16,12 +17,14 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         private readonly IViennaBluetoothService bluetoothService;
         private readonly IDialogServiceAdapter dialogService;
 
-        public MyModesViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService, IDialogServiceAdapter dialogService)
+        public MyModesViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService, IDialogServiceAdapter dialogService,
+            IDispatcherService dispatcherService)
         {
             this.deviceService = deviceService;
             this.bluetoothService = bluetoothService;
             this.dialogService = dialogService;
             MyModeSelectedCommand = new RelayCommand<MyModeItem>(SwitchMode);
+            deviceService.AppIsOnlineStateChanged += (sender, online) => dispatcherService.InvokeOnUiThread(OnAppearing);
         }
 
         public ObservableCollection<MyModeItem> Modes { get; } = new ObservableCollection<MyModeItem>();
@@ -29,7 +32,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         public RelayCommand<MyModeItem> MyModeSelectedCommand { get; }
 
         /// <summary>
-        /// Shows the modes of the loaded device configuration; offline there are none.
+        /// Shows the modes of the loaded device configuration, again whenever the app goes online or
+        /// offline; offline there are none.
         /// </summary>
         public void OnAppearing()
         {
