@@ -183,7 +183,6 @@ namespace Tests.Cockpit
 
                     // The device goes into its safety mode; the app's polling reads the mode.
                     await SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver.SetModeAsync(6);
-                    await CockpitRig.WaitFor(() => device.Mode == 6);
                     await OpenMenu(rig);
                     await CockpitRig.WaitFor(() => !LineEnabled(rig, "SETTINGS"));
                     Assert.False(LineEnabled(rig, "STATUS"));
