@@ -13,16 +13,35 @@ namespace Tests.Pelbedor
     /// <summary>
     /// The data overview export: the PDF holds the values of the overview.
     /// </summary>
+    [Collection("Forms")]
     public class ExportPdfTests
     {
         [Fact]
         public async Task CreatePdf_WritesTheOverviewValues()
         {
+            // The services the app registers at start, for this test only.
             var translator = new Translator();
-            if (!SimpleIoc.Default.IsRegistered<ITranslator>())
+            var registerTranslator = !SimpleIoc.Default.IsRegistered<ITranslator>();
+            var registerTrace = !SimpleIoc.Default.IsRegistered<ITrace>();
+            if (registerTranslator)
                 SimpleIoc.Default.Register<ITranslator>(() => translator);
-            if (!SimpleIoc.Default.IsRegistered<ITrace>())
+            if (registerTrace)
                 SimpleIoc.Default.Register<ITrace>(() => Recorder<ITrace>.Create().Instance);
+            try
+            {
+                await CreatePdf(translator);
+            }
+            finally
+            {
+                if (registerTranslator)
+                    SimpleIoc.Default.Unregister<ITranslator>();
+                if (registerTrace)
+                    SimpleIoc.Default.Unregister<ITrace>();
+            }
+        }
+
+        private static async Task CreatePdf(Translator translator)
+        {
 
             // The models are filled from the demo configuration, as demo mode fills them.
             var device = new PelbedorDeviceService(new PelbedorAdminDeviceDriver()) { InDemoMode = true };
