@@ -17,7 +17,7 @@ namespace Syncfusion.XForms.TextInputLayout
     /// </summary>
     public class SfTextInputLayout : ContentView
     {
-        public static readonly BindableProperty InputViewProperty = BindableProperty.Create(nameof(InputView), typeof(View), typeof(SfTextInputLayout), null, propertyChanged: OnLayoutPropertyChanged);
+        public static readonly BindableProperty InputViewProperty = BindableProperty.Create(nameof(InputView), typeof(View), typeof(SfTextInputLayout), null, propertyChanged: OnInputViewChanged);
         public static readonly BindableProperty HintProperty = BindableProperty.Create(nameof(Hint), typeof(string), typeof(SfTextInputLayout), null, propertyChanged: OnLayoutPropertyChanged);
         public static readonly BindableProperty ErrorTextProperty = BindableProperty.Create(nameof(ErrorText), typeof(string), typeof(SfTextInputLayout), null, propertyChanged: OnLayoutPropertyChanged);
         public static readonly BindableProperty HasErrorProperty = BindableProperty.Create(nameof(HasError), typeof(bool), typeof(SfTextInputLayout), false, propertyChanged: OnLayoutPropertyChanged);
@@ -30,6 +30,8 @@ namespace Syncfusion.XForms.TextInputLayout
 
         public SfTextInputLayout()
         {
+            container.Children.Add(hintLabel);
+            container.Children.Add(errorLabel);
             Content = container;
             UpdateLayout();
         }
@@ -76,6 +78,18 @@ namespace Syncfusion.XForms.TextInputLayout
 
         public LabelStyle HelperLabelStyle { get; set; } = new LabelStyle();
 
+        /// <summary>
+        /// Puts the new input view between the hint and the error text.
+        /// </summary>
+        private static void OnInputViewChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var layout = (SfTextInputLayout)bindable;
+            if (oldValue is View oldView)
+                layout.container.Children.Remove(oldView);
+            if (newValue is View newView)
+                layout.container.Children.Insert(1, newView);
+        }
+
         private static void OnLayoutPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ((SfTextInputLayout)bindable).UpdateLayout();
@@ -90,12 +104,6 @@ namespace Syncfusion.XForms.TextInputLayout
             if (errorLabelStyle.FontSize > 0)
                 errorLabel.FontSize = errorLabelStyle.FontSize;
             container.BackgroundColor = ContainerBackgroundColor;
-
-            container.Children.Clear();
-            container.Children.Add(hintLabel);
-            if (InputView != null)
-                container.Children.Add(InputView);
-            container.Children.Add(errorLabel);
         }
     }
 }
