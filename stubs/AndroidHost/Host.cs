@@ -374,6 +374,12 @@ namespace AndroidHost
             {
                 var view = renderer.View;
                 Touch(view, view.Width / 2, view.Height / 2);
+                if (element is InputView input && input.IsEnabled)
+                {
+                    // The touch focuses the input, as Android's focus change reports to the renderer.
+                    input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                }
                 return;
             }
             switch (element)

@@ -27,11 +27,11 @@ namespace PELBEDOR.MasterEntities
         #region BindeableProperties
 
         /// <summary>
-        /// OneWayToSource pushes these actions out to the binding context, so the view model
-        /// supplies what runs on appearing and disappearing.
+        /// The actions come from the binding context, so the view model supplies what runs on
+        /// appearing and disappearing.
         /// </summary>
-        public BindableProperty OnAppearingProperty = BindableProperty.Create("OnAppearingAction", typeof(Action), typeof(VisibilityAwareContentView), null, BindingMode.OneWayToSource);
-        public BindableProperty OnDisappearingProperty = BindableProperty.Create("OnDisappearingAction", typeof(Action), typeof(VisibilityAwareContentView), null, BindingMode.OneWayToSource);
+        public BindableProperty OnAppearingProperty = BindableProperty.Create("OnAppearingAction", typeof(Action), typeof(VisibilityAwareContentView), null, BindingMode.OneWay);
+        public BindableProperty OnDisappearingProperty = BindableProperty.Create("OnDisappearingAction", typeof(Action), typeof(VisibilityAwareContentView), null, BindingMode.OneWay);
 
         #endregion BindeableProperties
 

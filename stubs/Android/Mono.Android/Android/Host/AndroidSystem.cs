@@ -316,7 +316,8 @@ namespace Android.Host
         /// <summary>Calls the lifecycle methods that take the activity to the state, in Android's order.</summary>
         private static void MoveTo(Activity a, Lifecycle target)
         {
-            while (a.State != target && a.State != Lifecycle.Destroyed)
+            // A stopped activity is already past pause.
+            while (a.State != target && a.State != Lifecycle.Destroyed && !(target == Lifecycle.Paused && a.State == Lifecycle.Stopped))
             {
                 switch (a.State)
                 {
