@@ -30,6 +30,8 @@ namespace MELTAZA.LANLEBEX.Cockpit
 
         private ILocalize localizer;
 
+        private readonly Task initialization;
+
 
         /// <summary>
         /// Setup runs on a background task, so the constructor returns before any service below is
@@ -41,9 +43,9 @@ namespace MELTAZA.LANLEBEX.Cockpit
             InitializeComponent();
             this.initializePlatformIoc = initializePlatformIoc;
 
-            // StartNew with an async lambda yields a nested task that nothing awaits, so
+            // StartNew with an async lambda yields a nested task, unwrapped for OnStart to await;
             // exceptions inside it are not observed here.
-            Task.Factory.StartNew(async () =>
+            initialization = Task.Factory.StartNew(async () =>
                 {
                     // Must finish first: localization, the messenger handler and the device
                     // service lookup all resolve from the container.
@@ -72,7 +74,7 @@ namespace MELTAZA.LANLEBEX.Cockpit
 
                     DialogConfiguration.InitializeDialogs();
 
-                });
+                }).Unwrap();
 
         }
 
@@ -348,9 +350,10 @@ namespace MELTAZA.LANLEBEX.Cockpit
 
         }
 
-        protected override void OnStart()
+        protected override async void OnStart()
         {
-
+            // The services are registered by the setup task, which may still run when the app starts.
+            await initialization;
             var deviceInformation = SimpleIoc.Default.GetInstance<IDeviceInformationService>();
             // Initialize UserMetrics Service Once When App Starts
             UserMetrics.Init(deviceInformation.Version, deviceInformation.BuildNumber,deviceInformation.BundleIdentifier);

@@ -1,207 +1,146 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Android.OS;
-using MELTAZA.LANLEBEX.Bluetooth;
+using Android.Host;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Cockpit;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
-using MELTAZA.LANLEBEX.Cockpit.Droid.Services;
-using MELTAZA.LANLEBEX.Cockpit.Services.Database;
-using MELTAZA.LANLEBEX.Core.Services;
-using MELTAZA.LANLEBEX.Storage.Core;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using Xamarin.Forms;
-using UneDeviceStandIn;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Application = Xamarin.Forms.Application;
 
 namespace Tests.Cockpit
 {
     /// <summary>
-    /// Starts Cockpit's App on the Forms stand-in the way its Android start does: on a main thread
-    /// of its own (a looper), with the app's data (database, legacy store) in a folder of its own.
-    /// Test steps run on that main thread through Run.
+    /// Runs Cockpit on the host stand-in as the README's command does: its Android start
+    /// (017's launcher activity) with the app's data in a folder of its own.
     /// </summary>
     public sealed class CockpitRig : IDisposable
     {
-        private readonly List<Exception> errors = new List<Exception>();
-        private readonly Looper looper;
-        private readonly Handler main;
+        private readonly string home = Environment.GetEnvironmentVariable("HOME");
+        private Page appeared;
 
-        private readonly SimulatedUneDevice device;
-
-        /// <summary>
-        /// With a device, the phone's Bluetooth reaches it.
-        /// </summary>
-        public CockpitRig(SimulatedUneDevice device = null)
+        public CockpitRig()
         {
-            this.device = device;
-            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Folder = Path.Combine(Path.GetTempPath(), "cockpit-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Folder);
-            Android.Host.AndroidSystem.DataFolder = Folder;
-
-            Looper prepared = null;
-            using (var ready = new ManualResetEventSlim())
-            {
-                new Thread(() =>
-                {
-                    Looper.Prepare();
-                    prepared = Looper.MyLooper();
-                    prepared.UncaughtException = e => { lock (errors) errors.Add(e); };
-                    ready.Set();
-                    Looper.Loop();
-                }) { IsBackground = true }.Start();
-                ready.Wait();
-            }
-
-            looper = prepared;
-            main = new Handler(looper);
-            Run(() =>
-            {
-                Forms.Init(null, null);
-                return Task.CompletedTask;
-            }).Wait();
-        }
-
-        /// <summary>
-        /// Runs the step on the main thread; it fails with the step's exception or with one that
-        /// the main thread met meanwhile.
-        /// </summary>
-        public Task Run(Func<Task> step)
-        {
-            var done = new TaskCompletionSource<bool>();
-            main.Post(async () =>
-            {
-                try
-                {
-                    await step();
-                    lock (errors)
-                    {
-                        if (errors.Count > 0) throw new AggregateException(errors);
-                    }
-
-                    done.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task;
+            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "cockpit", "--data", Folder }));
         }
 
         public string Folder { get; }
 
-        public App App { get; private set; }
+        /// <summary>
+        /// The app's database, where its Android start keeps it.
+        /// </summary>
+        public string Database => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ObCockpit.db3");
 
-        public NavigationPage Detail => (App?.MainPage as MasterDetailPage)?.Detail as NavigationPage;
+        public AndroidHost.Host Host { get; } = new AndroidHost.Host();
+
+        public App App => Application.Current as App;
 
         /// <summary>
-        /// Creates the app (as LoadApplication would), lets the shown page appear, and waits until
-        /// the menu stands.
+        /// Starts the launcher and waits until the menu stands; returns the shown page.
         /// </summary>
-        public async Task<Page> Start()
+        public string Start()
         {
-            App = new App(RegisterPlatformServices);
-            await WaitFor(() => App.SelectionLines != null && Detail?.CurrentPage != null);
-            var page = Detail.CurrentPage;
-            ((IPageController)page).SendAppearing();
-            return page;
+            appeared = null;
+            Host.Start(typeof(MELTAZA.LANLEBEX.Cockpit.Droid.MainActivity).Assembly);
+            WaitFor(() => App?.SelectionLines != null);
+            return Show();
         }
 
-        public static Task WaitFor(Func<bool> condition) => WaitFor(() => Task.FromResult(condition()));
+        /// <summary>
+        /// Runs a typed command and returns the shown page after it.
+        /// </summary>
+        public string Do(string command)
+        {
+            Host.Execute(command);
+            AndroidSystem.WaitForIdle();
+            return Show();
+        }
 
         /// <summary>
-        /// Polls for up to ten seconds.
+        /// The shown page as text, after the page now shown has been told it appears (and the one
+        /// before that it disappears), as Android's page renderers do; the host does not yet.
         /// </summary>
-        public static async Task WaitFor(Func<Task<bool>> condition)
+        public string Show()
+        {
+            AndroidSystem.RunOnMainThread(() =>
+            {
+                var page = (App?.MainPage as MasterDetailPage)?.Detail is NavigationPage detail ? detail.CurrentPage : App?.MainPage;
+                if (page != appeared)
+                {
+                    (appeared as IPageController)?.SendDisappearing();
+                    (page as IPageController)?.SendAppearing();
+                    appeared = page;
+                }
+            });
+            return Host.Show();
+        }
+
+        /// <summary>
+        /// Polls for up to ten seconds; the condition is read on the main thread.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
         {
             for (var i = 0; i < 400; i++)
             {
-                if (await condition())
+                if (AndroidSystem.RunOnMainThread(condition))
                 {
                     return;
                 }
 
-                await Task.Delay(25);
+                Thread.Sleep(25);
             }
 
             throw new TimeoutException();
         }
 
-        private void RegisterPlatformServices()
+        /// <summary>
+        /// Polls an asynchronous condition off the main thread for up to ten seconds.
+        /// </summary>
+        public static void WaitFor(Func<Task<bool>> condition)
         {
-            SimpleIoc.Default.Register<IDatabaseConnection>(() => new FolderConnection(Folder));
-            SimpleIoc.Default.Register<IDatabaseMigrationService>(() => new DatabaseMigrationService_Droid(Android.App.Application.Context));
-            SimpleIoc.Default.Register<IDeviceInformationService, PackageInformation>();
-            SimpleIoc.Default.Register<IDispatcherService, DispatcherService_Droid>();
-            if (device != null)
+            for (var i = 0; i < 400; i++)
             {
-                SimpleIoc.Default.Register<IBluetoothManager>(() => new LoopbackBluetooth(device));
+                if (Task.Run(condition).GetAwaiter().GetResult())
+                {
+                    return;
+                }
+
+                Thread.Sleep(25);
             }
+
+            throw new TimeoutException();
         }
 
         /// <summary>
-        /// The device polling stops, and Forms goes back to running main-thread work inline, as
-        /// the other Forms tests expect; what the app still posts to its main thread is dropped.
+        /// Lets go of the device first (its Bluetooth receiver is unregistered while registered),
+        /// then resets the Android stand-in.
         /// </summary>
         public void Dispose()
         {
-            if (App != null && SimpleIoc.Default.IsRegistered<ICockpitDevicePollingService>())
+            if (App != null && SimpleIoc.Default.IsRegistered<IViennaBluetoothService>())
             {
                 SimpleIoc.Default.GetInstance<ICockpitDevicePollingService>().Stop();
+                Task.Run(() => SimpleIoc.Default.GetInstance<IViennaBluetoothService>().DisconnectAsync()).Wait();
             }
 
-            looper.Quit();
+            AndroidSystem.Reset();
+            Environment.SetEnvironmentVariable("HOME", home);
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             Forms.Init(null, null);
             SynchronizationContext.SetSynchronizationContext(context);
-            try
-            {
-                Directory.Delete(Folder, true);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
-        private class FolderConnection : BaseDatabaseConnection
-        {
-            private readonly string folder;
-
-            public FolderConnection(string folder) : base(new NoKey())
-            {
-                this.folder = folder;
-            }
-
-            protected override string ComposePathInternal(string databaseName) => Path.Combine(folder, databaseName + ".db3");
-        }
-
-        private class NoKey : IDatabaseSecurityService
-        {
-            public Task<string> GetEncryptionKey() => Task.FromResult("key");
-
-            public Task<string> GenerateEncryptionKey() => Task.FromResult("key");
-
-            public Task<string> GetSaltAsync() => Task.FromResult("salt");
-        }
-
-        private class PackageInformation : IDeviceInformationService
-        {
-            public string Version => "2.1.0";
-
-            public string BuildNumber => "42";
-
-            public string BundleIdentifier => "com.standin.cockpit";
         }
     }
 
     /// <summary>
     /// Cockpit's tests run alone: the app's storage closes every pooled database connection of
-    /// the process, and its pages share Application.Current with the other Forms tests.
+    /// the process, and the app shares the Android stand-in and Application.Current with the
+    /// other Forms tests.
     /// </summary>
     [CollectionDefinition("Cockpit", DisableParallelization = true)]
     public class CockpitCollection

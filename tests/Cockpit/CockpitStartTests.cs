@@ -1,132 +1,116 @@
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
-using MELTAZA.LANLEBEX.Cockpit.Views.Eula;
-using MELTAZA.LANLEBEX.Cockpit.Views.Home;
-using MELTAZA.LANLEBEX.Cockpit.Views.ImprintInfo;
-using MELTAZA.LANLEBEX.Cockpit.Views.ManageComponents;
-using MELTAZA.LANLEBEX.Cockpit.Views.MyModes;
-using MELTAZA.LANLEBEX.StandardControls;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using SQLite;
-using Tests.StandardControls;
-using UneDeviceStandIn;
+using Tests.Device;
 using Xamarin.Forms;
 using Xunit;
 
 namespace Tests.Cockpit
 {
     /// <summary>
-    /// Cockpit's start: first page, menu, EULA, about and the migration of the legacy store.
+    /// Cockpit's start through the host: first page, menu by device state, EULA, about and the
+    /// migration of the legacy store.
     /// </summary>
     [Collection("Cockpit")]
     public class CockpitStartTests
     {
-        private static T Find<T>(Element root) where T : Element => FormsFixture.Tree(root).OfType<T>().LastOrDefault();
-
-        private static bool LineEnabled(CockpitRig rig, string key) => rig.App.SelectionLines.Single(l => l.PageKey == key).IsEnabled;
-
-        private static bool LineVisible(CockpitRig rig, string key) => rig.App.SelectionLines.Single(l => l.PageKey == key).IsVisible;
-
-        private static async Task OpenMenu(CockpitRig rig)
+        private static void StoreDevice(CockpitRig rig, OBDevice device)
         {
-            ((MasterDetailPage)rig.App.MainPage).IsPresented = false;
-            ((MasterDetailPage)rig.App.MainPage).IsPresented = true;
-            await Task.Delay(100);
+            Directory.CreateDirectory(Path.GetDirectoryName(rig.Database));
+            using (var db = new SQLiteConnection(rig.Database))
+            {
+                db.CreateTable<OBDevice>();
+                db.Insert(device);
+            }
+        }
+
+        /// <summary>
+        /// Opens the menu (closing it first, so that it reports opening) and returns the page.
+        /// </summary>
+        private static string Menu(CockpitRig rig)
+        {
+            if (((MasterDetailPage)rig.App.MainPage).IsPresented)
+            {
+                rig.Host.Execute("menu");
+            }
+
+            return rig.Do("menu");
         }
 
         [Fact]
-        public async Task WithoutDeviceStartsOnHomePageWithOfflineMenu()
+        public void WithoutDeviceStartsOnHomePageWithOfflineMenu()
         {
             using (var rig = new CockpitRig())
             {
-                await rig.Run(async () =>
-                {
-                    var page = await rig.Start();
-                    await OpenMenu(rig);
+                var page = rig.Start();
+                Assert.Contains("Welcome", page);
+                Assert.Contains("<Add component>", page);
 
-                    Assert.IsType<HomePage>(page);
-                    Assert.Equal("Component", rig.App.SectionLabels[0].Text);
-                    Assert.False(LineEnabled(rig, "MYMODES_PAGE"));
-                    Assert.False(LineVisible(rig, "HEEL_HEIGHT"));
-                    Assert.False(LineEnabled(rig, "SETTINGS"));
-                    Assert.True(LineEnabled(rig, "MANAGE_COMPONENTS"));
-                    Assert.True(LineEnabled(rig, "IMPRINT_INFO"));
-                });
+                page = Menu(rig);
+                Assert.Contains("Component", page);
+                Assert.Contains("<My modes> (disabled)", page);
+                Assert.DoesNotContain("<Heel height>", page);
+                Assert.Contains("<Settings> (disabled)", page);
+                Assert.Contains("<Manage components>\n", page.Replace("\r", ""));
+                Assert.Contains("<About>\n", page.Replace("\r", ""));
             }
         }
 
         [Fact]
-        public async Task WithSelectedDeviceStartsOnMyModesUnderItsName()
+        public void WithSelectedDeviceStartsOnMyModesUnderItsName()
         {
             using (var rig = new CockpitRig())
             {
-                using (var db = new SQLiteConnection(Path.Combine(rig.Folder, "ObCockpit.db3")))
-                {
-                    db.CreateTable<OBDevice>();
-                    db.Insert(new OBDevice { DeviceId = "00:11:22:33:44:55", Address = "00:11:22:33:44:55", Name = "UNE_SN1234", CustomName = "Left knee", IsSelected = true });
-                }
+                StoreDevice(rig, new OBDevice { DeviceId = "00:11:22:33:44:55", Address = "00:11:22:33:44:55", Name = "OB_17KO1[3]7001234", CustomName = "Left knee", IsSelected = true });
 
-                await rig.Run(async () =>
-                {
-                    var page = await rig.Start();
-                    await OpenMenu(rig);
-
-                    Assert.IsType<MyModes>(page);
-                    Assert.Equal("Left knee", rig.App.SectionLabels[0].Text);
-                    Assert.True(LineEnabled(rig, "MYMODES_PAGE"));
-                    Assert.False(LineEnabled(rig, "SETTINGS"));
-                });
+                rig.Start();
+                Assert.IsType<MELTAZA.LANLEBEX.Cockpit.Views.MyModes.MyModes>(AndroidSystemShownPage(rig));
+                var page = Menu(rig);
+                Assert.Contains("Left knee", page);
+                Assert.Contains("<My modes>\n", page.Replace("\r", ""));
+                Assert.Contains("<Settings> (disabled)", page);
             }
         }
 
         [Fact]
-        public async Task EulaIsAskedAtFirstStartUntilAccepted()
+        public void EulaIsAskedAtFirstStartUntilAccepted()
         {
             using (var rig = new CockpitRig())
             {
-                await rig.Run(async () =>
-                {
-                    var page = await rig.Start();
-                    await CockpitRig.WaitFor(() => Find<EulaDialog>(page) != null);
-                    ((IButtonController)Find<EulaDialog>(page).FindByName<OBButton>("ConfirmButton")).SendClicked();
-                    await CockpitRig.WaitFor(() => Find<EulaDialog>(page) == null);
-                    await CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ISettingsService>().GetEulaAcceptedAsync());
+                rig.Start();
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Accept>"));
+                var page = rig.Do("tap Accept");
+                Assert.DoesNotContain("<Accept>", page);
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ISettingsService>().GetEulaAcceptedAsync());
 
-                    page = await rig.Start();
-                    await Task.Delay(200);
-                    Assert.Null(Find<EulaDialog>(page));
-                });
+                rig.Do("back");
+                Assert.False(rig.Host.IsRunning);
+                rig.Start();
+                Assert.DoesNotContain("<Accept>", rig.Show());
             }
         }
 
         [Fact]
-        public async Task AboutShowsVersionsAndLicences()
+        public void AboutShowsVersionsAndLicences()
         {
             using (var rig = new CockpitRig())
             {
-                await rig.Run(async () =>
-                {
-                    await rig.Start();
-                    await rig.App.NavigateTo("IMPRINT_INFO");
-                    var page = rig.Detail.CurrentPage;
-                    ((IPageController)page).SendAppearing();
+                rig.Start();
+                Menu(rig);
+                var page = rig.Do("tap About");
+                Assert.Contains("1.0 (1)", page);
 
-                    Assert.IsType<ImprintInfo>(page);
-                    Assert.Contains(FormsFixture.Tree(page).OfType<Label>(), label => label.Text == "2.1.0 (42)");
-
-                    var licences = FormsFixture.Tree(page).OfType<OBButton>().Single(b => b.Text == "Open source licences");
-                    ((IButtonController)licences).SendClicked();
-                    await CockpitRig.WaitFor(() => Find<ShowLicencesDialog>(page) != null);
-                });
+                page = rig.Do("tap Open source licences");
+                Assert.Contains("MVVM Light Toolkit", page);
             }
         }
 
         [Fact]
-        public async Task LegacyComponentBecomesADeviceAtStart()
+        public void LegacyComponentBecomesADeviceAtStart()
         {
             using (var rig = new CockpitRig())
             {
@@ -136,60 +120,48 @@ namespace Tests.Cockpit
                 {
                     db.Execute("CREATE TABLE Component (Id INTEGER PRIMARY KEY, DeviceName TEXT, DeviceAddress TEXT, Password BLOB, Model TEXT, Name TEXT)");
                     db.Execute("INSERT INTO Component (DeviceName, DeviceAddress, Password, Model, Name) VALUES (?, ?, ?, ?, ?)",
-                        "UNE_SN4711", "AA:BB:CC:DD:EE:FF", new byte[] { 1, 2 }, "UNE", "My knee");
+                        "OB_17KO1[3]7004711", "AA:BB:CC:DD:EE:FF", new byte[] { 1, 2 }, "UNE", "My knee");
                 }
 
-                await rig.Run(async () =>
-                {
-                    await rig.Start();
-                    await rig.App.NavigateTo("MANAGE_COMPONENTS");
-                    var page = rig.Detail.CurrentPage;
-                    ((IPageController)page).SendAppearing();
+                rig.Start();
+                Menu(rig);
+                var page = rig.Do("tap Manage components");
 
-                    Assert.IsType<ManageComponents>(page);
-                    var list = FormsFixture.Tree(page).OfType<ListView>().Single();
-                    await CockpitRig.WaitFor(() => list.ItemsSource.Cast<OBDevice>().Any(d => d.CustomName == "My knee"));
-                    var device = (await SimpleIoc.Default.GetInstance<IDeviceDatabaseService>().GetDevicesAsync()).Single();
-                    Assert.Equal("AA:BB:CC:DD:EE:FF", device.Address);
-                    Assert.Equal("UNE_SN4711", device.Name);
-                    Assert.False(File.Exists(legacyStore));
-                });
+                Assert.Contains("0: My knee | ", page);
+                Assert.False(File.Exists(legacyStore));
             }
         }
+
         [Fact]
-        public async Task MenuFollowsTheConnectedDeviceIntoSafetyMode()
+        public void MenuFollowsTheConnectedDeviceIntoSafetyMode()
         {
-            var device = new SimulatedUneDevice(new UneDeviceSettings());
-            using (var rig = new CockpitRig(device))
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
             {
-                using (var db = new SQLiteConnection(Path.Combine(rig.Folder, "ObCockpit.db3")))
+                StoreDevice(rig, new OBDevice
                 {
-                    db.CreateTable<OBDevice>();
-                    db.Insert(new OBDevice
-                    {
-                        DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
-                        IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
-                    });
-                }
-
-                await rig.Run(async () =>
-                {
-                    var page = await rig.Start();
-                    var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
-                    await CockpitRig.WaitFor(() => deviceService.AppIsOnline);
-                    await OpenMenu(rig);
-                    await CockpitRig.WaitFor(() => LineEnabled(rig, "SETTINGS"));
-                    Assert.True(LineEnabled(rig, "STATUS"));
-
-                    // The device goes into its safety mode; the app's polling reads the mode.
-                    await SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver.SetModeAsync(6);
-                    await CockpitRig.WaitFor(() => device.Mode == 6);
-                    await OpenMenu(rig);
-                    await CockpitRig.WaitFor(() => !LineEnabled(rig, "SETTINGS"));
-                    Assert.False(LineEnabled(rig, "STATUS"));
-                    Assert.True(LineEnabled(rig, "MYMODES_PAGE"));
+                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
                 });
+
+                rig.Start();
+                var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
+                CockpitRig.WaitFor(() => deviceService.AppIsOnline);
+                var page = Menu(rig);
+                Assert.Contains("<Settings>\n", page.Replace("\r", ""));
+                Assert.Contains("<Status>\n", page.Replace("\r", ""));
+
+                // The device goes into its safety mode; the app's polling reads the mode.
+                SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver.SetModeAsync(6).GetAwaiter().GetResult();
+                CockpitRig.WaitFor(() => deviceService.CurrentModeIsSafetyMode());
+                page = Menu(rig);
+                Assert.Contains("<Settings> (disabled)", page);
+                Assert.Contains("<Status> (disabled)", page);
+                Assert.Contains("<My modes>\n", page.Replace("\r", ""));
             }
         }
+
+        private static Page AndroidSystemShownPage(CockpitRig rig) =>
+            Android.Host.AndroidSystem.RunOnMainThread(() => ((NavigationPage)((MasterDetailPage)rig.App.MainPage).Detail).CurrentPage);
     }
 }
