@@ -91,7 +91,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
 
         /// <summary>
         /// Copies what the connected device reports (language caption, versions, current mode)
-        /// into the selected device and stores it.
+        /// into the selected device, stores it and reports the changed device.
         /// </summary>
         public async Task RefreshSelectedDeviceAsync()
         {
@@ -106,6 +106,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
             device.RulesetVersion = await Driver.RulesetVersionReadAsync();
             await deviceDatabaseService.SaveDeviceAsync(device);
             CurrentlySelectedModeIndex = await Driver.GetModeAsync();
+            OnSelectedDeviceChanged();
         }
 
         /// <summary>

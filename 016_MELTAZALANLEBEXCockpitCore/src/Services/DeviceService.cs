@@ -20,11 +20,20 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
 
         public OBDevice SelectedDevice { get; private set; }
 
+        /// <summary>
+        /// Reads the selected device from the database when asked or when none is held; a
+        /// different device than before is reported.
+        /// </summary>
         public async Task<OBDevice> GetSelectedDevice(bool reload)
         {
             if (reload || SelectedDevice == null)
             {
+                var previous = SelectedDevice;
                 SelectedDevice = await deviceDatabaseService.GetSelectedDeviceAsync();
+                if (previous != null && previous.DeviceId != SelectedDevice?.DeviceId)
+                {
+                    OnSelectedDeviceChanged();
+                }
             }
 
             return SelectedDevice;
