@@ -323,6 +323,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
             }
         }
 
+        /// <summary>
+        /// The minimum password length, which the login dialog puts into the password policy text.
+        /// </summary>
+        public int ValidPasswordLength => LoginValidator.GetMinimumLength();
+
         private bool isConfirmedPasswordValid = true;
         public bool IsConfirmedPasswordValid
         {
