@@ -21,7 +21,6 @@ namespace Tests.Cockpit
     public sealed class CockpitRig : IDisposable
     {
         private readonly string home = Environment.GetEnvironmentVariable("HOME");
-        private Page appeared;
 
         public CockpitRig()
         {
@@ -45,7 +44,6 @@ namespace Tests.Cockpit
         /// </summary>
         public string Start()
         {
-            appeared = null;
             Host.Start(typeof(MELTAZA.LANLEBEX.Cockpit.Droid.MainActivity).Assembly);
             WaitFor(() => App?.SelectionLines != null);
             return Show();
@@ -62,23 +60,9 @@ namespace Tests.Cockpit
         }
 
         /// <summary>
-        /// The shown page as text, after the page now shown has been told it appears (and the one
-        /// before that it disappears), as Android's page renderers do; the host does not yet.
+        /// The shown page as text.
         /// </summary>
-        public string Show()
-        {
-            AndroidSystem.RunOnMainThread(() =>
-            {
-                var page = (App?.MainPage as MasterDetailPage)?.Detail is NavigationPage detail ? detail.CurrentPage : App?.MainPage;
-                if (page != appeared)
-                {
-                    (appeared as IPageController)?.SendDisappearing();
-                    (page as IPageController)?.SendAppearing();
-                    appeared = page;
-                }
-            });
-            return Host.Show();
-        }
+        public string Show() => Host.Show();
 
         /// <summary>
         /// Polls for up to ten seconds; the condition is read on the main thread.
