@@ -420,6 +420,7 @@ namespace AndroidHost
                 case Entry e: e.Text = text; return;
                 case Editor ed: ed.Text = text; return;
                 case SearchBar sb: sb.Text = text; return;
+                case Slider sl: sl.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture); return;
                 default: throw new ArgumentException("not a text field: " + target);
             }
         }

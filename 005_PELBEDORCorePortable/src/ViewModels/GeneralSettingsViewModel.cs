@@ -55,9 +55,6 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     await service.SetModeAsync(5, 0, TimeSpan.FromMilliseconds(1000), OnSliderFailure);
                 }
             };
-
-            // The slider values are loaded during construction, before the page appears.
-            InitPage();
         }
 
         private void InitPage()

@@ -64,8 +64,6 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                 ShouldExecuteOnDisappearing();
             };
-
-            InitUserData();
         }
 
         /// <summary>

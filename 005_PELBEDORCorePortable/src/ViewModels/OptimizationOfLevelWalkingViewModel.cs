@@ -39,8 +39,6 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
             OnDisappearing = ShouldExecuteOnDisappearing;
             OnAppearing = ShouldExecuteOnAppearing;
-
-            InitPage();
         }
 
         void InitPage()
