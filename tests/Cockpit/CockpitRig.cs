@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Host;
+using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Cockpit;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using Application = Xamarin.Forms.Application;
+
+namespace Tests.Cockpit
+{
+    /// <summary>
+    /// Runs Cockpit on the host stand-in as the README's command does: its Android start
+    /// (017's launcher activity) with the app's data in a folder of its own.
+    /// </summary>
+    public sealed class CockpitRig : IDisposable
+    {
+        private readonly string home = Environment.GetEnvironmentVariable("HOME");
+        private Page appeared;
+
+        public CockpitRig()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "cockpit-" + Guid.NewGuid().ToString("N"));
+            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "cockpit", "--data", Folder }));
+        }
+
+        public string Folder { get; }
+
+        /// <summary>
+        /// The app's database, where its Android start keeps it.
+        /// </summary>
+        public string Database => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ObCockpit.db3");
+
+        public AndroidHost.Host Host { get; } = new AndroidHost.Host();
+
+        public App App => Application.Current as App;
+
+        /// <summary>
+        /// Starts the launcher and waits until the menu stands; returns the shown page.
+        /// </summary>
+        public string Start()
+        {
+            appeared = null;
+            Host.Start(typeof(MELTAZA.LANLEBEX.Cockpit.Droid.MainActivity).Assembly);
+            WaitFor(() => App?.SelectionLines != null);
+            return Show();
+        }
+
+        /// <summary>
+        /// Runs a typed command and returns the shown page after it.
+        /// </summary>
+        public string Do(string command)
+        {
+            Host.Execute(command);
+            AndroidSystem.WaitForIdle();
+            return Show();
+        }
+
+        /// <summary>
+        /// The shown page as text, after the page now shown has been told it appears (and the one
+        /// before that it disappears), as Android's page renderers do; the host does not yet.
+        /// </summary>
+        public string Show()
+        {
+            AndroidSystem.RunOnMainThread(() =>
+            {
+                var page = (App?.MainPage as MasterDetailPage)?.Detail is NavigationPage detail ? detail.CurrentPage : App?.MainPage;
+                if (page != appeared)
+                {
+                    (appeared as IPageController)?.SendDisappearing();
+                    (page as IPageController)?.SendAppearing();
+                    appeared = page;
+                }
+            });
+            return Host.Show();
+        }
+
+        /// <summary>
+        /// Polls for up to ten seconds; the condition is read on the main thread.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 400; i++)
+            {
+                if (AndroidSystem.RunOnMainThread(condition))
+                {
+                    return;
+                }
+
+                Thread.Sleep(25);
+            }
+
+            throw new TimeoutException();
+        }
+
+        /// <summary>
+        /// Polls an asynchronous condition off the main thread for up to ten seconds.
+        /// </summary>
+        public static void WaitFor(Func<Task<bool>> condition)
+        {
+            for (var i = 0; i < 400; i++)
+            {
+                if (Task.Run(condition).GetAwaiter().GetResult())
+                {
+                    return;
+                }
+
+                Thread.Sleep(25);
+            }
+
+            throw new TimeoutException();
+        }
+
+        /// <summary>
+        /// Lets go of the device first (its Bluetooth receiver is unregistered while registered),
+        /// then resets the Android stand-in.
+        /// </summary>
+        public void Dispose()
+        {
+            if (App != null && SimpleIoc.Default.IsRegistered<IViennaBluetoothService>())
+            {
+                SimpleIoc.Default.GetInstance<ICockpitDevicePollingService>().Stop();
+                Task.Run(() => SimpleIoc.Default.GetInstance<IViennaBluetoothService>().DisconnectAsync()).Wait();
+            }
+
+            AndroidSystem.Reset();
+            Environment.SetEnvironmentVariable("HOME", home);
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            Forms.Init(null, null);
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
+    }
+
+    /// <summary>
+    /// Cockpit's tests run alone: the app's storage closes every pooled database connection of
+    /// the process, and the app shares the Android stand-in and Application.Current with the
+    /// other Forms tests.
+    /// </summary>
+    [CollectionDefinition("Cockpit", DisableParallelization = true)]
+    public class CockpitCollection
+    {
+    }
+}

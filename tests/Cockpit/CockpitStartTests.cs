@@ -1,0 +1,167 @@
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
+using SQLite;
+using Tests.Device;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Tests.Cockpit
+{
+    /// <summary>
+    /// Cockpit's start through the host: first page, menu by device state, EULA, about and the
+    /// migration of the legacy store.
+    /// </summary>
+    [Collection("Cockpit")]
+    public class CockpitStartTests
+    {
+        private static void StoreDevice(CockpitRig rig, OBDevice device)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(rig.Database));
+            using (var db = new SQLiteConnection(rig.Database))
+            {
+                db.CreateTable<OBDevice>();
+                db.Insert(device);
+            }
+        }
+
+        /// <summary>
+        /// Opens the menu (closing it first, so that it reports opening) and returns the page.
+        /// </summary>
+        private static string Menu(CockpitRig rig)
+        {
+            if (((MasterDetailPage)rig.App.MainPage).IsPresented)
+            {
+                rig.Host.Execute("menu");
+            }
+
+            return rig.Do("menu");
+        }
+
+        [Fact]
+        public void WithoutDeviceStartsOnHomePageWithOfflineMenu()
+        {
+            using (var rig = new CockpitRig())
+            {
+                var page = rig.Start();
+                Assert.Contains("Welcome", page);
+                Assert.Contains("<Add component>", page);
+
+                page = Menu(rig);
+                Assert.Contains("Component", page);
+                Assert.Contains("<My modes> (disabled)", page);
+                Assert.DoesNotContain("<Heel height>", page);
+                Assert.Contains("<Settings> (disabled)", page);
+                Assert.Contains("<Manage components>\n", page.Replace("\r", ""));
+                Assert.Contains("<About>\n", page.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void WithSelectedDeviceStartsOnMyModesUnderItsName()
+        {
+            using (var rig = new CockpitRig())
+            {
+                StoreDevice(rig, new OBDevice { DeviceId = "00:11:22:33:44:55", Address = "00:11:22:33:44:55", Name = "OB_17KO1[3]7001234", CustomName = "Left knee", IsSelected = true });
+
+                rig.Start();
+                Assert.IsType<MELTAZA.LANLEBEX.Cockpit.Views.MyModes.MyModes>(AndroidSystemShownPage(rig));
+                var page = Menu(rig);
+                Assert.Contains("Left knee", page);
+                Assert.Contains("<My modes>\n", page.Replace("\r", ""));
+                Assert.Contains("<Settings> (disabled)", page);
+            }
+        }
+
+        [Fact]
+        public void EulaIsAskedAtFirstStartUntilAccepted()
+        {
+            using (var rig = new CockpitRig())
+            {
+                rig.Start();
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Accept>"));
+                var page = rig.Do("tap Accept");
+                Assert.DoesNotContain("<Accept>", page);
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ISettingsService>().GetEulaAcceptedAsync());
+
+                rig.Do("back");
+                Assert.False(rig.Host.IsRunning);
+                rig.Start();
+                Assert.DoesNotContain("<Accept>", rig.Show());
+            }
+        }
+
+        [Fact]
+        public void AboutShowsVersionsAndLicences()
+        {
+            using (var rig = new CockpitRig())
+            {
+                rig.Start();
+                Menu(rig);
+                var page = rig.Do("tap About");
+                Assert.Contains("1.0 (1)", page);
+
+                page = rig.Do("tap Open source licences");
+                Assert.Contains("MVVM Light Toolkit", page);
+            }
+        }
+
+        [Fact]
+        public void LegacyComponentBecomesADeviceAtStart()
+        {
+            using (var rig = new CockpitRig())
+            {
+                var legacyStore = Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "cockpit.db");
+                Directory.CreateDirectory(Path.GetDirectoryName(legacyStore));
+                using (var db = new SQLiteConnection(legacyStore))
+                {
+                    db.Execute("CREATE TABLE Component (Id INTEGER PRIMARY KEY, DeviceName TEXT, DeviceAddress TEXT, Password BLOB, Model TEXT, Name TEXT)");
+                    db.Execute("INSERT INTO Component (DeviceName, DeviceAddress, Password, Model, Name) VALUES (?, ?, ?, ?, ?)",
+                        "OB_17KO1[3]7004711", "AA:BB:CC:DD:EE:FF", new byte[] { 1, 2 }, "UNE", "My knee");
+                }
+
+                rig.Start();
+                Menu(rig);
+                var page = rig.Do("tap Manage components");
+
+                Assert.Contains("0: My knee | ", page);
+                Assert.False(File.Exists(legacyStore));
+            }
+        }
+
+        [Fact]
+        public void MenuFollowsTheConnectedDeviceIntoSafetyMode()
+        {
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
+            {
+                StoreDevice(rig, new OBDevice
+                {
+                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
+                });
+
+                rig.Start();
+                var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
+                CockpitRig.WaitFor(() => deviceService.AppIsOnline);
+                var page = Menu(rig);
+                Assert.Contains("<Settings>\n", page.Replace("\r", ""));
+                Assert.Contains("<Status>\n", page.Replace("\r", ""));
+
+                // The device goes into its safety mode; the app's polling reads the mode.
+                SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver.SetModeAsync(6).GetAwaiter().GetResult();
+                CockpitRig.WaitFor(() => deviceService.CurrentModeIsSafetyMode());
+                page = Menu(rig);
+                Assert.Contains("<Settings> (disabled)", page);
+                Assert.Contains("<Status> (disabled)", page);
+                Assert.Contains("<My modes>\n", page.Replace("\r", ""));
+            }
+        }
+
+        private static Page AndroidSystemShownPage(CockpitRig rig) =>
+            Android.Host.AndroidSystem.RunOnMainThread(() => ((NavigationPage)((MasterDetailPage)rig.App.MainPage).Detail).CurrentPage);
+    }
+}
