@@ -15,13 +15,13 @@ namespace Tests.Pelbedor
     /// PELBEDOR started from its launcher on the host, with its own data folder, driven by typed
     /// commands; disposing it leaves the process as it was for the next start.
     /// </summary>
-    public class PelbedorHost : IDisposable
+    public class PelbedorOnHost : IDisposable
     {
         private readonly string home = Environment.GetEnvironmentVariable("HOME");
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
         private readonly AndroidHost.Host host = new AndroidHost.Host();
 
-        public PelbedorHost()
+        public PelbedorOnHost()
         {
             SimpleIoc.Default.Reset();
             AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
