@@ -21,10 +21,11 @@ namespace Tests.Pelbedor
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
         private readonly AndroidHost.Host host = new AndroidHost.Host();
 
-        public PelbedorOnHost()
+        /// <summary>Starts PELBEDOR; host options (e.g. --deny-permissions, or --data DIR for a restart) follow the default ones.</summary>
+        public PelbedorOnHost(params string[] options)
         {
             SimpleIoc.Default.Reset();
-            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
+            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }.Concat(options).ToArray()));
             host.Start(typeof(PELBEDOR.Droid.MainActivity).Assembly);
             Page = host.Show();
         }

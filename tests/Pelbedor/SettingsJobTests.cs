@@ -23,8 +23,10 @@ namespace Tests.Pelbedor
             app.Do("tap Accept", "tap Start demo");
             app.Type("Body height", "175");
             app.Type("Body weight", "70");
-            app.Do($"tap {app.Number("Knee extension angle")}", "select list: 175°", "tap OK");
-            app.Do($"tap {app.Number("Frontal joint angle")}", "select list: valgus 174°", "tap OK");
+            app.Do($"tap {app.Number("Knee extension angle")}");
+            app.Do($"select {app.Number("list:")} 175°", "tap OK");
+            app.Do($"tap {app.Number("Frontal joint angle")}");
+            app.Do($"select {app.Number("list:")} valgus 174°", "tap OK");
             Assert.DoesNotContain("Continue toCalibration", app.Page);
             app.Type("Knee to ground distance", "45");
 

@@ -11,7 +11,7 @@ namespace PELBEDOR.Dialogs
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LoginDialog : ContentView, IOBDialog
 	{
-		public static readonly BindableProperty CustomDialogResultProperty = BindableProperty.Create("DialogResult", typeof(DialogResult?), typeof(CancelConnectingDialog), null, BindingMode.OneWayToSource);
+		public static readonly BindableProperty CustomDialogResultProperty = BindableProperty.Create(nameof(CustomDialogResult), typeof(DialogResult?), typeof(LoginDialog), null, BindingMode.OneWay);
 
 		public DialogResult? CustomDialogResult
 		{
@@ -25,8 +25,7 @@ namespace PELBEDOR.Dialogs
 		{
 			InitializeComponent();
 
-			// OneWayToSource binding: this view writes CustomDialogResult back into the view
-			// model's property of the same name.
+			// OneWay binding: the view model's CustomDialogResult reaches this view and closes it.
 			SetBinding(CustomDialogResultProperty, new Binding { Source = BindingContext, Path = nameof(CustomDialogResult) });
 		}
 

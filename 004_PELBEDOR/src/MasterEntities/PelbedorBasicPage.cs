@@ -3,6 +3,7 @@ using PELBEDOR.Core.Portable.Services;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.StandardControls.CompositeControls;
 using Xamarin.Forms;
+using PELBEDOR.Controls;
 using PELBEDOR.Converters;
 
 namespace PELBEDOR.MasterEntities
@@ -18,6 +19,9 @@ namespace PELBEDOR.MasterEntities
         {
             // Every page of this kind disables the navigation-bar icon function.
             NavigationBar.DeactivateEvvodorIconFunction = true;
+            // The wizard's steps beside the content, shown while the view model's WizardIsVisible says so.
+            SideBarContentView = new ContentView { Content = new WizardActionBar { WizardViewModel = App.ViewModelLocator.WizardViewModel } };
+            SideBarContentView.SetBinding(IsVisibleProperty, new Binding("WizardIsVisible") { FallbackValue = false });
         }
 
         /// <summary>

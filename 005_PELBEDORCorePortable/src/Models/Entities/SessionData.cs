@@ -4,7 +4,10 @@ namespace PELBEDOR.Core.Portable.Models.Entities
 {
     public class SessionData
     {
-        [PrimaryKey, AutoIncrement]
+        /// <summary>
+        /// The id of the user (LoginData.Id) the session belongs to.
+        /// </summary>
+        [PrimaryKey]
         public int Id { get; set; }
         /// <summary>
         /// Indexes of the picker entries chosen for length and weight units.

@@ -16,6 +16,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
         private readonly Grid grid = new Grid { RowSpacing = 0 };
         private readonly ContentView mainContainer = new ContentView();
         private readonly ContentView statusBarContainer = new ContentView();
+        private readonly ContentView sideBarContainer = new ContentView();
         private readonly ActivityIndicator busyIndicator = new ActivityIndicator { Color = OBCorporateStandards.OboGreen };
         private bool isRoot;
 
@@ -28,7 +29,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             grid.Children.Add(NavigationBar, 0, 0);
-            grid.Children.Add(mainContainer, 0, 1);
+            mainContainer.HorizontalOptions = LayoutOptions.FillAndExpand;
+            grid.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0, Children = { sideBarContainer, mainContainer } }, 0, 1);
             grid.Children.Add(statusBarContainer, 0, 2);
             grid.Children.Add(busyIndicator, 0, 1);
             mainContainer.BindingContextChanged += (s, e) => BindBar();
@@ -54,6 +56,15 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
         {
             get => statusBarContainer.Content;
             set => statusBarContainer.Content = value;
+        }
+
+        /// <summary>
+        /// The bar left of the main content (e.g. a wizard's steps); it binds to the page's view model.
+        /// </summary>
+        public View SideBarContentView
+        {
+            get => sideBarContainer.Content;
+            set => sideBarContainer.Content = value;
         }
 
         /// <summary>
@@ -121,6 +132,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
         {
             NavigationBar.BindingContext = ViewModel;
             busyIndicator.BindingContext = ViewModel;
+            sideBarContainer.BindingContext = ViewModel;
         }
     }
 }
