@@ -27,6 +27,7 @@ namespace AndroidHost
     {
         private static readonly ConditionalWeakTable<Element, object> rendererChecked = new ConditionalWeakTable<Element, object>();
         private readonly List<Element> shown = new List<Element>();
+        private int intentsShown;
 
         /// <summary>
         /// Applies the settings: the code pages Android has, the data folder as HOME, permission,
@@ -90,6 +91,12 @@ namespace AndroidHost
                 }
                 last = now;
                 Thread.Sleep(100);
+            }
+            // What the app asked Android to open in another app (a viewer), once each.
+            var intents = AndroidSystem.StartedIntents;
+            for (; intentsShown < intents.Count; intentsShown++)
+            {
+                last += "\n-> Android is asked: " + intents[intentsShown];
             }
             return last;
         }

@@ -62,11 +62,9 @@ namespace PELBEDOR.Droid.Services
             // plus ".provider", or GetUriForFile throws.
             var uriForfile = FileProvider.GetUriForFile(context, context.ApplicationContext?.PackageName + ".provider", targetFile);
             intent.SetDataAndType(uriForfile, "application/pdf");
-            // Each SetFlags call replaces the previous flags, so only GrantReadUriPermission is in
-            // effect when the activity starts.
             intent.SetFlags(ActivityFlags.ClearTop);
-            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
-            intent.SetFlags(ActivityFlags.GrantReadUriPermission);
+            intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
+            intent.AddFlags(ActivityFlags.GrantReadUriPermission);
             context.StartActivity(intent);
 
             return true;

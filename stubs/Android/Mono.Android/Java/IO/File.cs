@@ -10,7 +10,8 @@ namespace Java.IO
     {
         public File(string pathname) { Path = pathname; }
 
-        public File(string parent, string child) { Path = System.IO.Path.Combine(parent ?? "", child); }
+        /// <summary>The child below the parent, as Java joins them (a leading "/" of the child included).</summary>
+        public File(string parent, string child) { Path = parent == null ? child : System.IO.Path.Combine(parent, child.TrimStart('/')); }
 
         public File(File parent, string child) : this(parent?.Path, child) { }
 
