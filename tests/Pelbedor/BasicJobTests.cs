@@ -20,7 +20,7 @@ namespace Tests.Pelbedor
     /// PELBEDOR's basic jobs (EULA, log in, demo mode, units, about, log out, menu and wizard,
     /// permissions and back key), each driven through the host as a user would.
     /// </summary>
-    [Collection("Forms")]
+    [Collection("Pelbedor app")]
     public class BasicJobTests
     {
         private static readonly Translator Texts = new Translator();

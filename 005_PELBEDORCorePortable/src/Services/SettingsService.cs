@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using PELBEDOR.Core.Portable.Models.Entities;
 using MELTAZA.LANLEBEX.Storage.Core;
@@ -8,6 +9,7 @@ namespace PELBEDOR.Core.Portable.Services
     {
         private readonly IStorageService storageService;
         private bool eulaAccepted;
+        private readonly SemaphoreSlim synchronizing = new SemaphoreSlim(1, 1);
 
         public SettingsService(IStorageService storageService)
         {
@@ -50,7 +52,24 @@ namespace PELBEDOR.Core.Portable.Services
             await storageService.WriteToDatabaseAsync<Setting>(setting);
         }
 
+        /// <summary>
+        /// The constructor's and the login page's synchronisations run one after the other, so the
+        /// two never both create the same setting.
+        /// </summary>
         public async Task SynchronizeWithDb()
+        {
+            await synchronizing.WaitAsync();
+            try
+            {
+                await SynchronizeSettings();
+            }
+            finally
+            {
+                synchronizing.Release();
+            }
+        }
+
+        private async Task SynchronizeSettings()
         {
             Setting eulaSetting =
                 await storageService.ReadFromDatabaseAsync<Setting>(e => e.Key == "eula_accepted");
