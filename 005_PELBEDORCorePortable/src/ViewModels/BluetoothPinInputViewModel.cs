@@ -188,6 +188,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         CanExecuteNavigate = true;
                     }
                 }
+                else
+                {
+                    dialogService.CloseDialog();
+                }
 
                 var result = await connectTask;
 

@@ -196,13 +196,13 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         }
                         if (!string.IsNullOrEmpty(item.Address) && !string.IsNullOrEmpty(item.Name))
                         {
-                            // Posted to the main thread, so the count can still be zero when
-                            // LastTwoConnectedDevicesListIsNotEmpty is raised below.
+                            // Posted to the main thread, as is the change of
+                            // LastTwoConnectedDevicesListIsNotEmpty below, which follows the adds.
                             formsDevice.BeginInvokeOnMainThread(() => LastTwoConnectedDevices.Add(new PelbedorBluetoothManagement(item)));
                         }
                         counter++;
                     }
-                    RaisePropertyChanged(() => LastTwoConnectedDevicesListIsNotEmpty);
+                    formsDevice.BeginInvokeOnMainThread(() => RaisePropertyChanged(() => LastTwoConnectedDevicesListIsNotEmpty));
                 }
             }
             catch (SQLite.SQLiteException ex)
@@ -393,6 +393,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     {
                         connectCancelationSource.Cancel(false);
                     }
+                }
+                else
+                {
+                    dialogService.CloseDialog();
                 }
 
                 // Always awaited, so a canceled attempt still runs its own early exits before
