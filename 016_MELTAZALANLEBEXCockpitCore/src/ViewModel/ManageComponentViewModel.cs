@@ -7,6 +7,7 @@ using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
 using MELTAZA.LANLEBEX.Cockpit.Core.Messages;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Core.Services;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
 {
@@ -18,14 +19,19 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         private readonly IDeviceDatabaseService deviceDatabaseService;
         private readonly ICockpitDeviceService deviceService;
         private readonly IDialogServiceAdapter dialogService;
+        private readonly IViennaBluetoothService bluetoothService;
+        private readonly ICockpitDevicePollingService pollingService;
         private bool editMode;
 
         public ManageComponentViewModel(IDeviceDatabaseService deviceDatabaseService, ICockpitDeviceService deviceService,
-            IDialogServiceAdapter dialogService, IOBNavigationService navigationService)
+            IDialogServiceAdapter dialogService, IOBNavigationService navigationService, IViennaBluetoothService bluetoothService,
+            ICockpitDevicePollingService pollingService)
         {
             this.deviceDatabaseService = deviceDatabaseService;
             this.deviceService = deviceService;
             this.dialogService = dialogService;
+            this.bluetoothService = bluetoothService;
+            this.pollingService = pollingService;
             EditModeCommand = new RelayCommand(() => EditMode = !EditMode);
             AddDeviceCommand = new RelayCommand(async () => await navigationService.NavigateTo("DEVICEBINDING_PAGE"));
         }
@@ -53,7 +59,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         }
 
         /// <summary>
-        /// Makes the device the selected one; the menu is built again for it.
+        /// Makes the device the selected one; the connection to the device selected before ends and
+        /// the menu is built again, which connects to the new one.
         /// </summary>
         public async void DeviceSelected(OBDevice device)
         {
@@ -68,11 +75,15 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
                 await deviceDatabaseService.SaveDeviceAsync(stored);
             }
 
+            await LetGoOfDeviceAsync();
             await deviceService.GetSelectedDevice(true);
             await LoadDevicesAsync();
             Messenger.Default.Send(new CreateMasterDetailMessage());
         }
 
+        /// <summary>
+        /// Deleting the selected device also ends its connection.
+        /// </summary>
         public async Task DeleteDevice(OBDevice device)
         {
             if (!await dialogService.ShowConfirmation("msg_confirm_component_delete", "title_dialog_component_delete"))
@@ -81,9 +92,20 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             }
 
             await deviceDatabaseService.DeleteDeviceAsync(device);
+            if (device.IsSelected)
+            {
+                await LetGoOfDeviceAsync();
+            }
+
             await deviceService.GetSelectedDevice(true);
             await LoadDevicesAsync();
             Messenger.Default.Send(new CreateMasterDetailMessage());
+        }
+
+        private async Task LetGoOfDeviceAsync()
+        {
+            pollingService.Stop();
+            await bluetoothService.DisconnectAsync();
         }
 
         private async Task LoadDevicesAsync()
