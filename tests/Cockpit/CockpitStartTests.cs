@@ -161,6 +161,33 @@ namespace Tests.Cockpit
             }
         }
 
+        [Fact]
+        public void StatusShowsTheStatesOfTheCurrentModeAndResetsOne()
+        {
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
+            {
+                StoreDevice(rig, new OBDevice
+                {
+                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
+                });
+
+                rig.Start();
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                Menu(rig);
+                rig.Do("tap Status");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Reset>"));
+                var page = rig.Host.Show().Replace("\r", "");
+                Assert.Matches(@"Steps overall\n\[\d+\] 125400\n", page);
+                Assert.Matches(@"Daily steps\n\[\d+\] 312\n", page);
+
+                rig.Do("tap Reset");
+                CockpitRig.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(rig.Host.Show().Replace("\r", ""), @"Daily steps\n\[\d+\] 0\n"));
+                Assert.Matches(@"Steps overall\n\[\d+\] 125400\n", rig.Host.Show().Replace("\r", ""));
+            }
+        }
+
         private static Page AndroidSystemShownPage(CockpitRig rig) =>
             Android.Host.AndroidSystem.RunOnMainThread(() => ((NavigationPage)((MasterDetailPage)rig.App.MainPage).Detail).CurrentPage);
     }

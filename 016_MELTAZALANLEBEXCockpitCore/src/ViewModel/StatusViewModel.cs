@@ -1,12 +1,80 @@
+using System;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Core.Trace;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
 
 namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
 {
     /// <summary>
-    /// The states of the current mode; they are read from the device with the status job.
+    /// The states of the current mode, read from the device each time the page appears; resettable
+    /// ones are reset on the device and read again.
     /// </summary>
     public class StatusViewModel : CockpitViewModelBase
     {
-        public ObservableCollection<object> StatesOfTheCurrentlySelectedMode { get; } = new ObservableCollection<object>();
+        private readonly ICockpitDeviceService deviceService;
+        private readonly IViennaBluetoothService bluetoothService;
+
+        public StatusViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService)
+        {
+            this.deviceService = deviceService;
+            this.bluetoothService = bluetoothService;
+        }
+
+        public ObservableCollection<StateItem> StatesOfTheCurrentlySelectedMode { get; } = new ObservableCollection<StateItem>();
+
+        /// <summary>
+        /// Run by the view when it appears.
+        /// </summary>
+        public Action OnAppearing => async () => await LoadStatesAsync();
+
+        private async Task LoadStatesAsync()
+        {
+            StatesOfTheCurrentlySelectedMode.Clear();
+            ViewEnabled = deviceService.AppIsOnline;
+            var modes = bluetoothService.Driver?.DriverConfig?.Modes;
+            if (!deviceService.AppIsOnline || modes == null || !modes.TryGetValue(deviceService.CurrentlySelectedModeIndex, out var mode) || mode.States == null)
+            {
+                return;
+            }
+
+            foreach (var state in mode.States)
+            {
+                var item = new StateItem(state, async reset => await ResetAsync(reset));
+                StatesOfTheCurrentlySelectedMode.Add(item);
+                await ReadAsync(item);
+            }
+        }
+
+        private async Task ReadAsync(StateItem item)
+        {
+            try
+            {
+                await bluetoothService.Driver.GetStatusValueAsync(item.State);
+                item.Value = item.State.ToString();
+            }
+            catch (Exception e)
+            {
+                OBTrace.LogException(e, nameof(StatusViewModel));
+                item.Value = "...";
+            }
+        }
+
+        private async Task ResetAsync(StateItem item)
+        {
+            ViewEnabled = false;
+            try
+            {
+                await bluetoothService.Driver.ResetStatusValueAsync(item.State);
+            }
+            catch (Exception e)
+            {
+                OBTrace.LogException(e, nameof(StatusViewModel));
+            }
+
+            await ReadAsync(item);
+            ViewEnabled = true;
+        }
     }
 }
