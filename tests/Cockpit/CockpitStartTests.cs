@@ -188,6 +188,36 @@ namespace Tests.Cockpit
             }
         }
 
+        [Fact]
+        public void FunctionsMuteTheDeviceAndSwitchItsBluetoothOff()
+        {
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
+            {
+                StoreDevice(rig, new OBDevice
+                {
+                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
+                });
+
+                rig.Start();
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                Menu(rig);
+                rig.Do("tap Functions");
+                rig.Do("tap Mute");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Sound on"));
+                rig.Do("tap Toggle");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Muted"));
+
+                rig.Do("back");
+                rig.Do("tap Switch Bluetooth off");
+                rig.Do("tap Switch Bluetooth off");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
+                rig.Do("tap Yes");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Bluetooth of the component has been switched off."));
+            }
+        }
+
         private static Page AndroidSystemShownPage(CockpitRig rig) =>
             Android.Host.AndroidSystem.RunOnMainThread(() => ((NavigationPage)((MasterDetailPage)rig.App.MainPage).Detail).CurrentPage);
     }

@@ -1,0 +1,124 @@
+using System;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Command;
+using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Core.Services;
+using MELTAZA.LANLEBEX.Core.Trace;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
+
+namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
+{
+    /// <summary>
+    /// The device's functions: switching its Bluetooth off, muting it and sending it to deep
+    /// sleep, each on a page of its own; switching Bluetooth off and deep sleep are confirmed first.
+    /// </summary>
+    public class FunctionsViewModel : CockpitViewModelBase
+    {
+        private readonly ICockpitDeviceService deviceService;
+        private readonly IViennaBluetoothService bluetoothService;
+        private readonly IDialogServiceAdapter dialogService;
+        private readonly ITranslationService translationService;
+        private string muteState;
+
+        public FunctionsViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService, IDialogServiceAdapter dialogService,
+            ITranslationService translationService, IOBNavigationService navigationService)
+        {
+            this.deviceService = deviceService;
+            this.bluetoothService = bluetoothService;
+            this.dialogService = dialogService;
+            this.translationService = translationService;
+
+            OpenCommand = new RelayCommand<string>(async page => await navigationService.NavigateTo(page));
+            BluetoothOffCommand = new RelayCommand(async () => await RunAsync(BluetoothOffAsync));
+            ToggleMuteCommand = new RelayCommand(async () => await RunAsync(ToggleMuteAsync));
+            DeepSleepCommand = new RelayCommand(async () => await RunAsync(DeepSleepAsync));
+        }
+
+        public bool BluetoothOffSupported => bluetoothService.Driver?.DriverConfig != null && bluetoothService.Driver.BluetoothEnabledSupportedByDevice;
+
+        public bool MuteSupported => bluetoothService.Driver?.DriverConfig != null && bluetoothService.Driver.MuteStateSupportedByMode(deviceService.CurrentlySelectedModeIndex);
+
+        public bool DeepSleepSupported => bluetoothService.Driver?.DriverConfig != null && bluetoothService.Driver.SleepModeSupportedByMode(deviceService.CurrentlySelectedModeIndex);
+
+        /// <summary>
+        /// The device's mute state as text, read when the mute page appears.
+        /// </summary>
+        public string MuteState
+        {
+            get { return muteState; }
+            private set { Set(ref muteState, value); }
+        }
+
+        /// <summary>
+        /// Opens the page of a function by its key.
+        /// </summary>
+        public RelayCommand<string> OpenCommand { get; }
+
+        public RelayCommand BluetoothOffCommand { get; }
+
+        public RelayCommand ToggleMuteCommand { get; }
+
+        public RelayCommand DeepSleepCommand { get; }
+
+        public async Task ReadMuteStateAsync()
+        {
+            await RunAsync(async () => ShowMuteState(await bluetoothService.Driver.GetMuteStateAsync()));
+        }
+
+        private void ShowMuteState(bool muted)
+        {
+            MuteState = translationService.TranslateFromAppDb(muted ? "mute_on" : "mute_off");
+        }
+
+        private async Task ToggleMuteAsync()
+        {
+            await bluetoothService.Driver.ToggleMuteStateAsync();
+            ShowMuteState(await bluetoothService.Driver.GetMuteStateAsync());
+        }
+
+        private async Task BluetoothOffAsync()
+        {
+            if (!await dialogService.ShowConfirmation("msg_confirm_bluetooth_deactivate", "title_dialog_bluetooth_deactivate"))
+            {
+                return;
+            }
+
+            if (await bluetoothService.Driver.ToggleBluetoothEnabledAsync())
+            {
+                await dialogService.ShowMessage("msg_bluetooth_deactivated", "title_dialog_bluetooth_deactivated");
+            }
+        }
+
+        private async Task DeepSleepAsync()
+        {
+            if (!await dialogService.ShowConfirmation("msg_confirm_deepsleep", "title_dialog_deepsleep"))
+            {
+                return;
+            }
+
+            await bluetoothService.Driver.ActivateSleepModeAsync(await bluetoothService.Driver.GetSleepModeCodeAsync());
+        }
+
+        /// <summary>
+        /// Runs a device call with the view disabled; a failed call is said.
+        /// </summary>
+        private async Task RunAsync(Func<Task> call)
+        {
+            ViewEnabled = false;
+            try
+            {
+                await call();
+            }
+            catch (Exception e)
+            {
+                OBTrace.LogException(e, nameof(FunctionsViewModel));
+                await dialogService.ShowMessage("lbl_command_failed", "lbl_error");
+            }
+            finally
+            {
+                ViewEnabled = true;
+            }
+        }
+    }
+}
