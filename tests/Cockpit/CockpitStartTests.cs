@@ -189,7 +189,7 @@ namespace Tests.Cockpit
         }
 
         [Fact]
-        public void FunctionsMuteTheDeviceAndSwitchItsBluetoothOff()
+        public void FunctionsMuteTheDeviceSwitchItsBluetoothOffAndMeasureTheHeelHeight()
         {
             var device = DeviceRig.NewDevice();
             using (var rig = new CockpitRig())
@@ -215,6 +215,15 @@ namespace Tests.Cockpit
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
                 rig.Do("tap Yes");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("Bluetooth of the component has been switched off."));
+                rig.Do("tap OK");
+
+                Menu(rig);
+                rig.Do("tap Heel height");
+                rig.Do("tap Set heel height");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
+                rig.Do("tap Yes");
+                CockpitRig.WaitFor(() => !rig.Host.Show().Contains("Measuring heel height"));
+                Assert.DoesNotContain("The command failed.", rig.Host.Show());
             }
         }
 

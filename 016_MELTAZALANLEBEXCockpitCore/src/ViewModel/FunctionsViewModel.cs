@@ -10,8 +10,9 @@ using MELTAZA.LANLEBEX.Vienna.Core.Services;
 namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
 {
     /// <summary>
-    /// The device's functions: switching its Bluetooth off, muting it and sending it to deep
-    /// sleep, each on a page of its own; switching Bluetooth off and deep sleep are confirmed first.
+    /// The device's functions: switching its Bluetooth off, muting it, sending it to deep sleep
+    /// and measuring the heel height, each on a page of its own; all but muting are confirmed
+    /// first.
     /// </summary>
     public class FunctionsViewModel : CockpitViewModelBase
     {
@@ -20,6 +21,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         private readonly IDialogServiceAdapter dialogService;
         private readonly ITranslationService translationService;
         private string muteState;
+        private string heelHeight;
+        private bool measuring;
 
         public FunctionsViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService, IDialogServiceAdapter dialogService,
             ITranslationService translationService, IOBNavigationService navigationService)
@@ -33,6 +36,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             BluetoothOffCommand = new RelayCommand(async () => await RunAsync(BluetoothOffAsync));
             ToggleMuteCommand = new RelayCommand(async () => await RunAsync(ToggleMuteAsync));
             DeepSleepCommand = new RelayCommand(async () => await RunAsync(DeepSleepAsync));
+            HeelHeightCommand = new RelayCommand(async () => await RunAsync(MeasureHeelHeightAsync));
         }
 
         public bool BluetoothOffSupported => bluetoothService.Driver?.DriverConfig != null && bluetoothService.Driver.BluetoothEnabledSupportedByDevice;
@@ -60,6 +64,26 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
         public RelayCommand ToggleMuteCommand { get; }
 
         public RelayCommand DeepSleepCommand { get; }
+
+        public RelayCommand HeelHeightCommand { get; }
+
+        /// <summary>
+        /// True while the device measures the heel height.
+        /// </summary>
+        public bool Measuring
+        {
+            get { return measuring; }
+            private set { Set(ref measuring, value); }
+        }
+
+        /// <summary>
+        /// The heel-height state the device reports after measuring.
+        /// </summary>
+        public string HeelHeight
+        {
+            get { return heelHeight; }
+            private set { Set(ref heelHeight, value); }
+        }
 
         public async Task ReadMuteStateAsync()
         {
@@ -98,6 +122,27 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             }
 
             await bluetoothService.Driver.ActivateSleepModeAsync(await bluetoothService.Driver.GetSleepModeCodeAsync());
+        }
+
+        private async Task MeasureHeelHeightAsync()
+        {
+            if (!await dialogService.ShowConfirmation("msg_confirm_heelheight", "title_dialog_heelheight"))
+            {
+                return;
+            }
+
+            Measuring = true;
+            try
+            {
+                await bluetoothService.Driver.ToggleHeelheightStateAsync();
+                var state = bluetoothService.Driver.DriverConfig.HeelheightState;
+                await bluetoothService.Driver.GetStatusValueAsync(state);
+                HeelHeight = state.ToString();
+            }
+            finally
+            {
+                Measuring = false;
+            }
         }
 
         /// <summary>

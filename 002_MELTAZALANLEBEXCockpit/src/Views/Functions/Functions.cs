@@ -53,7 +53,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Functions
         /// <summary>
         /// A function's page: its explanation and the button that runs it on the device.
         /// </summary>
-        internal static View FunctionView(string infoKey, Label state, string actionKey, string commandName)
+        internal static View FunctionView(string infoKey, View state, string actionKey, string commandName)
         {
             var action = new OBButton { Text = AppTranslate.Translate(actionKey) };
             action.SetBinding(Button.CommandProperty, commandName);
