@@ -24,6 +24,7 @@ namespace Tests.Pelbedor
         public PelbedorOnHost()
         {
             SimpleIoc.Default.Reset();
+            typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
             host.Start(typeof(PELBEDOR.Droid.MainActivity).Assembly);
             Page = host.Show();
