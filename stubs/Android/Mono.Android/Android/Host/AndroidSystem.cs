@@ -316,6 +316,11 @@ namespace Android.Host
         /// <summary>Calls the lifecycle methods that take the activity to the state, in Android's order.</summary>
         private static void MoveTo(Activity a, Lifecycle target)
         {
+            // Pausing leaves an activity that is not resumed as it is.
+            if (target == Lifecycle.Paused && a.State != Lifecycle.Resumed)
+            {
+                return;
+            }
             while (a.State != target && a.State != Lifecycle.Destroyed)
             {
                 switch (a.State)

@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+using Environment = System.Environment;
+
+namespace Tests.Host
+{
+    /// <summary>
+    /// PELBEDOR started by the host program as the README's start command does, in a process of its own.
+    /// </summary>
+    public class PelbedorStartTests : IDisposable
+    {
+        private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void StartShowsTheLoginPageAndTheMenuAfterTheDatabaseIsSetUp()
+        {
+            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                WorkingDirectory = AppContext.BaseDirectory,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            foreach (var arg in new[] { "AndroidHost.dll", "pelbedor", "--data", data })
+            {
+                start.ArgumentList.Add(arg);
+            }
+            using var host = Process.Start(start);
+            host.StandardInput.WriteLine("quit");
+            var page = host.StandardOutput.ReadToEnd();
+            Assert.True(host.WaitForExit(60000));
+
+            Assert.Contains("== User login ==", page);
+            Assert.Contains("[] (User name)", page);
+            Assert.Contains("-- menu (closed): PELBEDOR | <User login> | <Manage devices> | <Manufacturer> | <App settings>", page);
+            Assert.True(File.Exists(Path.Combine(data, "Documents", "pelbedor_database.db3")));
+            Assert.Equal(0, host.ExitCode);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(data))
+            {
+                Directory.Delete(data, true);
+            }
+        }
+    }
+}
