@@ -44,7 +44,7 @@ namespace Tests.Cockpit
         /// </summary>
         public string Start()
         {
-            Host.Start(typeof(MELTAZA.LANLEBEX.Cockpit.Droid.MainActivity).Assembly);
+            Host.Start(System.Reflection.Assembly.Load("Cockpit.Droid"));
             WaitFor(() => App?.SelectionLines != null);
             return Show();
         }

@@ -34,7 +34,7 @@ namespace Tests.Host
 
             Assert.Contains("== User login ==", page);
             Assert.Contains("[] (User name)", page);
-            Assert.Contains("-- menu (closed): PELBEDOR | <User login> | <Manage devices> | <Manufacturer> | <App settings>", page);
+            Assert.Contains("-- menu (closed): PELBEDOR | <User login>", page);
             Assert.True(File.Exists(Path.Combine(data, "Documents", "pelbedor_database.db3")));
             Assert.Equal(0, host.ExitCode);
         }

@@ -316,17 +316,8 @@ namespace Android.Host
         /// <summary>Calls the lifecycle methods that take the activity to the state, in Android's order.</summary>
         private static void MoveTo(Activity a, Lifecycle target)
         {
-<<<<<<< HEAD
-            // Pausing leaves an activity that is not resumed as it is.
-            if (target == Lifecycle.Paused && a.State != Lifecycle.Resumed)
-            {
-                return;
-            }
-            while (a.State != target && a.State != Lifecycle.Destroyed)
-=======
             // A stopped activity is already past pause.
             while (a.State != target && a.State != Lifecycle.Destroyed && !(target == Lifecycle.Paused && a.State == Lifecycle.Stopped))
->>>>>>> main
             {
                 switch (a.State)
                 {
