@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Environment = System.Environment;
 
@@ -13,8 +14,8 @@ namespace Tests.Host
     {
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
 
-        [Fact]
-        public void StartShowsTheLoginPageAndTheMenuAfterTheDatabaseIsSetUp()
+        /// <summary>The host program run as the README's start command, with "quit" typed; its output.</summary>
+        private string RunHost(params string[] options)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -23,20 +24,37 @@ namespace Tests.Host
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            foreach (var arg in new[] { "AndroidHost.dll", "pelbedor", "--data", data })
+            foreach (var arg in new[] { "AndroidHost.dll", "pelbedor", "--data", data }.Concat(options))
             {
                 start.ArgumentList.Add(arg);
             }
             using var host = Process.Start(start);
             host.StandardInput.WriteLine("quit");
-            var page = host.StandardOutput.ReadToEnd();
+            var output = host.StandardOutput.ReadToEnd();
             Assert.True(host.WaitForExit(60000));
+            Assert.Equal(0, host.ExitCode);
+            return output;
+        }
+
+        [Fact]
+        public void StartShowsTheLoginPageAndTheMenuAfterTheDatabaseIsSetUp()
+        {
+            var page = RunHost();
 
             Assert.Contains("== User login ==", page);
             Assert.Contains("[] (User name)", page);
             Assert.Contains("-- menu (closed): PELBEDOR | <User login>", page);
+            Assert.DoesNotContain("Permissions", page);
             Assert.True(File.Exists(Path.Combine(data, "Documents", "pelbedor_database.db3")));
-            Assert.Equal(0, host.ExitCode);
+        }
+
+        [Fact]
+        public void DeniedPermissionsReachTheAppWhichSaysSo()
+        {
+            var page = RunHost("--deny-permissions");
+
+            Assert.Contains("== User login ==", page);
+            Assert.Contains("Permissions", page);
         }
 
         public void Dispose()
