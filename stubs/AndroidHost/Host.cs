@@ -21,7 +21,8 @@ namespace AndroidHost
     /// <summary>
     /// Runs an app on the Android stand-in. <see cref="Start"/> applies the settings and starts the
     /// launcher activity; <see cref="Show"/> returns the shown page as text, numbering its
-    /// elements; <see cref="Execute"/> runs one command: tap, type, select, back, menu, quit.
+    /// elements; <see cref="Execute"/> runs one command: tap, type, select, back, menu, open (the
+    /// app's icon, bringing it back from the background), quit.
     /// </summary>
     public class Host
     {
@@ -111,6 +112,9 @@ namespace AndroidHost
                 case "back":
                     AndroidSystem.Back();
                     return true;
+                case "open":
+                    AndroidSystem.BringToFront();
+                    return true;
                 case "menu":
                     AndroidSystem.RunOnMainThread(ToggleMenu);
                     return true;
@@ -130,7 +134,7 @@ namespace AndroidHost
                     return true;
                 }
                 default:
-                    throw new ArgumentException("commands: tap N|TEXT, type N|TEXT TEXT, select N|TEXT INDEX|TEXT, back, menu, quit");
+                    throw new ArgumentException("commands: tap N|TEXT, type N|TEXT TEXT, select N|TEXT INDEX|TEXT, back, menu, open, quit");
             }
         }
 
@@ -182,6 +186,10 @@ namespace AndroidHost
             if (page == null)
             {
                 return "(no page)";
+            }
+            if (AndroidSystem.InBackground)
+            {
+                text.AppendLine("(the app is in the background; \"open\" brings it back)");
             }
             RenderPage(page, text);
             if (AndroidSystem.LastUncaughtException is Exception crash)
