@@ -14,8 +14,8 @@ namespace Tests.Host
     {
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
 
-        /// <summary>The host program run as the README's start command, with "quit" typed; its output.</summary>
-        private string RunHost(params string[] options)
+        /// <summary>The host program run as the README's start command, with the commands typed, then "quit"; its output.</summary>
+        private string RunHost(string commands, params string[] options)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -29,7 +29,7 @@ namespace Tests.Host
                 start.ArgumentList.Add(arg);
             }
             using var host = Process.Start(start);
-            host.StandardInput.WriteLine("quit");
+            host.StandardInput.WriteLine(commands + "quit");
             var output = host.StandardOutput.ReadToEnd();
             Assert.True(host.WaitForExit(60000));
             Assert.Equal(0, host.ExitCode);
@@ -39,7 +39,7 @@ namespace Tests.Host
         [Fact]
         public void StartShowsTheLoginPageAndTheMenuAfterTheDatabaseIsSetUp()
         {
-            var page = RunHost();
+            var page = RunHost("");
 
             Assert.Contains("== User login ==", page);
             Assert.Contains("[] (User name)", page);
@@ -51,10 +51,20 @@ namespace Tests.Host
         [Fact]
         public void DeniedPermissionsReachTheAppWhichSaysSo()
         {
-            var page = RunHost("--deny-permissions");
+            var page = RunHost("", "--deny-permissions");
 
             Assert.Contains("== User login ==", page);
             Assert.Contains("Permissions", page);
+        }
+
+        [Fact]
+        public void BackKeyOnTheLoginPageSendsTheAppToTheBackgroundAndItComesBack()
+        {
+            var output = RunHost("tap Accept\nback\nopen\n").Split("\n> ");
+
+            Assert.Contains("(the app is in the background", output[2]);
+            Assert.DoesNotContain("background", output[3]);
+            Assert.Contains("== User login ==", output[3]);
         }
 
         public void Dispose()
