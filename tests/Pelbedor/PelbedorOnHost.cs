@@ -20,6 +20,7 @@ namespace Tests.Pelbedor
         private readonly string home = Environment.GetEnvironmentVariable("HOME");
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
         private readonly AndroidHost.Host host = new AndroidHost.Host();
+        private readonly MELTAZA.LANLEBEX.Core.IDependencyRegistrationContainer container = MELTAZA.LANLEBEX.Core.DIProvider.Container;
 
         public PelbedorOnHost()
         {
@@ -72,6 +73,7 @@ namespace Tests.Pelbedor
         {
             AndroidSystem.Reset();
             SimpleIoc.Default.Reset();
+            MELTAZA.LANLEBEX.Core.DIProvider.Init(container);
             typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Environment.SetEnvironmentVariable("HOME", home);
             var context = SynchronizationContext.Current;
