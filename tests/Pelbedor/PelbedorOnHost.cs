@@ -3,7 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Android.Bluetooth;
 using Android.Host;
+using MELTAZA.LANLEBEX.Storage.Core;
+using PELBEDOR.Core.Portable.Models;
+using PELBEDOR.Core.Portable.Models.Entities;
+using PELBEDOR.Core.Portable.Services;
+using Security.Data;
+using UneDeviceStandIn;
 using GalaSoft.MvvmLight.Ioc;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -21,13 +28,114 @@ namespace Tests.Pelbedor
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
         private readonly AndroidHost.Host host = new AndroidHost.Host();
 
+        private static int count;
+        private bool connected;
+
         public PelbedorOnHost()
         {
+            var n = Interlocked.Increment(ref count);
+            // A device of its own in range, with a Bluetooth PIN of the four digits the app takes.
+            Device = new SimulatedUneDevice(new UneDeviceSettings { Name = $"OB_17KO1[3]71{n:D5}", Address = $"00:17:0E:71:00:{n:X2}", Pin = "4829" });
+            BluetoothAdapter.DefaultAdapter.AddDevice(Device);
             SimpleIoc.Default.Reset();
             AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
             host.Start(typeof(PELBEDOR.Droid.MainActivity).Assembly);
             Page = host.Show();
         }
+
+        public SimulatedUneDevice Device { get; }
+
+        /// <summary>
+        /// Accepts the EULA, logs in a user stored as the login dialog stores one after a passed
+        /// unlock PIN check, chooses kg and cm, and connects the simulated device with its PIN;
+        /// returns the "User information" page then shown.
+        /// </summary>
+        public string Connect()
+        {
+            AcceptEula();
+            var salt = SimpleIoc.Default.GetInstance<IDatabaseSecurityService>().GetSaltAsync().Result;
+            var password = SimpleIoc.Default.GetInstance<IPlatformService>().Sha512StringHash("Secret123", salt);
+            SimpleIoc.Default.GetInstance<IUserManagementService>().CreateOrUpdateUserDataAsync(new LoginData { UserName = "fitter", Password = password, Priority = UnlockPinResult.Priority3 }).Wait();
+            Type("User name", "fitter");
+            Type("Unlock PIN or password", "Secret123");
+            Do("tap Log in");
+            WaitFor("Weight unit");
+            Do($"tap {Number("kg") - 2}", $"tap {Number("cm") - 2}", "tap OK");
+            // The scan list may change under the tap; the user taps again.
+            for (int i = 0; i < 3 && !Page.Contains("Bluetooth PIN"); i++)
+            {
+                WaitFor(Device.Settings.Name);
+                // Selected as a tap on its row selects it (the list may reach beyond the screen).
+                AndroidSystem.RunOnMainThread(() =>
+                {
+                    var page = ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
+                    var list = Tests.StandardControls.FormsFixture.Tree(page).OfType<ListView>().Last();
+                    list.SelectedItem = list.ItemsSource.Cast<PelbedorBluetoothManagement>().First(d => d.Name == Device.Settings.Name);
+                });
+                Do("");
+                try { WaitFor("Bluetooth PIN", 10); } catch (InvalidOperationException) { }
+            }
+            WaitFor("Bluetooth PIN");
+            Type("", Device.Settings.Pin);
+            Do("tap Next");
+            connected = true;
+            WaitFor("Connected");
+            return WaitFor("User information");
+        }
+
+        /// <summary>Accepts the EULA if the login page asks for it.</summary>
+        public void AcceptEula()
+        {
+            WaitFor("User login");
+            for (var end = DateTime.Now.AddSeconds(5); !Page.Contains("<Accept>") && DateTime.Now < end; Thread.Sleep(200))
+            {
+                Page = host.Show();
+            }
+            if (Page.Contains("<Accept>"))
+            {
+                Do("tap Accept");
+            }
+        }
+
+        /// <summary>Enters valid user information on the page (kg, cm); returns the page.</summary>
+        public string EnterUserInformation()
+        {
+            Type("Body height", "175");
+            Type("Body weight", "70");
+            Do($"tap {Number("Knee extension angle")}", "select list: 175°", "tap OK");
+            Do($"tap {Number("Frontal joint angle")}", "select list: valgus 174°", "tap OK");
+            Type("Knee to ground distance", "45");
+            return WaitFor("<Continue toCalibration>");
+        }
+
+        /// <summary>
+        /// From valid user information: enters calibration, calibrates while the user stands
+        /// upright with the knee extended, and answers the success dialog; returns the stance
+        /// phase page.
+        /// </summary>
+        public string Calibrate()
+        {
+            Device.JointAngle = 2;
+            Do("tap Continue toCalibration", "tap OK");
+            WaitFor("<Calibrate>\n");
+            Do("tap Calibrate");
+            WaitFor("The calibration was successful.");
+            Do("tap OK");
+            // The navigation service asks before leaving calibration mode.
+            WaitFor("Calibration mode ended");
+            Do("tap OK");
+            return WaitFor("Stance phase\n");
+        }
+
+        /// <summary>The actual values of the sliders as the app reads them from the device.</summary>
+        public int[] ReadBack(params string[] codes)
+        {
+            var service = SimpleIoc.Default.GetInstance<IPelbedorDeviceService>();
+            return codes.Select(code => service.GetSliderValueAsync(code, TimeSpan.FromSeconds(5)).Result.Act).ToArray();
+        }
+
+        /// <summary>The device's mode as the app reads it.</summary>
+        public int Mode => SimpleIoc.Default.GetInstance<IPelbedorDeviceService>().GetModeAsync(TimeSpan.FromSeconds(5)).Result;
 
         /// <summary>The shown page as text after the last command.</summary>
         public string Page { get; private set; }
@@ -70,6 +178,12 @@ namespace Tests.Pelbedor
 
         public void Dispose()
         {
+            if (connected)
+            {
+                // Closed as the app closes it, so that its reading thread ends before Android is reset.
+                SimpleIoc.Default.GetInstance<IPelbedorBluetoothService>().DisconnectHardAndSafe().Wait(5000);
+                Thread.Sleep(500);
+            }
             AndroidSystem.Reset();
             SimpleIoc.Default.Reset();
             typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);

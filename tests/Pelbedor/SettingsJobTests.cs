@@ -16,21 +16,129 @@ namespace Tests.Pelbedor
     public class SettingsJobTests
     {
         [Fact]
+        public void UserInformation_WritesItsSliders_AndValidInputUnlocksCalibration()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            Assert.DoesNotContain("Continue toCalibration", app.Page);
+            app.EnterUserInformation();
+            app.Do($"tap {app.Number("Unilateral") - 2}");
+
+            Assert.Equal(new[] { 175, 70, 175, 174, 450, 0, 31 },
+                app.ReadBack("SL_BDYHGHT", "SL_BDYWGHT", "SL_KNEXTANG", "SL_FRONTANG", "SL_KNGND", "SL_BILATERAL", "SL_APPDATA1"));
+        }
+
+        [Fact]
         public void UserInformation_InDemoMode_ValidInputUnlocksCalibration()
         {
             using var app = new PelbedorOnHost();
-            app.WaitFor("<Accept>");
-            app.Do("tap Accept", "tap Start demo");
-            app.Type("Body height", "175");
-            app.Type("Body weight", "70");
-            app.Do($"tap {app.Number("Knee extension angle")}", "select list: 175°", "tap OK");
-            app.Do($"tap {app.Number("Frontal joint angle")}", "select list: valgus 174°", "tap OK");
-            Assert.DoesNotContain("Continue toCalibration", app.Page);
-            app.Type("Knee to ground distance", "45");
+            app.AcceptEula();
+            app.Do("tap Start demo");
+            app.EnterUserInformation();
 
-            Assert.Contains("<Continue toCalibration>", app.Page);
             var model = SimpleIoc.Default.GetInstance<IUserInformationModel>();
             Assert.Equal((175, 70, 175, 450), (model.BodyHeight.Act, model.BodyWeight.Act, model.KneeExtensionAngle.Act, model.KneeToGroundDistance.Act));
+        }
+
+        [Fact]
+        public void Calibration_ShowsThePreconditionErrors_ThenCalibratesAndGoesOnToStancePhase()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            app.EnterUserInformation();
+            app.Do("tap Continue toCalibration");
+            app.WaitFor("Calibration mode");
+            app.Do("tap OK");
+            app.WaitFor("The knee is not extended enough.");
+            Assert.Contains("<Calibrate> (disabled)", app.Page);
+            Assert.Equal(4, app.Mode);
+
+            app.Device.JointAngle = 2;
+            app.WaitFor("<Calibrate>\n");
+            Assert.DoesNotContain("The knee is not extended enough.", app.Page);
+            app.Do("tap Calibrate");
+            app.WaitFor("The calibration was successful.");
+            app.Do("tap OK");
+            app.WaitFor("Calibration mode ended");
+            app.Do("tap OK");
+            app.WaitFor("Stance phase\n");
+
+            Assert.Equal(new[] { -35, 1 }, app.ReadBack("SL_RACALIB", "SL_APPDATA2"));
+            Assert.Equal(0, app.Mode);
+        }
+
+        [Fact]
+        public void StancePhase_WritesItsSliders_AndTheStandingFunctionType()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            app.EnterUserInformation();
+            app.Calibrate();
+            app.Do($"type {app.Number("Flexion resistance") + 1} 70", $"tap {app.Number("Sitting function") + 1}",
+                $"tap {app.Number("Standing function") + 1}", $"tap {app.Number("Deliberate") - 2}",
+                $"tap {app.Number("Acoustic feedback during swing phase Acoustic feedback training") + 1}");
+
+            Assert.Equal(new[] { 70, 0, 1, 2, 1 }, app.ReadBack("SL_STF", "SL_SITFUN", "SL_STNCFUN", "SL_STNCFUNTYPE", "SL_SWUFDBCK"));
+            // The yielding and safety flexion may not stay below the stance flexion.
+            Assert.Equal(new[] { 70, 70 }, app.ReadBack("SL_STFPLUS", "SL_SFTYF"));
+        }
+
+        [Fact]
+        public void LevelWalking_WritesItsThreeSliders()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            app.EnterUserInformation();
+            app.Calibrate();
+            app.Do("tap Continue toOptimization of level walking");
+            app.WaitFor("Yielding flexion resistance");
+            app.Do($"type {app.Number("Yielding flexion resistance") + 1} 65", $"type {app.Number("Extension resistance") + 1} 20",
+                $"type {app.Number("Maximum swing phase flexion") + 1} 55");
+
+            Assert.Equal(new[] { 65, 20, 55 }, app.ReadBack("SL_STFPLUS", "SL_STE", "SL_SWFTA"));
+        }
+
+        [Fact]
+        public void MyModes_TileAsksThenChangesTheMode_AndTheMyModeSlidersAreWritten()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            app.EnterUserInformation();
+            app.Calibrate();
+            app.Do("tap Continue toOptimization of level walking", "tap Continue toMy modes");
+            app.WaitFor("Base damping");
+            app.Do($"tap {app.Number("2. Training mode") - 1}");
+            app.WaitFor("Mode change");
+            app.Do("tap Cancel");
+            Assert.Equal(0, app.Mode);
+            app.Do($"tap {app.Number("2. Training mode") - 1}", "tap OK");
+            Assert.Equal(2, app.Mode);
+            app.Do($"type {app.Number("Base damping") + 1} 45", $"type {app.Number("Damping gain") + 1} 35");
+
+            Assert.Equal(new[] { 45, 35 }, app.ReadBack("SL_MYBASE", "SL_MYGAIN"));
+        }
+
+        [Fact]
+        public void GeneralSettings_SetsMode5WhileShown_AndWritesItsSliders()
+        {
+            using var app = new PelbedorOnHost();
+            app.Connect();
+            app.EnterUserInformation();
+            app.Calibrate();
+            app.Do("tap Continue toOptimization of level walking", "tap Continue toMy modes", "tap Continue toGeneral settings");
+            app.WaitFor("Mode change");
+            app.Do("tap OK");
+            app.WaitFor("Signal volume");
+            Assert.Equal(5, app.Mode);
+            app.Do($"type {app.Number("Signal volume") + 1} 80", $"type {app.Number("Signal frequency") + 1} 2000",
+                $"type {app.Number("Flexion resistance in safety mode") + 1} 75");
+            Assert.Equal(new[] { 80, 2000, 75 }, app.ReadBack("SL_VOL", "SL_PITCH", "SL_SFTYF"));
+
+            app.Do("tap Continue toCockpit app configuration");
+            app.WaitFor("Mode change");
+            app.Do("tap OK");
+            app.WaitFor("Cockpit app configuration\n");
+            Assert.Equal(0, app.Mode);
         }
     }
 
