@@ -27,6 +27,7 @@ namespace Tests.Pelbedor
         private readonly string home = Environment.GetEnvironmentVariable("HOME");
         private readonly string data = Path.Combine(Path.GetTempPath(), "pelbedor-" + Guid.NewGuid().ToString("N"));
         private readonly AndroidHost.Host host = new AndroidHost.Host();
+        private readonly MELTAZA.LANLEBEX.Core.IDependencyRegistrationContainer container = MELTAZA.LANLEBEX.Core.DIProvider.Container;
 
         private static int count;
         private bool connected;
@@ -38,6 +39,7 @@ namespace Tests.Pelbedor
             Device = new SimulatedUneDevice(new UneDeviceSettings { Name = $"OB_17KO1[3]71{n:D5}", Address = $"00:17:0E:71:00:{n:X2}", Pin = "4829" });
             BluetoothAdapter.DefaultAdapter.AddDevice(Device);
             SimpleIoc.Default.Reset();
+            typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
             host.Start(typeof(PELBEDOR.Droid.MainActivity).Assembly);
             Page = host.Show();
@@ -186,6 +188,7 @@ namespace Tests.Pelbedor
             }
             AndroidSystem.Reset();
             SimpleIoc.Default.Reset();
+            MELTAZA.LANLEBEX.Core.DIProvider.Init(container);
             typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Environment.SetEnvironmentVariable("HOME", home);
             var context = SynchronizationContext.Current;
