@@ -32,7 +32,8 @@ namespace Tests.Pelbedor
         private static int count;
         private bool connected;
 
-        public PelbedorOnHost()
+        /// <summary>Starts PELBEDOR; host options (e.g. --deny-permissions, or --data DIR for a restart) follow the default ones.</summary>
+        public PelbedorOnHost(params string[] options)
         {
             var n = Interlocked.Increment(ref count);
             // A device of its own in range, with a Bluetooth PIN of the four digits the app takes.
@@ -40,7 +41,7 @@ namespace Tests.Pelbedor
             BluetoothAdapter.DefaultAdapter.AddDevice(Device);
             SimpleIoc.Default.Reset();
             typeof(PELBEDOR.App).GetField("viewModelLocator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }));
+            AndroidHost.Host.Configure(AndroidHost.HostOptions.Parse(new[] { "pelbedor", "--data", data }.Concat(options).ToArray()));
             host.Start(typeof(PELBEDOR.Droid.MainActivity).Assembly);
             Page = host.Show();
         }
