@@ -84,7 +84,7 @@ namespace Tests.Pelbedor
             }
 
             app.WaitFor("<Next>");
-            app.Do("type 7 " + device.Settings.Pin, "tap Next");
+            app.Do("type 8 " + device.Settings.Pin, "tap Next");
             Until(() => PageKey == "User Information");
         }
 
@@ -114,7 +114,7 @@ namespace Tests.Pelbedor
             LogInAndConnect();
             Open("Cockpit App Configuration", "<Show Bluetooth PIN>");
 
-            app.Do("tap 8", "select 14 0", "tap OK", "type 7 Knee left", "tap 9");
+            app.Do("tap 9", "select 15 0", "tap OK", "type 8 Knee left", "tap 10");
             Assert.Contains("German", app.Page);
             Assert.Contains(device.Settings.Pin, app.Page);
             app.Do("tap Transfer to the component", "tap OK");

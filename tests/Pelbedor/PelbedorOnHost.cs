@@ -105,8 +105,10 @@ namespace Tests.Pelbedor
         {
             Type("Body height", "175");
             Type("Body weight", "70");
-            Do($"tap {Number("Knee extension angle")}", "select list: 175°", "tap OK");
-            Do($"tap {Number("Frontal joint angle")}", "select list: valgus 174°", "tap OK");
+            Do($"tap {Number("Knee extension angle")}");
+            Do($"select {Number("list:")} 175°", "tap OK");
+            Do($"tap {Number("Frontal joint angle")}");
+            Do($"select {Number("list:")} valgus 174°", "tap OK");
             Type("Knee to ground distance", "45");
             return WaitFor("<Continue toCalibration>");
         }
