@@ -14,7 +14,7 @@ namespace UneDeviceStandIn
 
         public string Address { get; set; } = "00:17:0E:70:12:34";
 
-        public string Pin { get; set; } = "482913";
+        public string Pin { get; set; } = "4829";
 
         /// <summary>The token issued for the right PIN, as hex.</summary>
         public string Token { get; set; } = "5A3C9E01F1D2B7A4";
