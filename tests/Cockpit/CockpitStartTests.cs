@@ -28,6 +28,14 @@ namespace Tests.Cockpit
             }
         }
 
+        /// <summary>Stores the simulated device as the bound and selected one, with its token.</summary>
+        private static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device) =>
+            StoreDevice(rig, new OBDevice
+            {
+                DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
+                IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
+            });
+
         /// <summary>
         /// Opens the menu (closing it first, so that it reports opening) and returns the page.
         /// </summary>
@@ -138,11 +146,7 @@ namespace Tests.Cockpit
             var device = DeviceRig.NewDevice();
             using (var rig = new CockpitRig())
             {
-                StoreDevice(rig, new OBDevice
-                {
-                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
-                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
-                });
+                StoreSelectedDevice(rig, device);
 
                 rig.Start();
                 var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
@@ -167,11 +171,7 @@ namespace Tests.Cockpit
             var device = DeviceRig.NewDevice();
             using (var rig = new CockpitRig())
             {
-                StoreDevice(rig, new OBDevice
-                {
-                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
-                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
-                });
+                StoreSelectedDevice(rig, device);
 
                 rig.Start();
                 CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
@@ -194,11 +194,7 @@ namespace Tests.Cockpit
             var device = DeviceRig.NewDevice();
             using (var rig = new CockpitRig())
             {
-                StoreDevice(rig, new OBDevice
-                {
-                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
-                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
-                });
+                StoreSelectedDevice(rig, device);
 
                 rig.Start();
                 CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
