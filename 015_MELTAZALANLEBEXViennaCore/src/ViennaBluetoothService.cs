@@ -94,8 +94,8 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
         }
 
         /// <summary>
-        /// Returns false when no channel to the address can be had or the link is not up within two
-        /// seconds.
+        /// Returns false when no channel to the address can be had or the link is not up and taken by
+        /// the driver within two seconds.
         /// </summary>
         public async Task<bool> ConnectAsync(string targetAddress, CancellationToken cancellationToken = default)
         {
@@ -117,9 +117,10 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
 
             await driver.ConnectAsync(channel as Channel);
 
+            // The driver links the channel on its own status event, which may come after ours.
             for (var time = 0; time < 2000; time += 100)
             {
-                if (State == ConnectionState.Connected)
+                if (State == ConnectionState.Connected && driver.Channel != null)
                 {
                     return true;
                 }
@@ -132,7 +133,7 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
                 await Task.Delay(100);
             }
 
-            return State == ConnectionState.Connected;
+            return State == ConnectionState.Connected && driver.Channel != null;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Cockpit.Droid.Services;
 using MELTAZA.LANLEBEX.Cockpit.Services.Database;
+using MELTAZA.LANLEBEX.Core;
 using MELTAZA.LANLEBEX.Core.Droid.Trace;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Core.Trace;
@@ -38,6 +39,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Droid
 
         private void RegisterPlatformServices()
         {
+            DIProvider.Init(new DependencyRegistrationContainer());
             SimpleIoc.Default.Register<ITrace, OBTrace_Droid>();
             SimpleIoc.Default.Register<IDatabaseSecurityService, DatabaseDatabaseSecurityService>();
             SimpleIoc.Default.Register<IDatabaseConnection, DatabaseConnectionService_Droid>();
