@@ -29,7 +29,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Localization
             }
             set
             {
-                if (value == null || value == language) return;
+                if (value == null || value == Language) return;
                 SetCulture(value);
                 LanguageChangedProgrammatically?.Invoke(this, EventArgs.Empty);
             }
