@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Cockpit.Views.StatusBar;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail;
 using Xamarin.Forms;
@@ -16,6 +17,17 @@ namespace MELTAZA.LANLEBEX.Cockpit.Common
         private static Application eulaCheckedFor;
 
         private bool disableMenuSliding;
+
+        /// <summary>
+        /// Pages whose <see cref="ShowInfoBar"/> is true get the info bar below their content.
+        /// </summary>
+        public CockpitBasicPage()
+        {
+            if (ShowInfoBar)
+            {
+                StatusBarContentView = new InfoBar();
+            }
+        }
 
         /// <summary>
         /// Whether the page shows the info bar (battery and connection).

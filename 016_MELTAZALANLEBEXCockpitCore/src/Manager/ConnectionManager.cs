@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Core.Trace;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
@@ -11,13 +12,15 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
         private readonly IViennaBluetoothService bluetoothService;
         private readonly CockpitDeviceService deviceService;
         private readonly ICockpitDevicePollingService pollingService;
+        private readonly IDialogServiceAdapter dialogService;
 
         public ConnectionManager(IAppLifeCycleService appLifeCycleService, IViennaBluetoothService bluetoothService,
-            ICockpitDeviceService deviceService, ICockpitDevicePollingService pollingService)
+            ICockpitDeviceService deviceService, ICockpitDevicePollingService pollingService, IDialogServiceAdapter dialogService)
         {
             this.bluetoothService = bluetoothService;
             this.deviceService = deviceService as CockpitDeviceService;
             this.pollingService = pollingService;
+            this.dialogService = dialogService;
 
             appLifeCycleService.AppEnteringModeStart += async (sender, e) => await ConnectSelectedDeviceAsync();
             appLifeCycleService.AppEnteringModeResume += async (sender, e) => await ConnectSelectedDeviceAsync();
@@ -26,6 +29,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
                 pollingService.Stop();
                 await bluetoothService.DisconnectAsync();
             };
+            pollingService.ConnectionLost += async (sender, e) => await OfferReconnectAsync();
         }
 
         /// <summary>
@@ -53,6 +57,38 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Manager
                     await deviceService.RefreshSelectedDeviceAsync();
                     deviceService.UpdateOnlineState();
                     pollingService.Start();
+                }
+            }
+            catch (Exception e)
+            {
+                OBTrace.LogException(e, nameof(ConnectionManager));
+            }
+
+            // A link that did not get online is let go, so that the next try connects anew.
+            if (!deviceService.AppIsOnline)
+            {
+                await bluetoothService.DisconnectAsync();
+            }
+        }
+
+        /// <summary>
+        /// Says that the connection was lost and connects again while the user asks for it; a
+        /// failed try is said and offered again.
+        /// </summary>
+        private async Task OfferReconnectAsync()
+        {
+            try
+            {
+                var messageKey = "msg_confirm_reconnect";
+                while (await dialogService.ShowConfirmation(messageKey, "title_dialog_connect"))
+                {
+                    await ConnectSelectedDeviceAsync();
+                    if (deviceService.AppIsOnline)
+                    {
+                        return;
+                    }
+
+                    messageKey = "msg_retry_reconnect";
                 }
             }
             catch (Exception e)

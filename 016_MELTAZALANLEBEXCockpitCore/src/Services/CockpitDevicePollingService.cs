@@ -7,9 +7,9 @@ using MELTAZA.LANLEBEX.Vienna.Core.Services;
 namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
 {
     /// <summary>
-    /// Reads the battery level and the current mode every few seconds while started, so that a
-    /// mode the device changes to by itself (e.g. a safety mode) reaches the app; a failed read
-    /// ends the connection, which the device service reports as offline.
+    /// Reads the battery level, its charging and the current mode every few seconds while started,
+    /// so that a mode the device changes to by itself (e.g. a safety mode) reaches the app; a
+    /// failed read ends the connection, which the device service reports as offline.
     /// </summary>
     public class CockpitDevicePollingService : ICockpitDevicePollingService
     {
@@ -25,7 +25,13 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
             this.deviceService = deviceService as CockpitDeviceService;
         }
 
+        public event EventHandler Polled;
+
+        public event EventHandler ConnectionLost;
+
         public int BatteryPercentage { get; private set; }
+
+        public bool IsCharging { get; private set; }
 
         public void Start()
         {
@@ -48,16 +54,20 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
                 try
                 {
                     BatteryPercentage = await bluetoothService.Driver.GetBatteryPercentageAsync(null, token);
+                    IsCharging = (await bluetoothService.Driver.GetDeviceChargingAsync(null, token)).IsCharging;
                     var mode = await bluetoothService.Driver.GetModeAsync(null, token);
                     if (deviceService != null)
                     {
                         deviceService.CurrentlySelectedModeIndex = mode;
                     }
+
+                    Polled?.Invoke(this, EventArgs.Empty);
                 }
                 catch (Exception e) when (!token.IsCancellationRequested)
                 {
                     OBTrace.LogException(e, nameof(CockpitDevicePollingService));
                     await bluetoothService.DisconnectAsync();
+                    ConnectionLost?.Invoke(this, EventArgs.Empty);
                     return;
                 }
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
 {
     /// <summary>
@@ -5,6 +7,20 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Services
     /// </summary>
     public interface ICockpitDevicePollingService
     {
+        /// <summary>
+        /// Raised after each read of the battery and the mode.
+        /// </summary>
+        event EventHandler Polled;
+
+        /// <summary>
+        /// Raised when a failed read has ended the connection.
+        /// </summary>
+        event EventHandler ConnectionLost;
+
+        int BatteryPercentage { get; }
+
+        bool IsCharging { get; }
+
         void Start();
 
         void Stop();

@@ -201,6 +201,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel.DeviceBindingWizard
             {
                 if (bluetoothService.State != ViennaBluetoothService.ConnectionState.Disconnected && bluetoothService.DeviceAddress != SelectedDevice.Address)
                 {
+                    pollingService.Stop();
                     await bluetoothService.DisconnectAsync();
                 }
 
