@@ -245,7 +245,7 @@ namespace PELBEDOR
             {
                 try
                 {
-                    await SimpleIoc.Default.GetInstance<IOBDialogService>().ShowDialog(translator.Translate("lbl_head_permissions_msg"), translator.Translate("lbl_message_permission_msg"), "Ok", null, null, false, false);
+                    await SimpleIoc.Default.GetInstance<IOBDialogService>().ShowDialog(translator.Translate("lbl_head_permissions_msg"), translator.Translate("lbl_message_permission_msg"), null, "Ok", null, false, false);
                 }
                 catch (System.Exception ex)
                 {

@@ -213,6 +213,7 @@ namespace Tests.Pelbedor
         {
             using var app = new PelbedorOnHost("--deny-permissions");
             app.WaitFor(Texts.Translate("lbl_message_permission_msg"));
+            Assert.DoesNotContain(Texts.Translate("lbl_message_permission_msg"), app.Do("tap Ok"));
 
             app.Do("back");
             Assert.True(AndroidSystem.InBackground);
