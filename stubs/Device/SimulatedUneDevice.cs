@@ -297,6 +297,10 @@ namespace UneDeviceStandIn
             }
 
             s[cmd == "sp" ? 5 : 6] = value;
+            // The slider dump that a later connection loads carries the value set.
+            var dump = XDocument.Parse(Encoding.UTF8.GetString(xmls[2]).TrimStart('\uFEFF'));
+            dump.Descendants("Slider").First(e => Convert.ToUInt16(e.Element("ind").Value, 16) == index).Element(cmd == "sp" ? "act" : "adj").Value = value.ToString("X4");
+            xmls[2] = Encoding.UTF8.GetBytes(dump.Declaration + "\n" + dump);
             return Bytes(cmd);
         }
     }

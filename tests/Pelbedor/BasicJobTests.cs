@@ -209,6 +209,27 @@ namespace Tests.Pelbedor
         }
 
         [Fact]
+        public async Task Screen_IsKeptOnWhileADeviceConnects_UntilItsSetUpEnds()
+        {
+            static bool KeptOn() => AndroidSystem.RunOnMainThread(() => AndroidSystem.CurrentActivity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn));
+            using var app = new PelbedorWithDevice();
+            await app.LogIn();
+            app.WaitFor(app.DeviceName);
+            Assert.False(KeptOn());
+
+            app.Choose(app.DeviceName);
+            app.WaitFor("Enter the Bluetooth PIN");
+            Assert.True(KeptOn());
+            // User Information, shown once the device is set up, lets the screen turn off again.
+            app.EnterPin(PelbedorWithDevice.Pin, "(Body height)");
+            for (var i = 0; i < 50 && KeptOn(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.False(KeptOn());
+        }
+
+        [Fact]
         public void Permissions_DenialShowsTheMessage_BackKeyMovesTheAppToTheBackground()
         {
             using var app = new PelbedorOnHost("--deny-permissions");

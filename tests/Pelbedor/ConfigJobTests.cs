@@ -14,7 +14,6 @@ using MELTAZA.LANLEBEX.Storage.Core;
 using PELBEDOR.Core.Portable.Models.Entities;
 using PELBEDOR.Core.Portable.Services;
 using Security.Data;
-using Tests.Device;
 using UneDeviceStandIn;
 using Xamarin.Forms;
 using Xunit;
@@ -109,7 +108,7 @@ namespace Tests.Pelbedor
         }
 
         [Fact]
-        public async Task CockpitAppConfiguration_Transfer_WritesNameLanguageAndTextsToTheDevice()
+        public void CockpitAppConfiguration_Transfer_WritesNameLanguageAndTextsToTheDevice()
         {
             LogInAndConnect();
             Open("Cockpit App Configuration", "<Show Bluetooth PIN>");
@@ -120,9 +119,8 @@ namespace Tests.Pelbedor
             app.Do("tap Transfer to the component", "tap OK");
             Until(() => PageKey == "Data Overview");
 
-            var driver = await DeviceRig.AuthenticatedAsync(device);
-            var xml = XDocument.Parse((await driver.LoadDeviceConfigAsync(null)).RemoteXml2).Root;
-            await driver.DisconnectAsync();
+            app.Reconnect(device.Settings.Name);
+            var xml = XDocument.Parse(SimpleIoc.Default.GetInstance<IPelbedorDeviceService>().DriverConfig.RemoteXml2).Root;
             Assert.Equal("Knee left", xml.Element("NamV2").Value);
             Assert.Equal("deutsch", xml.Element("LngV2").Value);
             Assert.Equal("2", xml.Element("Cnt").Value);

@@ -68,15 +68,6 @@ namespace Tests.Pelbedor
             return Do("tap kg", "tap cm", "tap OK");
         }
 
-        /// <summary>Taps the row of the device in the list that shows it.</summary>
-        public string Choose(string deviceName)
-        {
-            var lines = WaitFor(deviceName).Split('\n');
-            var row = Array.FindIndex(lines, l => l.StartsWith("      ") && l.Contains(deviceName));
-            var list = lines.Take(row).Last(l => l.EndsWith("list:"));
-            return Do($"select {list.Substring(1, list.IndexOf(']') - 1)} {lines[row].Substring(lines[row].IndexOf(':') + 2).Trim()}");
-        }
-
         /// <summary>Connects the new device with its PIN; returns the User Information page.</summary>
         public async Task<string> Connect()
         {

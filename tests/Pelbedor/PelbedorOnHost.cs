@@ -86,6 +86,32 @@ namespace Tests.Pelbedor
             return WaitFor("User information");
         }
 
+        /// <summary>Taps the row of the device in the list that shows it.</summary>
+        public string Choose(string deviceName)
+        {
+            var lines = WaitFor(deviceName).Split('\n');
+            var row = Array.FindIndex(lines, l => l.StartsWith("      ") && l.Contains(deviceName));
+            var list = lines.Take(row).Last(l => l.EndsWith("list:"));
+            return Do($"select {list.Substring(1, list.IndexOf(']') - 1)} {lines[row].Substring(lines[row].IndexOf(':') + 2).Trim()}");
+        }
+
+        /// <summary>
+        /// Ends the link and connects again from the last connected list, as the user does on
+        /// Manage Devices: the app disconnects, reconnects by the stored token and loads the
+        /// device's configuration anew. Returns the User Information page then shown.
+        /// </summary>
+        public string Reconnect(string deviceName = null)
+        {
+            Do("menu", "tap Manage devices");
+            // Leaving a page while the device is in another mode, the app asks to change it first.
+            for (var end = DateTime.Now.AddSeconds(20); !Page.Contains("Last connected components") && DateTime.Now < end; Thread.Sleep(200))
+            {
+                Page = Page.Contains("Mode change") ? Do("tap OK") : host.Show();
+            }
+            Choose(deviceName ?? Device.Settings.Name);
+            return WaitFor("(Body height)", 30);
+        }
+
         /// <summary>Accepts the EULA if the login page asks for it.</summary>
         public void AcceptEula()
         {
@@ -129,14 +155,19 @@ namespace Tests.Pelbedor
             // The navigation service asks before leaving calibration mode.
             WaitFor("Calibration mode ended");
             Do("tap OK");
-            return WaitFor("Stance phase\n");
+            WaitFor("Stance phase\n");
+            // Shown once the page has appeared and given its flexion slider its range.
+            return WaitFor("(0..100)");
         }
 
-        /// <summary>The actual values of the sliders as the app reads them from the device.</summary>
+        /// <summary>
+        /// The actual values of the sliders as the app loaded them from the device at its last
+        /// connect (see <see cref="Reconnect"/>), the values its pages show.
+        /// </summary>
         public int[] ReadBack(params string[] codes)
         {
-            var service = SimpleIoc.Default.GetInstance<IPelbedorDeviceService>();
-            return codes.Select(code => service.GetSliderValueAsync(code, TimeSpan.FromSeconds(5)).Result.Act).ToArray();
+            var sliders = SimpleIoc.Default.GetInstance<IPelbedorDeviceService>().DriverConfig.AllSliders.Values;
+            return codes.Select(code => sliders.Single(s => s.Code == code).Act).ToArray();
         }
 
         /// <summary>The device's mode as the app reads it.</summary>

@@ -23,6 +23,7 @@ namespace Tests.Pelbedor
             Assert.DoesNotContain("Continue toCalibration", app.Page);
             app.EnterUserInformation();
             app.Do($"tap {app.Number("Unilateral") - 2}");
+            app.Reconnect();
 
             Assert.Equal(new[] { 175, 70, 175, 174, 450, 0, 31 },
                 app.ReadBack("SL_BDYHGHT", "SL_BDYWGHT", "SL_KNEXTANG", "SL_FRONTANG", "SL_KNGND", "SL_BILATERAL", "SL_APPDATA1"));
@@ -62,9 +63,10 @@ namespace Tests.Pelbedor
             app.WaitFor("Calibration mode ended");
             app.Do("tap OK");
             app.WaitFor("Stance phase\n");
-
-            Assert.Equal(new[] { -35, 1 }, app.ReadBack("SL_RACALIB", "SL_APPDATA2"));
             Assert.Equal(0, app.Mode);
+
+            app.Reconnect();
+            Assert.Equal(new[] { -35, 1 }, app.ReadBack("SL_RACALIB", "SL_APPDATA2"));
         }
 
         [Fact]
@@ -77,6 +79,7 @@ namespace Tests.Pelbedor
             app.Do($"type {app.Number("Flexion resistance") + 1} 70", $"tap {app.Number("Sitting function") + 1}",
                 $"tap {app.Number("Standing function") + 1}", $"tap {app.Number("Deliberate") - 2}",
                 $"tap {app.Number("Acoustic feedback during swing phase Acoustic feedback training") + 1}");
+            app.Reconnect();
 
             Assert.Equal(new[] { 70, 0, 1, 2, 1 }, app.ReadBack("SL_STF", "SL_SITFUN", "SL_STNCFUN", "SL_STNCFUNTYPE", "SL_SWUFDBCK"));
             // The yielding and safety flexion may not stay below the stance flexion.
@@ -91,9 +94,12 @@ namespace Tests.Pelbedor
             app.EnterUserInformation();
             app.Calibrate();
             app.Do("tap Continue toOptimization of level walking");
-            app.WaitFor("Yielding flexion resistance");
+            // The sliders get their ranges when the page has appeared, after its labels show; a
+            // value typed before would be clamped to the default range 0..1.
+            app.WaitFor("(30..80)");
             app.Do($"type {app.Number("Yielding flexion resistance") + 1} 65", $"type {app.Number("Extension resistance") + 1} 20",
                 $"type {app.Number("Maximum swing phase flexion") + 1} 55");
+            app.Reconnect();
 
             Assert.Equal(new[] { 65, 20, 55 }, app.ReadBack("SL_STFPLUS", "SL_STE", "SL_SWFTA"));
         }
@@ -114,6 +120,7 @@ namespace Tests.Pelbedor
             app.Do($"tap {app.Number("2. Training mode") - 1}", "tap OK");
             Assert.Equal(2, app.Mode);
             app.Do($"type {app.Number("Base damping") + 1} 45", $"type {app.Number("Damping gain") + 1} 35");
+            app.Reconnect();
 
             Assert.Equal(new[] { 45, 35 }, app.ReadBack("SL_MYBASE", "SL_MYGAIN"));
         }
@@ -132,13 +139,15 @@ namespace Tests.Pelbedor
             Assert.Equal(5, app.Mode);
             app.Do($"type {app.Number("Signal volume") + 1} 80", $"type {app.Number("Signal frequency") + 1} 2000",
                 $"type {app.Number("Flexion resistance in safety mode") + 1} 75");
-            Assert.Equal(new[] { 80, 2000, 75 }, app.ReadBack("SL_VOL", "SL_PITCH", "SL_SFTYF"));
 
             app.Do("tap Continue toCockpit app configuration");
             app.WaitFor("Mode change");
             app.Do("tap OK");
             app.WaitFor("Cockpit app configuration\n");
             Assert.Equal(0, app.Mode);
+
+            app.Reconnect();
+            Assert.Equal(new[] { 80, 2000, 75 }, app.ReadBack("SL_VOL", "SL_PITCH", "SL_SFTYF"));
         }
     }
 
