@@ -29,7 +29,7 @@ namespace Tests.Cockpit
         }
 
         /// <summary>Stores the simulated device as the bound and selected one, with its token.</summary>
-        private static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device) =>
+        internal static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device) =>
             StoreDevice(rig, new OBDevice
             {
                 DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
@@ -39,7 +39,7 @@ namespace Tests.Cockpit
         /// <summary>
         /// Opens the menu (closing it first, so that it reports opening) and returns the page.
         /// </summary>
-        private static string Menu(CockpitRig rig)
+        internal static string Menu(CockpitRig rig)
         {
             if (((MasterDetailPage)rig.App.MainPage).IsPresented)
             {

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Views;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
@@ -33,6 +34,13 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Adapter
         public Task ShowMessage(string messageKey, string titleKey)
         {
             return dialogService.ShowMessage(translationService.TranslateFromAppDb(messageKey), translationService.TranslateFromAppDb(titleKey));
+        }
+
+        public async Task<object> ShowSelection(IEnumerable items, string headlineKey, object selectedItem, string displayPath)
+        {
+            var result = await ((IOBDialogService)dialogService).ShowSelectionDialog(items, translationService.TranslateFromAppDb(headlineKey),
+                translationService.TranslateFromAppDb("bt_ok"), translationService.TranslateFromAppDb("bt_cancel"), selectedItem, displayPath);
+            return result.SelectionResultType == SelectionResultType.OK ? result.SelectedItem : null;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Threading.Tasks;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 
@@ -19,5 +20,11 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.Adapter
         Task<bool> ShowConfirmation(string messageKey, string titleKey);
 
         Task ShowMessage(string messageKey, string titleKey);
+
+        /// <summary>
+        /// Lets the user pick one of the items, each shown by its displayPath member; null when
+        /// the choice is aborted.
+        /// </summary>
+        Task<object> ShowSelection(IEnumerable items, string headlineKey, object selectedItem, string displayPath);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.Cockpit.Core.Adapter;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Core.Trace;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
@@ -11,12 +12,14 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
     /// The states of the current mode, read from the device each time the page appears; resettable
     /// ones are reset on the device and read again.
     /// </summary>
-    public class StatusViewModel : CockpitViewModelBase
+    public class StatusViewModel : DeviceBarViewModelBase
     {
         private readonly ICockpitDeviceService deviceService;
         private readonly IViennaBluetoothService bluetoothService;
 
-        public StatusViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService)
+        public StatusViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService,
+            IDeviceDatabaseService deviceDatabaseService, IDialogServiceAdapter dialogService)
+            : base(deviceDatabaseService, dialogService)
         {
             this.deviceService = deviceService;
             this.bluetoothService = bluetoothService;
@@ -31,6 +34,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
 
         private async Task LoadStatesAsync()
         {
+            await LoadDeviceBarAsync();
             StatesOfTheCurrentlySelectedMode.Clear();
             ViewEnabled = deviceService.AppIsOnline;
             var modes = bluetoothService.Driver?.DriverConfig?.Modes;

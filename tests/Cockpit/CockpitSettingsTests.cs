@@ -1,0 +1,64 @@
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Cockpit.Core.Services;
+using MELTAZA.LANLEBEX.Vienna.Core.Services;
+using Tests.Device;
+using Xunit;
+
+namespace Tests.Cockpit
+{
+    /// <summary>
+    /// Cockpit's settings through the host against the simulated device.
+    /// </summary>
+    [Collection("Cockpit")]
+    public class CockpitSettingsTests
+    {
+        [Fact]
+        public void SettingsAdjustASliderOnTheDevice()
+        {
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
+            {
+                CockpitStartTests.StoreSelectedDevice(rig, device);
+
+                rig.Start();
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                CockpitStartTests.Menu(rig);
+                rig.Do("tap Settings");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Flexion resistance"));
+
+                // Flexion resistance: actual 40 of 0..100, adjustment 0 with offsets 0..100, step 1.
+                const int Decrease = 1, Increase = 2, Reset = 3;
+                var driver = SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver;
+                async Task<bool> Adjusted(int value)
+                {
+                    var slider = new MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model.Slider { Index = 0x0A };
+                    await driver.GetSliderAdjustmentAsync(slider);
+                    return slider.Adj == value;
+                }
+
+                string[] Lines() => rig.Host.Show().Replace("\r", "").Split('\n');
+                int Title() => System.Array.FindIndex(Lines(), l => l.EndsWith("] Flexion resistance"));
+                void Tap(int button) => rig.Do("tap " + Lines()[Title() + button].Split(']')[0].TrimStart('['));
+
+                // Once the device has answered, the reset button is enabled again.
+                void AdjustedTo(int value)
+                {
+                    CockpitRig.WaitFor(() => Adjusted(value));
+                    CockpitRig.WaitFor(() => Lines()[Title() + Reset].EndsWith("] <Default>"));
+                }
+
+                // The adjustment may not go below its low offset 0: the first decrease sends nothing.
+                Tap(Decrease);
+                Tap(Increase);
+                AdjustedTo(1);
+                Tap(Increase);
+                AdjustedTo(2);
+                Tap(Decrease);
+                AdjustedTo(1);
+                Tap(Reset);
+                CockpitRig.WaitFor(() => Adjusted(0));
+            }
+        }
+    }
+}
