@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Cockpit.Core.Entities;
 using MELTAZA.LANLEBEX.Cockpit.Core.Services;
 using MELTAZA.LANLEBEX.Vienna.Core.Services;
 using Tests.Device;
@@ -58,6 +59,32 @@ namespace Tests.Cockpit
                 AdjustedTo(1);
                 Tap(Reset);
                 CockpitRig.WaitFor(() => Adjusted(0));
+            }
+        }
+
+        [Fact]
+        public void DeviceBarSelectsAnotherStoredDevice()
+        {
+            var device = DeviceRig.NewDevice();
+            using (var rig = new CockpitRig())
+            {
+                CockpitStartTests.StoreSelectedDevice(rig, device);
+                CockpitStartTests.StoreDevice(rig, new OBDevice { DeviceId = "00:11:22:33:44:55", Address = "00:11:22:33:44:55", Name = "OB_17KO1[3]7001234", CustomName = "Left knee" });
+
+                rig.Start();
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                CockpitStartTests.Menu(rig);
+                rig.Do("tap Settings");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Flexion resistance"));
+                var lines = rig.Host.Show().Replace("\r", "").Split('\n');
+                var bar = lines[System.Array.FindIndex(lines, l => l.EndsWith("] Select component")) + 1];
+                rig.Do("tap " + bar.Split(']')[0].TrimStart('['));
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Left knee"));
+                rig.Do("select list: Left knee");
+                rig.Do("tap OK");
+
+                var devices = SimpleIoc.Default.GetInstance<IDeviceDatabaseService>();
+                CockpitRig.WaitFor(async () => (await devices.GetSelectedDeviceAsync())?.CustomName == "Left knee");
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Tests.Cockpit
     [Collection("Cockpit")]
     public class CockpitStartTests
     {
-        private static void StoreDevice(CockpitRig rig, OBDevice device)
+        internal static void StoreDevice(CockpitRig rig, OBDevice device)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(rig.Database));
             using (var db = new SQLiteConnection(rig.Database))
