@@ -28,6 +28,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Droid
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            // Loads StandardControls' renderers (the mode tiles are clickable through theirs), as PELBEDOR's start does.
+            MELTAZA.LANLEBEX.StandardControls.Droid.Main.Init();
 
             Forms.Init(this, bundle);
             Forms.SetTitleBarVisibility(this, AndroidTitleBarVisibility.Never);

@@ -28,6 +28,7 @@ namespace AndroidHost
     {
         private static readonly ConditionalWeakTable<Element, object> rendererChecked = new ConditionalWeakTable<Element, object>();
         private readonly List<Element> shown = new List<Element>();
+        private readonly List<(Element, string)> inRows = new List<(Element, string)>();
         private int intentsShown;
 
         /// <summary>
@@ -188,6 +189,7 @@ namespace AndroidHost
         private string Render()
         {
             shown.Clear();
+            inRows.Clear();
             var text = new StringBuilder();
             var page = ShownPage();
             if (page == null)
@@ -199,6 +201,12 @@ namespace AndroidHost
                 text.AppendLine("(the app is in the background; \"open\" brings it back)");
             }
             RenderPage(page, text);
+            // What a touch reaches inside list rows, numbered after the page's own elements.
+            foreach (var (element, row) in inRows)
+            {
+                shown.Add(element);
+                text.AppendLine($"[{shown.Count}] {Describe(element)} in {row}");
+            }
             if (AndroidSystem.LastUncaughtException is Exception crash)
             {
                 text.AppendLine("!! the main thread threw: " + crash.GetBaseException().Message);
@@ -272,6 +280,10 @@ namespace AndroidHost
                 for (int i = 0; i < cells.Count; i++)
                 {
                     text.AppendLine($"      {i}: {CellText(cells[i])}");
+                    if (cells[i] is ViewCell cell)
+                    {
+                        inRows.AddRange(InRow(cell.View).Select(e => (e, $"row {i}: {CellText(cell)}")));
+                    }
                 }
                 return;
             }
@@ -321,6 +333,17 @@ namespace AndroidHost
                 case TextCell t: return string.IsNullOrEmpty(t.Detail) ? t.Text : t.Text + " / " + t.Detail;
                 case ViewCell vc: return string.Join(" | ", Labels(vc.View));
                 default: return cell?.ToString();
+            }
+        }
+
+        /// <summary>The visible elements of a row's view that act on a touch or take text (its labels are on the row's line).</summary>
+        private static IEnumerable<Element> InRow(Element element)
+        {
+            if (element == null || element is VisualElement v && !v.IsVisible) yield break;
+            if (!(element is Label) && Describe(element) != null) yield return element;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                foreach (var inner in InRow(child)) yield return inner;
             }
         }
 

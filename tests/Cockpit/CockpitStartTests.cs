@@ -18,7 +18,7 @@ namespace Tests.Cockpit
     [Collection("Cockpit")]
     public class CockpitStartTests
     {
-        private static void StoreDevice(CockpitRig rig, OBDevice device)
+        internal static void StoreDevice(CockpitRig rig, OBDevice device)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(rig.Database));
             using (var db = new SQLiteConnection(rig.Database))
@@ -29,7 +29,7 @@ namespace Tests.Cockpit
         }
 
         /// <summary>Stores the simulated device as the bound and selected one, with its token.</summary>
-        private static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device) =>
+        internal static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device) =>
             StoreDevice(rig, new OBDevice
             {
                 DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
