@@ -113,7 +113,7 @@ namespace Tests.Pelbedor
         }
 
         [Fact]
-        public async Task ReconnectKnownDevice_ByItsToken_AndARefusedOneIsRemoved()
+        public async Task ReconnectKnownDevice_ByItsToken_AndOneWhosePasswordCheckFailsIsRemoved()
         {
             using var app = new PelbedorWithDevice();
             await app.Connect();
