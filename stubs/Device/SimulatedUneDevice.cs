@@ -278,8 +278,9 @@ namespace UneDeviceStandIn
         }
 
         /// <summary>
-        /// An actual value must lie within min..max on a step; an adjustment must keep the actual
-        /// value within low..hig. Otherwise the device answers error 03.
+        /// An actual value must lie within min..max on a step; an adjustment must lie within its
+        /// offsets low..hig and keep the actual value plus it within min..max. Otherwise the device
+        /// answers error 03.
         /// </summary>
         private byte[] SetSlider(string cmd, int index, short value)
         {
@@ -290,7 +291,7 @@ namespace UneDeviceStandIn
 
             var ok = cmd == "sp"
                 ? value >= s[2] && value <= s[3] && (value - s[2]) % Math.Max((int)s[4], 1) == 0
-                : s[5] + value >= s[0] && s[5] + value <= s[1];
+                : value >= s[0] && value <= s[1] && s[5] + value >= s[2] && s[5] + value <= s[3];
             if (!ok)
             {
                 return Bytes("sx", 0x03);

@@ -28,7 +28,7 @@ namespace Tests.Cockpit
                 rig.Do("tap Settings");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("Flexion resistance"));
 
-                // Flexion resistance: actual 40 of 0..100, adjustment 0 with offsets 0..100, step 1.
+                // Flexion resistance: actual 40 of 0..100, adjustment 0 with offsets -40..60, step 1.
                 const int Decrease = 1, Increase = 2, Reset = 3;
                 var driver = SimpleIoc.Default.GetInstance<IViennaBluetoothService>().Driver;
                 async Task<bool> Adjusted(int value)
@@ -49,8 +49,6 @@ namespace Tests.Cockpit
                     CockpitRig.WaitFor(() => Lines()[Title() + Reset].EndsWith("] <Default>"));
                 }
 
-                // The adjustment may not go below its low offset 0: the first decrease sends nothing.
-                Tap(Decrease);
                 Tap(Increase);
                 AdjustedTo(1);
                 Tap(Increase);
