@@ -93,10 +93,13 @@ namespace Tests.Pelbedor
             app.Connect();
             app.EnterUserInformation();
             app.Calibrate();
+            SimpleIoc.Default.GetInstance<IPelbedorDeviceService>().SetSliderValueAsync("SL_SWFTA", 70).Wait();
             app.Do("tap Continue toOptimization of level walking");
             // The sliders get their ranges when the page has appeared, after its labels show; a
             // value typed before would be clamped to the default range 0..1.
             app.WaitFor("(30..80)");
+            // The first visit writes nothing: the value stored before stays, though its range comes first.
+            Assert.Equal(70, app.ReadBack("SL_SWFTA")[0]);
             app.Do($"type {app.Number("Yielding flexion resistance") + 1} 65", $"type {app.Number("Extension resistance") + 1} 20",
                 $"type {app.Number("Maximum swing phase flexion") + 1} 55");
             app.Reconnect();
