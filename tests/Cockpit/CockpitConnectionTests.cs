@@ -29,28 +29,12 @@ namespace Tests.Cockpit
         /// </summary>
         private static void StoreSelectedDevice(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(rig.Database));
+            CockpitStartTests.StoreSelectedDevice(rig, device);
             using (var db = new SQLite.SQLiteConnection(rig.Database))
             {
-                db.CreateTable<OBDevice>();
                 db.CreateTable<Setting>();
-                db.Insert(new OBDevice
-                {
-                    DeviceId = device.Settings.Address, Address = device.Settings.Address, Name = device.Settings.Name, CustomName = "Right knee",
-                    IsSelected = true, Token = System.Convert.FromHexString(device.Settings.Token)
-                });
                 db.Insert(new Setting { Key = "eula_accepted", Value = "True" });
             }
-        }
-
-        private static string Menu(CockpitRig rig)
-        {
-            if (((MasterDetailPage)rig.App.MainPage).IsPresented)
-            {
-                rig.Host.Execute("menu");
-            }
-
-            return rig.Do("menu");
         }
 
         /// <summary>
@@ -59,8 +43,7 @@ namespace Tests.Cockpit
         private static void StartOnline(CockpitRig rig, UneDeviceStandIn.SimulatedUneDevice device)
         {
             StoreSelectedDevice(rig, device);
-            rig.Start();
-            CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+            rig.StartOnline();
         }
 
         /// <summary>
@@ -154,11 +137,10 @@ namespace Tests.Cockpit
                 try
                 {
                     StoreSelectedDevice(rig, device);
-                    rig.Start();
-                    CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                    rig.StartOnline();
                     CockpitRig.WaitFor(() => rig.Host.Show().Contains("Meine Modi"));
 
-                    var page = Menu(rig).Replace("\r", "");
+                    var page = CockpitStartTests.Menu(rig).Replace("\r", "");
                     Assert.Contains("<Einstellungen>\n", page);
                     Assert.Contains("<Komponenten verwalten>\n", page);
                     Assert.Contains("Allgemein", page);

@@ -50,6 +50,15 @@ namespace Tests.Cockpit
         }
 
         /// <summary>
+        /// Starts the launcher and waits until the stored device is online.
+        /// </summary>
+        public void StartOnline()
+        {
+            Start();
+            WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+        }
+
+        /// <summary>
         /// Runs a typed command and returns the shown page after it.
         /// </summary>
         public string Do(string command)

@@ -22,8 +22,7 @@ namespace Tests.Cockpit
             {
                 CockpitStartTests.StoreSelectedDevice(rig, device);
 
-                rig.Start();
-                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                rig.StartOnline();
                 CockpitStartTests.Menu(rig);
                 rig.Do("tap Settings");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("Flexion resistance"));
@@ -69,8 +68,7 @@ namespace Tests.Cockpit
                 CockpitStartTests.StoreSelectedDevice(rig, device);
                 CockpitStartTests.StoreDevice(rig, new OBDevice { DeviceId = "00:11:22:33:44:55", Address = "00:11:22:33:44:55", Name = "OB_17KO1[3]7001234", CustomName = "Left knee" });
 
-                rig.Start();
-                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                rig.StartOnline();
                 CockpitStartTests.Menu(rig);
                 rig.Do("tap Settings");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("Flexion resistance"));

@@ -173,8 +173,7 @@ namespace Tests.Cockpit
             {
                 StoreSelectedDevice(rig, device);
 
-                rig.Start();
-                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                rig.StartOnline();
                 Menu(rig);
                 rig.Do("tap Status");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Reset>"));
@@ -196,8 +195,7 @@ namespace Tests.Cockpit
             {
                 StoreSelectedDevice(rig, device);
 
-                rig.Start();
-                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().AppIsOnline);
+                rig.StartOnline();
                 Menu(rig);
                 rig.Do("tap Functions");
                 rig.Do("tap Mute");
