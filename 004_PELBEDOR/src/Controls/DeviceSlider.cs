@@ -19,7 +19,7 @@ namespace PELBEDOR.Controls
         public static readonly BindableProperty MaxProperty = BindableProperty.Create(nameof(Max), typeof(double), typeof(DeviceSlider), 1d,
             propertyChanged: (slider, oldValue, newValue) => ((DeviceSlider)slider).Show(MaximumProperty, newValue));
 
-        bool showing;
+        private bool showing;
 
         public double Act
         {
@@ -40,7 +40,7 @@ namespace PELBEDOR.Controls
         }
 
         /// <summary>Sets the slider's own property, then shows Act within the range, writing nothing back.</summary>
-        void Show(BindableProperty property, object value)
+        private void Show(BindableProperty property, object value)
         {
             showing = true;
             SetValue(property, value);
