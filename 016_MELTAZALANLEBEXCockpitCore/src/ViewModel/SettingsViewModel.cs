@@ -14,16 +14,12 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
     /// </summary>
     public class SettingsViewModel : DeviceBarViewModelBase
     {
-        private readonly ICockpitDeviceService deviceService;
-        private readonly IViennaBluetoothService bluetoothService;
         private ObservableCollection<SliderItem> sliders = new ObservableCollection<SliderItem>();
 
         public SettingsViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService,
             IDeviceDatabaseService deviceDatabaseService, IDialogServiceAdapter dialogService)
-            : base(deviceDatabaseService, dialogService)
+            : base(deviceService, bluetoothService, deviceDatabaseService, dialogService)
         {
-            this.deviceService = deviceService;
-            this.bluetoothService = bluetoothService;
         }
 
         public ObservableCollection<SliderItem> Sliders
@@ -42,8 +38,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             await LoadDeviceBarAsync();
             var items = new ObservableCollection<SliderItem>();
             ViewEnabled = deviceService.AppIsOnline;
-            var modes = bluetoothService.Driver?.DriverConfig?.Modes;
-            if (deviceService.AppIsOnline && modes != null && modes.TryGetValue(deviceService.CurrentlySelectedModeIndex, out var mode) && mode.Sliders != null)
+            var mode = CurrentMode();
+            if (mode?.Sliders != null)
             {
                 foreach (var slider in mode.Sliders)
                 {

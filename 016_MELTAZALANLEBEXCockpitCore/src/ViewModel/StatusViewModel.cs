@@ -14,15 +14,10 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
     /// </summary>
     public class StatusViewModel : DeviceBarViewModelBase
     {
-        private readonly ICockpitDeviceService deviceService;
-        private readonly IViennaBluetoothService bluetoothService;
-
         public StatusViewModel(ICockpitDeviceService deviceService, IViennaBluetoothService bluetoothService,
             IDeviceDatabaseService deviceDatabaseService, IDialogServiceAdapter dialogService)
-            : base(deviceDatabaseService, dialogService)
+            : base(deviceService, bluetoothService, deviceDatabaseService, dialogService)
         {
-            this.deviceService = deviceService;
-            this.bluetoothService = bluetoothService;
         }
 
         public ObservableCollection<StateItem> StatesOfTheCurrentlySelectedMode { get; } = new ObservableCollection<StateItem>();
@@ -37,8 +32,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             await LoadDeviceBarAsync();
             StatesOfTheCurrentlySelectedMode.Clear();
             ViewEnabled = deviceService.AppIsOnline;
-            var modes = bluetoothService.Driver?.DriverConfig?.Modes;
-            if (!deviceService.AppIsOnline || modes == null || !modes.TryGetValue(deviceService.CurrentlySelectedModeIndex, out var mode) || mode.States == null)
+            var mode = CurrentMode();
+            if (mode?.States == null)
             {
                 return;
             }
