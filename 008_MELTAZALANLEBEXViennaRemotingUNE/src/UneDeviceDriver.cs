@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.DeviceRemoting.Commands;
 using MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.VirtualDevice;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands;
@@ -53,93 +54,93 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
         public bool SleepModeSupportedByMode(int modeIndex) => Mode(modeIndex)?.DeepSleep == true;
 
         public Task<bool> AuthenticateAsync(byte[] password, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new AuthenticateDeviceCommand(AUTHENTICATE, password, timeout ?? DefaultTimeout, cancellationToken, () => IsAuthenticated = true));
+            Send(() => new AuthenticateDeviceCommand(AUTHENTICATE, password, timeout ?? DefaultTimeout, cancellationToken, () => IsAuthenticated = true));
 
         public Task<byte[]> RequestPasswordAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new RequestPasswordDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new RequestPasswordDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<int> GetBatteryPercentageAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetBatteryPercentageDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetBatteryPercentageDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<DeviceChargingCommandResult> GetDeviceChargingAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetDeviceChargingDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetDeviceChargingDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<string> FirmwareVersionReadAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetFirmwareVersionDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetFirmwareVersionDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<string> RulesetVersionReadAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetRulesetVersionDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetRulesetVersionDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<string> GetEmbeddedInterfaceVersion(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetEmbeddedInterfaceVersionDeviceCommand(CommandCodes.INFO_INTERFACE, null, timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetEmbeddedInterfaceVersionDeviceCommand(CommandCodes.INFO_INTERFACE, null, timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<DateTime> ServiceDateReadAsync(ServiceDate serviceDate, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetServiceDateDeviceCommand(serviceDate, timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetServiceDateDeviceCommand(serviceDate, timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<DateTime> NextServiceDateReadAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
             ServiceDateReadAsync(ServiceDate.NextService, timeout, cancellationToken);
 
         public Task<int> GetRemoteXmlCount(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetRemoteXmlCount(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetRemoteXmlCount(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<byte> GetSleepModeCodeAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetSleepModeCodeDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new GetSleepModeCodeDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<bool> ActivateSleepModeAsync(byte sleepModeCode, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new ActivateSleepModeDeviceCommand(sleepModeCode, timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new ActivateSleepModeDeviceCommand(sleepModeCode, timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<bool> DeactivateBluetoothAfterLostConnection(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new DeactivateBluetoothDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new DeactivateBluetoothDeviceCommand(timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<bool> BeepForSetup(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new BeepCommand(BeepCommand.BeepType.Setup, timeout ?? DefaultTimeout, cancellationToken));
+            Send(() => new BeepCommand(BeepCommand.BeepType.Setup, timeout ?? DefaultTimeout, cancellationToken));
 
         public Task<bool> SetModeAsync(int index, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().ModesSwitchCmd;
-            return Send(new StandardBooleanDeviceCommand(cmd.Cmd, new[] { (byte)index }, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new StandardBooleanDeviceCommand(cmd.Cmd, new[] { (byte)index }, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<int> GetModeAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().ModesGetCmd;
-            return Send(new GetModeDeviceCommand(cmd.Cmd, null, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new GetModeDeviceCommand(cmd.Cmd, null, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<int> GetSliderActualAsync(Slider slider, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().SlidersGetActualCmd;
-            return Send(new GetSliderActualDeviceCommand(cmd.Cmd, slider, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new GetSliderActualDeviceCommand(cmd.Cmd, slider, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<bool> GetSliderAdjustmentAsync(Slider slider, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().SlidersGetAdjustCmd;
-            return Send(new GetSliderAdjustmentDeviceCommand(cmd.Cmd, slider, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new GetSliderAdjustmentDeviceCommand(cmd.Cmd, slider, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<bool> SetSliderAdjustmentAsync(Slider slider, int value, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().SlidersSetAdjustCmd;
-            return Send(new SetSliderAdjustmentDeviceCommand(cmd.Cmd, slider, value, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new SetSliderAdjustmentDeviceCommand(cmd.Cmd, slider, value, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<bool> GetStatusValueAsync(State state, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new GetStatusValueDeviceCommand(state, timeout ?? Default(state.GetCmd), cancellationToken));
+            Send(() => new GetStatusValueDeviceCommand(state, timeout ?? Default(state.GetCmd), cancellationToken));
 
         public Task<bool> ResetStatusValueAsync(State state, TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
-            Send(new StandardBooleanDeviceCommand(state.ResetCmd.Cmd, state.ResetCmd.Parameter, timeout ?? Default(state.ResetCmd), cancellationToken));
+            Send(() => new StandardBooleanDeviceCommand(state.ResetCmd.Cmd, state.ResetCmd.Parameter, timeout ?? Default(state.ResetCmd), cancellationToken));
 
         public Task<bool> GetMuteStateAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().MuteState.GetCmd;
-            return Send(new GetMuteStateDeviceCommand(cmd.Cmd, cmd.Parameter, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new GetMuteStateDeviceCommand(cmd.Cmd, cmd.Parameter, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<bool> GetBluetoothEnabledAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var cmd = Config().BluetoothToggleState.GetCmd;
-            return Send(new GetBluetoothEnabledDeviceCommand(cmd.Cmd, cmd.Parameter, timeout ?? Default(cmd), cancellationToken));
+            return Send(() => new GetBluetoothEnabledDeviceCommand(cmd.Cmd, cmd.Parameter, timeout ?? Default(cmd), cancellationToken));
         }
 
         public Task<bool> ToggleMuteStateAsync(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken)) =>
@@ -164,7 +165,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
                 while (true)
                 {
                     var offset = BitConverter.GetBytes((ushort)file.Count);
-                    var chunk = await Send(new GetXmlDeviceCommand(index == SLIDERS_INDEX ? CommandCodes.READ_XML3 : CommandCodes.READ_XML12,
+                    var chunk = await Send(() => new GetXmlDeviceCommand(index == SLIDERS_INDEX ? CommandCodes.READ_XML3 : CommandCodes.READ_XML12,
                         new[] { index, offset[0], offset[1] }, timeout ?? DefaultTimeout, cancellationToken));
                     if (chunk.Length == 0)
                     {
@@ -209,10 +210,36 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
             base.OnDeviceConnectionStateChanged(state);
         }
 
-        private Task<T> Send<T>(DeviceCommand<T> command)
+        /// <summary>
+        /// Makes the command with <paramref name="create"/> once every command queued before it
+        /// has finished, so that its timeout counts from its sending; a timeout faults the task
+        /// with <see cref="DeviceCommandTimeoutException"/>.
+        /// </summary>
+        private async Task<T> Send<T>(Func<DeviceCommand<T>> create)
         {
-            SendSynced(command);
-            return command.Task;
+            var turn = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Task previous;
+            lock (queueLock)
+            {
+                previous = queue;
+                queue = turn.Task;
+            }
+
+            await previous.ConfigureAwait(false);
+            try
+            {
+                var command = create();
+                await Run(command).ConfigureAwait(false);
+                return await command.Task.ConfigureAwait(false);
+            }
+            catch (TimeoutException)
+            {
+                throw new DeviceCommandTimeoutException();
+            }
+            finally
+            {
+                turn.SetResult(true);
+            }
         }
 
         private Task Run(IDeviceCommand command)

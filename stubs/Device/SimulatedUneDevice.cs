@@ -67,11 +67,6 @@ namespace UneDeviceStandIn
 
         public bool Charging { get; set; }
 
-        /// <summary>The roll angle and the joint angle the device's sensors measure (its calibration dump).</summary>
-        public short RollAngle { get; set; } = -35;
-
-        public short JointAngle { get; set; } = 172;
-
         private byte SleepModeCode { get; set; } = 1;
 
         private byte ServiceStrategy { get; set; }
@@ -271,7 +266,7 @@ namespace UneDeviceStandIn
                 case "di":
                     return Bytes(cmd);
                 case "ds":
-                    return new byte[] { 0x64 }.Concat(BitConverter.GetBytes(RollAngle)).Concat(BitConverter.GetBytes(JointAngle)).ToArray();
+                    return new byte[] { 0x64 }.Concat(BitConverter.GetBytes(Settings.RollAngle)).Concat(BitConverter.GetBytes(Settings.JointAngle)).ToArray();
                 default:
                     return new byte[] { frame[0], (byte)'x', 0xFF };
             }

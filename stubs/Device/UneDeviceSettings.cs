@@ -4,9 +4,9 @@ using System;
 namespace UneDeviceStandIn
 {
     /// <summary>
-    /// Name, address, Bluetooth PIN, token and device password of the simulated device, and a
-    /// failure to inject: UNE_DEVICE_FAIL "silent:cc" leaves command cc unanswered, "nack:cc"
-    /// refuses it.
+    /// Name, address, Bluetooth PIN, token and device password of the simulated device, the angles
+    /// its sensors measure, and a failure to inject: UNE_DEVICE_FAIL "silent:cc" leaves command cc
+    /// unanswered, "nack:cc" refuses it.
     /// </summary>
     public class UneDeviceSettings
     {
@@ -23,6 +23,11 @@ namespace UneDeviceStandIn
 
         public string Fail { get; set; }
 
+        /// <summary>The roll angle and the knee joint angle the device's sensors measure (its calibration dump).</summary>
+        public short RollAngle { get; set; } = -35;
+
+        public short JointAngle { get; set; } = 172;
+
         public static UneDeviceSettings FromEnvironment()
         {
             var s = new UneDeviceSettings();
@@ -32,6 +37,8 @@ namespace UneDeviceStandIn
             s.Token = Environment.GetEnvironmentVariable("UNE_DEVICE_TOKEN") ?? s.Token;
             s.Password = Environment.GetEnvironmentVariable("UNE_DEVICE_PASSWORD") ?? s.Password;
             s.Fail = Environment.GetEnvironmentVariable("UNE_DEVICE_FAIL");
+            s.RollAngle = short.Parse(Environment.GetEnvironmentVariable("UNE_DEVICE_ROLL_ANGLE") ?? s.RollAngle.ToString());
+            s.JointAngle = short.Parse(Environment.GetEnvironmentVariable("UNE_DEVICE_JOINT_ANGLE") ?? s.JointAngle.ToString());
             return s;
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using MELTAZA.LANLEBEX.DeviceRemoting.Commands;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Parser;
 using UneDeviceStandIn;
@@ -161,10 +162,14 @@ namespace Tests.Device
             var driver = await DeviceRig.AuthenticatedAsync(device);
             var slider = (await driver.LoadDeviceConfigAsync(null)).AllSliders[Stf];
             var started = DateTime.UtcNow;
+            var first = driver.GetSliderActualAsync(slider);
+            var second = driver.GetSliderActualAsync(slider);
 
-            await Assert.ThrowsAsync<TimeoutException>(() => driver.GetSliderActualAsync(slider));
-
-            Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 1900, 4000); // <oua>07D0</oua>
+            await Assert.ThrowsAsync<DeviceCommandTimeoutException>(() => first);
+            Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 1900, 3500); // <oua>07D0</oua>
+            // The second command's time counts from its sending, after the first timed out.
+            await Assert.ThrowsAsync<DeviceCommandTimeoutException>(() => second);
+            Assert.InRange((DateTime.UtcNow - started).TotalMilliseconds, 3900, 6000);
             Assert.Equal(80, await driver.GetBatteryPercentageAsync());
         }
 

@@ -134,7 +134,7 @@ namespace Tests.Pelbedor
             app.WaitFor(Texts.Translate("lbl_demo_active"));
             Assert.Contains("The value must not be below 40 kg.", app.Page);
 
-            app.Do("tap Logout");
+            app.Do("tap End demo");
             app.WaitFor("<Start demo>");
             Assert.False(SimpleIoc.Default.GetInstance<IPelbedorDeviceService>().InDemoMode);
         }
@@ -177,11 +177,11 @@ namespace Tests.Pelbedor
             app.Do($"tap {app.Number("kg") - 2}", "tap OK");
             app.WaitFor(Texts.Translate("lbl_manage_devices_title"));
 
-            app.Do("tap Logout");
+            app.Do("tap Log out");
             app.WaitFor(Texts.Translate("str_confirm_logout"));
             app.Do("tap No");
             Assert.DoesNotContain("<Start demo>", app.Page);
-            app.Do("tap Logout");
+            app.Do("tap Log out");
             app.WaitFor(Texts.Translate("str_confirm_logout"));
             app.Do("tap Yes");
             app.WaitFor("<Start demo>");

@@ -43,9 +43,10 @@ namespace Tests.Pelbedor
 
         /// <summary>
         /// Logs in a user stored as the login dialog stores one after a passed unlock PIN check,
-        /// keeps the units (kg, cm) and connects to the device with its Bluetooth PIN.
+        /// chooses the units (kept as kg and cm where none are given) and connects to the device
+        /// with its Bluetooth PIN.
         /// </summary>
-        private void LogInAndConnect()
+        private void LogInAndConnect(params string[] units)
         {
             Until(() => PageKey == "User Login");
             Task.Run(async () =>
@@ -60,7 +61,7 @@ namespace Tests.Pelbedor
             app.Type("Unlock PIN or password", "Secret123");
             app.Do("tap Log in");
             Until(() => PageKey == "App Settings");
-            app.Do("tap OK");
+            app.Do(units.Select(unit => $"tap {app.Number(unit) - 2}").Append("tap OK").ToArray());
             // A row selected while the scan still runs is not taken: tap it again until the PIN
             // page shows. The row may lie below the list's shown height (the devices of other
             // tests are in range too), so it is tapped as the list reports a row tapped once
@@ -90,7 +91,7 @@ namespace Tests.Pelbedor
         private static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
-        /// <summary>Opens the page as a tap on its wizard entry does and waits for its element.</summary>
+        /// <summary>Opens the page through the navigation service, past the wizard's checks (this user has not calibrated), and waits for its element.</summary>
         private void Open(string pageKey, string shown)
         {
             AndroidSystem.RunOnMainThread(() => SimpleIoc.Default.GetInstance<IOBNavigationService>().NavigateTo(pageKey));
@@ -133,11 +134,14 @@ namespace Tests.Pelbedor
         [Fact]
         public void DataOverview_ExportsThePdfInTheChosenUnits_AndClosingTheConnectionReturnsToManageDevices()
         {
-            LogInAndConnect();
+            LogInAndConnect("lbs", "ft / in");
+            app.WaitFor("(fraction)");
+            app.Do($"tap {app.Number("Knee to ground distance")}");
+            app.Do($"select {app.Number("list:")} 17", "tap OK", $"tap {app.Number("fraction")}");
+            app.Do($"select {app.Number("list:")} 3/8", "tap OK");
             Open("Data Overview", "<Export>");
             var overview = app.Page;
-            Assert.Contains("75 kg", overview);
-            Assert.Contains("175 cm", overview);
+            Assert.Contains("17 3/8 in", overview);
 
             app.Do("tap Export");
             app.WaitFor("-> Android is asked: ");
@@ -151,8 +155,7 @@ namespace Tests.Pelbedor
             {
                 var text = string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
                 Assert.Contains(device.Settings.Name.Substring(11), text);
-                Assert.Contains("75 kg", text);
-                Assert.Contains("175 cm", text);
+                Assert.Contains("17 3/8 in", text);
             }
 
             app.Do("tap 3");

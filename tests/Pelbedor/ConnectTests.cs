@@ -65,6 +65,10 @@ namespace Tests.Pelbedor
             Assert.Contains("1: Knee 2 / OB_17KO1[3]7000002", page);
             Assert.DoesNotContain("Knee 1", page);
             Assert.DoesNotContain("Headset", page);
+            // A stored device out of reach: the attempt ends, and says so.
+            app.Choose("OB_17KO1[3]7000003");
+            app.WaitFor("The Bluetooth connection failed.", 30);
+            app.Do("tap OK");
 
             app.Choose(app.DeviceName);
             app.EnterPin("1111", "Wrong PIN.");
@@ -143,9 +147,12 @@ namespace Tests.Pelbedor
             Assert.DoesNotContain("Safety mode", app.WaitFor(app.DeviceName.Substring(9) + "\n"));
 
             app.Device.Settings.Fail = "silent:bn";
-            app.WaitFor("The connection to the component was lost. Reconnecting...");
+            Assert.Contains("<OK>", app.WaitFor("The connection to the component was lost. Reconnecting..."));
             app.Device.Settings.Fail = null;
+            app.Device.Charging = false;
             Assert.DoesNotContain("Reconnecting...", app.WaitForGone("Reconnecting...", 40));
+            // Polled again once reconnected.
+            app.WaitFor("80 %\n");
         }
     }
 

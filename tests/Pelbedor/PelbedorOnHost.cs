@@ -146,7 +146,7 @@ namespace Tests.Pelbedor
         /// </summary>
         public string Calibrate()
         {
-            Device.JointAngle = 2;
+            Device.Settings.JointAngle = 2;
             Do("tap Continue toCalibration", "tap OK");
             WaitFor("<Calibrate>\n");
             Do("tap Calibrate");

@@ -1,6 +1,7 @@
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels;
@@ -22,6 +23,9 @@ namespace Tests.Pelbedor
             app.Connect();
             Assert.DoesNotContain("Continue toCalibration", app.Page);
             app.EnterUserInformation();
+            // An invalid value after valid input takes the way to calibration away again.
+            Assert.DoesNotContain("Continue toCalibration", app.Type("Body height", "300"));
+            app.Type("Body height", "175");
             app.Do($"tap {app.Number("Unilateral") - 2}");
             app.Reconnect();
 
@@ -54,7 +58,7 @@ namespace Tests.Pelbedor
             Assert.Contains("<Calibrate> (disabled)", app.Page);
             Assert.Equal(4, app.Mode);
 
-            app.Device.JointAngle = 2;
+            app.Device.Settings.JointAngle = 2;
             app.WaitFor("<Calibrate>\n");
             Assert.DoesNotContain("The knee is not extended enough.", app.Page);
             app.Do("tap Calibrate");
@@ -121,7 +125,7 @@ namespace Tests.Pelbedor
             app.Do("tap Cancel");
             Assert.Equal(0, app.Mode);
             app.Do($"tap {app.Number("2. Training mode") - 1}", "tap OK");
-            Assert.Equal(2, app.Mode);
+            Assert.Equal(ModeIds.trainingMode, app.Mode);
             app.Do($"type {app.Number("Base damping") + 1} 45", $"type {app.Number("Damping gain") + 1} 35");
             app.Reconnect();
 

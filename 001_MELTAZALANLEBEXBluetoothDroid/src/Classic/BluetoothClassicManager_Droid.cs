@@ -172,6 +172,13 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
 
                          finished = (e, x) =>
                                     {
+                                        DeviceDiscovered -= discoveredCreated;
+                                        DeviceDiscoveryFinished -= finished;
+
+                                        // Cleared before the task completes: a continuation run
+                                        // inline may start the next request, whose flag must stay.
+                                        requestSpecificChannelRunning = false;
+
                                         // TrySetResult would already ignore a second completion.
                                         // This check just makes it explicit that a found channel
                                         // is not overwritten with null.
@@ -179,10 +186,6 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                                         {
                                             tcs.TrySetResult(null);
                                         }
-                                        DeviceDiscovered -= discoveredCreated;
-                                        DeviceDiscoveryFinished -= finished;
-
-                                        requestSpecificChannelRunning = false;
                                     };
 
                          this.DeviceDiscovered += discoveredCreated;

@@ -4,7 +4,9 @@ using PELBEDOR.Core.Portable.Models;
 using GalaSoft.MvvmLight;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.StandardControls;
+using MELTAZA.LANLEBEX.DeviceRemoting.Commands;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Data;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Exceptions;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -265,7 +267,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 await this.StatusPollingServiceAsync(cancellationTokenSourcePollingService.Token);
             }
-            catch (TaskCanceledException ex)
+            // A command that times out or that the device refuses ends this loop; the connection
+            // manager's watchdog takes the connection over.
+            catch (Exception ex) when (ex is TaskCanceledException || ex is DeviceCommandTimeoutException || ex is UnknownCommandException)
             {
                 Analytics.TrackEvent("StartStatusPollingServiceAsync " + ex.Message);
                 Crashes.TrackError(ex);

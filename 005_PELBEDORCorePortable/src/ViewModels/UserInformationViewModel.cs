@@ -128,6 +128,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateBodyHeightInCm(model, parsedInt))
                     {
                         IsBodyHeightValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -173,6 +174,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
                         IsBodyHeightValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -220,6 +222,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
                         IsBodyHeightValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -438,6 +441,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateKneeToGroundDistInMm(model, kneeToGroundDistancMmInt))
                     {
                         IsKneeToGroundDistanceValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -489,6 +493,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateKneeToGroundDistInMm(model, kneeToGroundDistancMmInt))
                     {
                         IsKneeToGroundDistanceValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -542,6 +547,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (!validationService.ValidateKneeToGroundDistInMm(model, kneeToGroundDistancMmInt))
                     {
                         IsKneeToGroundDistanceValid = false;
+                        CheckIsEnabledState();
                     }
                     else
                     {
@@ -1264,6 +1270,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 return;
 
             model.KneeToGroundDistance.Act = kneeToGroundDistanceInMm;
+
+            if (Int32.TryParse(kneeToGroundDistanceInchPart, out int parsedKneeToGroundInch))
+                model.KneeToGroundDistanceInchPart = parsedKneeToGroundInch;
+
+            model.KneeToGroundDistanceFractionPart = currentlySelectedKneeToGroundDistanceFraction.Value;
             
             if ((model.AreUserParamsDefaults & 16) == 16)
                 return;

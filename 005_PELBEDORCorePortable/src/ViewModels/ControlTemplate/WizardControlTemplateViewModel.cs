@@ -258,7 +258,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                     await dialogService.ShowDialog(
                         translator.Translate("str_info"),
                     translator.Translate(messgi),
-                    translator.Translate("str_ok"));
+                    null, translator.Translate("str_ok"));
                 }
 
                 connectionLossDialogVisible = false;
@@ -287,7 +287,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                 }
 
                 await dialogService.ShowDialog(translator.Translate("message_bt_connection_failed"),
-                    translator.Translate("message_timeout_reached"), translator.Translate("str_ok"));
+                    translator.Translate("message_timeout_reached"), null, translator.Translate("str_ok"));
                 wizardViewModel.PermissionService.ValidUserParametersAreSet = false;
                 wizardViewModel.PermissionService.IsCalibrated = false;
                 IuiStateModel.IsUIEnabled = true;

@@ -6,7 +6,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
     /// The bar at the top of a <see cref="BasicPage"/>: burger icon (opens the menu), back button,
     /// title, the page's navigation button, logout button and the logo icon (goes home). The
     /// buttons bind to the page's view model: NavigationButtonText, NavigationButtonIsVisible,
-    /// NavigationCommand, LogoutButtonIsVisible and LogoutCommand.
+    /// NavigationCommand, LogoutButtonText, LogoutButtonIsVisible and LogoutCommand.
     /// </summary>
     public class NavigationBar : ContentView
     {
@@ -25,7 +25,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Navigation.MasterDetail
             navigationButton.SetBinding(Button.TextProperty, "NavigationButtonText");
             navigationButton.SetBinding(IsVisibleProperty, new Binding("NavigationButtonIsVisible") { FallbackValue = false });
             navigationButton.SetBinding(Button.CommandProperty, "NavigationCommand");
-            var logoutButton = new OBTextButton { Text = "Logout" };
+            var logoutButton = new OBTextButton();
+            logoutButton.SetBinding(Button.TextProperty, new Binding("LogoutButtonText") { FallbackValue = "Logout" });
             logoutButton.SetBinding(IsVisibleProperty, new Binding("LogoutButtonIsVisible") { FallbackValue = false });
             logoutButton.SetBinding(Button.CommandProperty, "LogoutCommand");
             var logoButton = new OBImageButton { WidthRequest = 40 };
