@@ -40,9 +40,8 @@ namespace Tests.StandardControlsDroid
             Forms.Init(null, null);
             SynchronizationContext.SetSynchronizationContext(context);
             DIProvider.Init(new TraceContainer());
-            Directory.CreateDirectory(Android.Content.Res.AssetManager.Folder);
-            File.WriteAllBytes(Path.Combine(Android.Content.Res.AssetManager.Folder, "Georgia.ttf"), new byte[1]);
-            File.WriteAllBytes(Path.Combine(Android.Content.Res.AssetManager.Folder, "Arial.ttf"), new byte[1]);
+            // The fonts PELBEDOR ships as its assets.
+            Android.Content.Res.AssetManager.App = typeof(PELBEDOR.Droid.MainActivity).Assembly;
         }
 
         private TRenderer Render<TRenderer>(VisualElement element) where TRenderer : class =>

@@ -132,11 +132,12 @@ namespace Android.Host
         /// <summary>
         /// Starts the activity as the launcher does, on the main thread, and waits until it is shown.
         /// The package name and version come from the app's manifest (AndroidManifest.xml embedded in
-        /// the activity's assembly), if it has one.
+        /// the activity's assembly), if it has one; the app's assets are the files embedded there under "Assets/".
         /// </summary>
         public static void Launch(Type activityType)
         {
             ReadManifest(activityType.Assembly);
+            Android.Content.Res.AssetManager.App = activityType.Assembly;
             StartMainThread();
             InBackground = false;
             var intent = new Intent(Application.Context, activityType).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);

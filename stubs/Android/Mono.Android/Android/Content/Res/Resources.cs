@@ -1,5 +1,6 @@
-// Stand-in for Android's resources (Mono.Android: Android.Content.Res): the configuration and display metrics of a portrait phone at density 1, and assets read from the app's Assets folder.
+// Stand-in for Android's resources (Mono.Android: Android.Content.Res): the configuration and display metrics of a portrait phone at density 1, and the running app's assets (the files its assembly embeds under "Assets/").
 using System.IO;
+using System.Reflection;
 
 namespace Android.Content.Res
 {
@@ -36,26 +37,16 @@ namespace Android.Content.Res
     }
 
     /// <summary>
-    /// The app's assets: files under the "Assets" folder beside the app's assemblies.
+    /// The app's assets: the files the running app's assembly embeds under "Assets/".
     /// </summary>
     public class AssetManager : Java.Lang.Object
     {
-        /// <summary>The assets folder.</summary>
-        public static string Folder { get; set; } = Path.Combine(global::System.AppContext.BaseDirectory, "Assets");
+        /// <summary>The running app's assembly; the system sets it when the app's launcher starts.</summary>
+        public static Assembly App { get; set; }
 
         /// <summary>Opens the asset; throws <see cref="Java.IO.FileNotFoundException"/> when it is missing.</summary>
-        public Stream Open(string fileName)
-        {
-            var path = Path.Combine(Folder, fileName);
-            if (!File.Exists(path))
-            {
-                throw new Java.IO.FileNotFoundException(fileName);
-            }
-            return File.OpenRead(path);
-        }
-
-        public string[] List(string path) =>
-            Directory.Exists(Path.Combine(Folder, path)) ? Directory.GetFiles(Path.Combine(Folder, path)) : new string[0];
+        public Stream Open(string fileName) =>
+            App?.GetManifestResourceStream("Assets/" + fileName) ?? throw new Java.IO.FileNotFoundException(fileName);
     }
 }
 
