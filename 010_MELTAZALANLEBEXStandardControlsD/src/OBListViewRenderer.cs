@@ -53,11 +53,23 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
             return base.DispatchTouchEvent(e);
         }
 
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
+        {
+            base.OnElementChanged(e);
+
+            // The element's value, set before this renderer existed (in XAML), applies at once.
+            if (Control != null && Element != null)
+            {
+                isScrollable = ((OBListView)Element).IsScrollable;
+                Control.VerticalScrollBarEnabled = isScrollable;
+            }
+        }
+
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
 
-            // isScrollable changes only through this property; it starts as true.
+            // isScrollable is read when the element is set and again when this property changes.
             if (e.PropertyName == OBListView.IsScrollableProperty.PropertyName)
             {
                 isScrollable = ((OBListView)Element).IsScrollable;

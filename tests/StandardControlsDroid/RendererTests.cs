@@ -180,9 +180,9 @@ namespace Tests.StandardControlsDroid
         [Fact]
         public void ListStopsScrollingWhenToldAndSelectsARowReleasedOnIt()
         {
-            var list = new OBListView { ItemsSource = new[] { "a", "b", "c" } };
+            // Told before its renderer exists, as the wizard bar's XAML tells it.
+            var list = new OBListView { ItemsSource = new[] { "a", "b", "c" }, IsScrollable = false };
             var renderer = Render<ListViewRenderer>(list);
-            list.IsScrollable = false;
 
             Assert.False(renderer.Control.VerticalScrollBarEnabled);
             Assert.True(AndroidSystem.RunOnMainThread(() => renderer.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 10, 60, 0))));
