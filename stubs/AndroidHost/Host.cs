@@ -222,15 +222,8 @@ namespace AndroidHost
                     RenderMenu(md.IsPresented, md.Master, text);
                     RenderPage(md.Detail, text);
                     return;
-                case FlyoutPage fp:
-                    RenderMenu(fp.IsPresented, fp.Flyout, text);
-                    RenderPage(fp.Detail, text);
-                    return;
                 case NavigationPage np when np.CurrentPage != null:
                     RenderPage(np.CurrentPage, text);
-                    return;
-                case TabbedPage tp when tp.CurrentPage != null:
-                    RenderPage(tp.CurrentPage, text);
                     return;
             }
             if (!string.IsNullOrEmpty(page.Title))
@@ -302,15 +295,10 @@ namespace AndroidHost
                 case Button b: return $"<{b.Text}>{disabled}";
                 case ImageButton ib: return $"<image {ib.Source}>{disabled}";
                 case Entry e: return $"[{(e.IsPassword ? new string('*', e.Text?.Length ?? 0) : e.Text)}] ({e.Placeholder}){disabled}";
-                case Editor ed: return $"[{ed.Text}] ({ed.Placeholder}){disabled}";
-                case SearchBar sb: return $"[{sb.Text}] ({sb.Placeholder})";
                 case Label l: return string.IsNullOrEmpty(l.Text ?? l.FormattedText?.ToString()) ? null : l.Text ?? l.FormattedText.ToString();
                 case Switch s: return $"switch: {(s.IsToggled ? "on" : "off")}{disabled}";
                 case CheckBox c: return $"check: {(c.IsChecked ? "[x]" : "[ ]")}{disabled}";
                 case Slider sl: return $"slider: {sl.Value} ({sl.Minimum}..{sl.Maximum})";
-                case Stepper st: return $"stepper: {st.Value} ({st.Minimum}..{st.Maximum})";
-                case Picker p: return $"picker: {p.SelectedItem} of ({string.Join(", ", p.Items)})";
-                case DatePicker dp: return $"date: {dp.Date:d}";
                 case ActivityIndicator ai: return ai.IsRunning ? "(busy)" : null;
                 case ProgressBar pb: return $"progress: {pb.Progress:P0}";
                 case ListView _: return "list:";
@@ -456,8 +444,6 @@ namespace AndroidHost
             switch (element)
             {
                 case Entry e: e.Text = text; return;
-                case Editor ed: ed.Text = text; return;
-                case SearchBar sb: sb.Text = text; return;
                 case Slider sl: sl.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture); return;
                 default: throw new ArgumentException("not a text field: " + target);
             }
@@ -482,9 +468,6 @@ namespace AndroidHost
                     }
                     return;
                 }
-                case Picker picker:
-                    picker.SelectedIndex = IndexOf(choice, picker.Items.ToList());
-                    return;
             }
             if (Items(element) is IList items)
             {
@@ -509,12 +492,11 @@ namespace AndroidHost
             switch (Application.Current?.MainPage)
             {
                 case MasterDetailPage md: md.IsPresented = !md.IsPresented; return;
-                case FlyoutPage fp: fp.IsPresented = !fp.IsPresented; return;
                 default: throw new InvalidOperationException("the app has no menu");
             }
         }
 
-        /// <summary>The items of a picker-like view that is no Forms picker (a list of strings with a selected index).</summary>
+        /// <summary>The items of a picker-like view (a list of strings with a selected index).</summary>
         private static IList Items(Element element) =>
             element is View && element.GetType().GetProperty("SelectedIndex") != null ? element.GetType().GetProperty("Items")?.GetValue(element) as IList : null;
 
