@@ -207,10 +207,6 @@ namespace AndroidHost
                 shown.Add(element);
                 text.AppendLine($"[{shown.Count}] {Describe(element)} in {row}");
             }
-            if (AndroidSystem.LastUncaughtException is Exception crash)
-            {
-                text.AppendLine("!! the main thread threw: " + crash.GetBaseException().Message);
-            }
             return text.ToString().TrimEnd();
         }
 

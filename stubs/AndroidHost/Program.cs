@@ -37,9 +37,19 @@ namespace AndroidHost
             }
 
             Host.Configure(options);
+            // As Android does, an exception that escapes on the main thread closes the app and ends its process.
+            Android.Host.AndroidSystem.StartMainThread();
+            Android.OS.Looper.MainLooper.UncaughtException += e =>
+            {
+                Console.WriteLine(e);
+                Console.WriteLine("(the app has closed)");
+                Environment.Exit(1);
+            };
             var host = new Host();
             host.Start(app);
             host.Run(Console.In, Console.Out);
+            // The app's process ends with the app, its foreground threads (a Bluetooth connect thread) too.
+            Environment.Exit(0);
             return 0;
         }
     }

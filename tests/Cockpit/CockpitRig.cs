@@ -121,12 +121,18 @@ namespace Tests.Cockpit
                 Task.Run(() => SimpleIoc.Default.GetInstance<IViennaBluetoothService>().DisconnectAsync()).Wait();
             }
 
+            // An exception that escaped on the main thread would have closed the app: the test fails with it.
+            var crash = AndroidSystem.LastUncaughtException;
             AndroidSystem.Reset();
             Environment.SetEnvironmentVariable("HOME", home);
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             Forms.Init(null, null);
             SynchronizationContext.SetSynchronizationContext(context);
+            if (crash != null)
+            {
+                throw new InvalidOperationException("the app's main thread threw", crash);
+            }
         }
     }
 

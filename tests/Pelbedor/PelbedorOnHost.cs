@@ -220,6 +220,8 @@ namespace Tests.Pelbedor
                 SimpleIoc.Default.GetInstance<IPelbedorBluetoothService>().DisconnectHardAndSafe().Wait(5000);
                 Thread.Sleep(500);
             }
+            // An exception that escaped on the main thread would have closed the app: the test fails with it.
+            var crash = AndroidSystem.LastUncaughtException;
             AndroidSystem.Reset();
             SimpleIoc.Default.Reset();
             MELTAZA.LANLEBEX.Core.DIProvider.Init(container);
@@ -229,6 +231,10 @@ namespace Tests.Pelbedor
             SynchronizationContext.SetSynchronizationContext(null);
             Forms.Init(null, null);
             SynchronizationContext.SetSynchronizationContext(context);
+            if (crash != null)
+            {
+                throw new InvalidOperationException("the app's main thread threw", crash);
+            }
         }
     }
 }

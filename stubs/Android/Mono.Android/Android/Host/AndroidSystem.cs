@@ -77,7 +77,7 @@ namespace Android.Host
         /// <summary>Raised on the main thread after the activities changed (started, finished, moved).</summary>
         public static event EventHandler ActivitiesChanged;
 
-        /// <summary>The last exception an action on the main thread threw (logged, as a crash would be).</summary>
+        /// <summary>The last exception that escaped on the main thread since the last reset (logged, as a crash would be); on Android it ends the app.</summary>
         public static System.Exception LastUncaughtException { get; private set; }
 
         public static IWindowManager WindowManager { get; } = new StandInWindowManager();
@@ -273,7 +273,7 @@ namespace Android.Host
             ActivitiesChanged?.Invoke(null, EventArgs.Empty);
         });
 
-        /// <summary>Finishes every activity and forgets receivers, permission answers and started intents.</summary>
+        /// <summary>Finishes every activity and forgets receivers, permission answers, started intents and the main thread's last exception.</summary>
         public static void Reset()
         {
             Looper.MainLooper.Send(() =>
@@ -293,6 +293,7 @@ namespace Android.Host
                 startedIntents.Clear();
             }
             InBackground = false;
+            LastUncaughtException = null;
         }
 
         private static Type Resolve(ComponentName component)
