@@ -40,9 +40,8 @@ namespace Tests.StandardControlsDroid
             Forms.Init(null, null);
             SynchronizationContext.SetSynchronizationContext(context);
             DIProvider.Init(new TraceContainer());
-            Directory.CreateDirectory(Android.Content.Res.AssetManager.Folder);
-            File.WriteAllBytes(Path.Combine(Android.Content.Res.AssetManager.Folder, "Georgia.ttf"), new byte[1]);
-            File.WriteAllBytes(Path.Combine(Android.Content.Res.AssetManager.Folder, "Arial.ttf"), new byte[1]);
+            // The fonts PELBEDOR ships as its assets.
+            Android.Content.Res.AssetManager.App = typeof(PELBEDOR.Droid.MainActivity).Assembly;
         }
 
         private TRenderer Render<TRenderer>(VisualElement element) where TRenderer : class =>
@@ -181,9 +180,9 @@ namespace Tests.StandardControlsDroid
         [Fact]
         public void ListStopsScrollingWhenToldAndSelectsARowReleasedOnIt()
         {
-            var list = new OBListView { ItemsSource = new[] { "a", "b", "c" } };
+            // Told before its renderer exists, as the wizard bar's XAML tells it.
+            var list = new OBListView { ItemsSource = new[] { "a", "b", "c" }, IsScrollable = false };
             var renderer = Render<ListViewRenderer>(list);
-            list.IsScrollable = false;
 
             Assert.False(renderer.Control.VerticalScrollBarEnabled);
             Assert.True(AndroidSystem.RunOnMainThread(() => renderer.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, 10, 60, 0))));
