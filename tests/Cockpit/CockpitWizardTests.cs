@@ -49,6 +49,14 @@ namespace Tests.Cockpit
                 Assert.Contains("Serial number of the component: " + serial, rig.Host.Show());
                 Assert.Contains("<Next> (disabled)", rig.Host.Show());
                 rig.Do("tap switch: off");
+
+                // The last of three files is not answered: two thirds loaded, then a retry.
+                device.Settings.Fail = "silent:sd";
+                rig.Do("tap Next");
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("progress: 67"));
+                device.Settings.Fail = null;
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("The component could not be registered."));
+                rig.Do("tap Next");
                 rig.Do("tap Next");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("The component has been set up."));
                 rig.Do("tap Next");

@@ -242,7 +242,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel.DeviceBindingWizard
             Step = DbwStep.LoadingData;
             try
             {
-                if (!await bluetoothService.AuthenticateAndLoadConfigAsync(progress => dispatcherService.InvokeOnUiThread(() => LoadingProgress = progress)))
+                if (!await bluetoothService.AuthenticateAndLoadConfigAsync(progress => dispatcherService.InvokeOnUiThread(() => LoadingProgress = progress / 100)))
                 {
                     Step = DbwStep.RegistrationFailed;
                     return;
