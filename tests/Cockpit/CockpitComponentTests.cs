@@ -19,7 +19,7 @@ namespace Tests.Cockpit
     public class CockpitComponentTests
     {
         /// <summary>The number of the n-th shown element whose line starts with the text.</summary>
-        private static string Number(string page, string text, int nth = 0) =>
+        internal static string Number(string page, string text, int nth = 0) =>
             Regex.Matches(page, @"^\[(\d+)\] " + Regex.Escape(text), RegexOptions.Multiline)[nth].Groups[1].Value;
 
         private static OBDevice[] StoredDevices() =>
@@ -118,6 +118,10 @@ namespace Tests.Cockpit
                 device.Settings.Fail = null;
                 Assert.Equal(1, driver.GetModeAsync().GetAwaiter().GetResult());
                 Assert.Equal(1, selectedTile());
+
+                // The device changes its mode by itself; the app's polling moves the selection.
+                driver.SetModeAsync(2).GetAwaiter().GetResult();
+                CockpitRig.WaitFor(() => selectedTile() == 2);
             }
         }
     }

@@ -25,6 +25,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             this.dialogService = dialogService;
             MyModeSelectedCommand = new RelayCommand<MyModeItem>(SwitchMode);
             deviceService.AppIsOnlineStateChanged += (sender, online) => dispatcherService.InvokeOnUiThread(OnAppearing);
+            deviceService.CurrentlySelectedModeIndexChanged += (sender, e) => dispatcherService.InvokeOnUiThread(OnAppearing);
         }
 
         public ObservableCollection<MyModeItem> Modes { get; } = new ObservableCollection<MyModeItem>();
@@ -33,7 +34,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
 
         /// <summary>
         /// Shows the modes of the loaded device configuration, again whenever the app goes online or
-        /// offline; offline there are none.
+        /// offline or the device's mode changes; offline there are none.
         /// </summary>
         public void OnAppearing()
         {
