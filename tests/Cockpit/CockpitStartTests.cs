@@ -196,6 +196,11 @@ namespace Tests.Cockpit
                 StoreSelectedDevice(rig, device);
 
                 rig.StartOnline();
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("4. My mode"));
+                rig.Do("tap " + (int.Parse(CockpitComponentTests.Number(rig.Show(), "4. My mode")) + 1));
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
+                rig.Do("tap Yes");
+                CockpitRig.WaitFor(() => SimpleIoc.Default.GetInstance<ICockpitDeviceService>().CurrentlySelectedModeIndex == 3);
                 Menu(rig);
                 rig.Do("tap Functions");
                 rig.Do("tap Mute");
@@ -203,20 +208,35 @@ namespace Tests.Cockpit
                 rig.Do("tap Toggle");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("Muted"));
 
+                // A refusal of the device is said.
                 rig.Do("back");
-                rig.Do("tap Switch Bluetooth off");
-                rig.Do("tap Switch Bluetooth off");
+                device.Settings.Fail = "nack:bh";
+                rig.Do("tap Deep sleep");
+                rig.Do("tap Activate deep sleep");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
                 rig.Do("tap Yes");
-                CockpitRig.WaitFor(() => rig.Host.Show().Contains("Bluetooth of the component has been switched off."));
+                CockpitRig.WaitFor(() => rig.Host.Show().Contains("The command failed."));
                 rig.Do("tap OK");
+
+                rig.Do("back");
+                device.Settings.Fail = "nack:bj";
+                rig.Do("tap Switch Bluetooth off");
+                for (var refused = 1; refused >= 0; refused--)
+                {
+                    rig.Do("tap Switch Bluetooth off");
+                    CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
+                    rig.Do("tap Yes");
+                    CockpitRig.WaitFor(() => rig.Host.Show().Contains(refused == 1 ? "The command failed." : "Bluetooth of the component has been switched off."));
+                    rig.Do("tap OK");
+                    device.Settings.Fail = null;
+                }
 
                 Menu(rig);
                 rig.Do("tap Heel height");
                 rig.Do("tap Set heel height");
                 CockpitRig.WaitFor(() => rig.Host.Show().Contains("<Yes>"));
                 rig.Do("tap Yes");
-                CockpitRig.WaitFor(() => !rig.Host.Show().Contains("Measuring heel height"));
+                CockpitRig.WaitFor(() => rig.Host.Show().Replace("\r", "").Contains("] ON\n"));
                 Assert.DoesNotContain("The command failed.", rig.Host.Show());
             }
         }

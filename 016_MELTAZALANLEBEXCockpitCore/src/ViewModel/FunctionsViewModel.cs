@@ -112,6 +112,10 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
             {
                 await dialogService.ShowMessage("msg_bluetooth_deactivated", "title_dialog_bluetooth_deactivated");
             }
+            else
+            {
+                await dialogService.ShowMessage("lbl_command_failed", "lbl_error");
+            }
         }
 
         private async Task DeepSleepAsync()
@@ -121,7 +125,10 @@ namespace MELTAZA.LANLEBEX.Cockpit.Core.ViewModel
                 return;
             }
 
-            await bluetoothService.Driver.ActivateSleepModeAsync(await bluetoothService.Driver.GetSleepModeCodeAsync());
+            if (!await bluetoothService.Driver.ActivateSleepModeAsync(await bluetoothService.Driver.GetSleepModeCodeAsync()))
+            {
+                await dialogService.ShowMessage("lbl_command_failed", "lbl_error");
+            }
         }
 
         private async Task MeasureHeelHeightAsync()
