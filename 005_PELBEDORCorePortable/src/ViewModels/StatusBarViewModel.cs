@@ -267,12 +267,17 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 await this.StatusPollingServiceAsync(cancellationTokenSourcePollingService.Token);
             }
-            // A command that times out or that the device refuses ends this loop; the connection
-            // manager's watchdog takes the connection over.
-            catch (Exception ex) when (ex is TaskCanceledException || ex is DeviceCommandTimeoutException || ex is UnknownCommandException)
+            catch (TaskCanceledException ex)
             {
                 Analytics.TrackEvent("StartStatusPollingServiceAsync " + ex.Message);
                 Crashes.TrackError(ex);
+            }
+            // A command that times out or that the device refuses ends this loop, and the next
+            // connect starts a new one; the connection manager's watchdog takes the link over.
+            catch (Exception ex) when (ex is DeviceCommandTimeoutException || ex is UnknownCommandException)
+            {
+                Analytics.TrackEvent("StartStatusPollingServiceAsync " + ex.Message);
+                pollingServiceIsRunning = false;
             }
         }
 

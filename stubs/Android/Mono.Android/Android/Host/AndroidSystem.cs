@@ -22,6 +22,8 @@ namespace Android.Host
         private static readonly object sync = new object();
         private static readonly List<Activity> activities = new List<Activity>();
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        /// <summary>Receivers of an app that <see cref="Reset"/> ended; a thread of it that outlived the reset may still unregister them.</summary>
+        private static readonly HashSet<BroadcastReceiver> forgotten = new HashSet<BroadcastReceiver>();
         private static readonly HashSet<string> granted = new HashSet<string>();
         private static readonly HashSet<string> denied = new HashSet<string>();
         private static readonly List<Intent> startedIntents = new List<Intent>();
@@ -287,6 +289,7 @@ namespace Android.Host
             lock (sync)
             {
                 activities.Clear();
+                forgotten.UnionWith(receivers.Select(r => r.Receiver));
                 receivers.Clear();
                 granted.Clear();
                 denied.Clear();
@@ -365,7 +368,7 @@ namespace Android.Host
         {
             lock (sync)
             {
-                if (receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                if (receivers.RemoveAll(r => r.Receiver == receiver) == 0 && !forgotten.Remove(receiver))
                 {
                     throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
                 }
