@@ -1,13 +1,15 @@
+using System.Linq;
 using MELTAZA.LANLEBEX.Cockpit.Views.Controls;
 using MELTAZA.LANLEBEX.StandardControls;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests.Cockpit
 {
     /// <summary>
-    /// The settings page's slider ruler drawn into a bitmap.
+    /// The settings page's controls: the slider ruler drawn into a bitmap, and the list of sliders.
     /// </summary>
     [Collection("Forms")]
     public class SliderViewCanvasTests
@@ -31,6 +33,15 @@ namespace Tests.Cockpit
                 Assert.NotEqual(actual, bitmap.GetPixel(316, 24));
                 Assert.NotEqual(adjusted, bitmap.GetPixel(216, 4));
             }
+        }
+
+        [Fact]
+        public void TemplatedScrollViewShowsItsItemsWhenTheTemplateComesAfterThem()
+        {
+            var view = new TemplatedScrollView { ItemsSource = new[] { "a", "b" } };
+            view.ItemTemplate = new DataTemplate(() => new ViewCell { View = new Label() });
+
+            Assert.Equal(new object[] { "a", "b" }, Assert.IsType<StackLayout>(view.Content).Children.Select(c => c.BindingContext));
         }
     }
 }

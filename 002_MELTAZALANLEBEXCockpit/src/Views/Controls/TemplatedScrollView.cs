@@ -33,7 +33,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
 				 typeof(DataTemplate),
 				 typeof(TemplatedScrollView),
 				 default(DataTemplate),
-				 BindingMode.OneWay);
+				 BindingMode.OneWay,
+				 propertyChanged: (bindable, oldValue, newValue) => ((TemplatedScrollView)bindable).Render());
 
 		public DataTemplate ItemTemplate
 		{
