@@ -7,11 +7,13 @@ using Android.Host;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.Storage.Core;
+using PELBEDOR.Controls;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Models.Entities;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels;
 using Security.Data;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests.Pelbedor
@@ -206,6 +208,15 @@ namespace Tests.Pelbedor
             Assert.Contains("      7: ", app.Page);
             AndroidSystem.RunOnMainThread(() => stancePhase.Command.Execute(null));
             app.WaitFor(Texts.Translate("lbl_stance_phase_title"));
+
+            // A wizard bar whose view model is taken away reads it no more, set, scrolled or selected.
+            AndroidSystem.RunOnMainThread(() =>
+            {
+                var bar = new WizardActionBar { WizardViewModel = wizard };
+                bar.WizardViewModel = null;
+                ((IScrollViewController)bar.FindByName<ScrollView>("ScrollView")).SetScrolledPosition(0, 75);
+                wizard.ChangeSelection(0);
+            });
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace PELBEDOR.Controls
                 // assigned before any rows appear.
                 BindingContext = WizardViewModel;
 
-                if (Device.Idiom == TargetIdiom.Phone)
+                if (Device.Idiom == TargetIdiom.Phone && WizardViewModel != null)
                 {
                     // Only phones scroll back to the stored position after a selection.
                     // Unsubscribing before subscribing keeps one handler when the view model is
@@ -51,12 +51,18 @@ namespace PELBEDOR.Controls
         private void ScrollViewOnScrolled(object sender, ScrolledEventArgs e)
         {
             // The latest offset is stored on the view model so a later selection can restore it.
-            WizardViewModel.ScrollPosition = e.ScrollY;
+            if (WizardViewModel != null)
+            {
+                WizardViewModel.ScrollPosition = e.ScrollY;
+            }
         }
 
         private void ScrollToSelectedItem()
         {
-            ScrollView.ScrollToAsync(0, WizardViewModel.ScrollPosition, true); 
+            if (WizardViewModel != null)
+            {
+                ScrollView.ScrollToAsync(0, WizardViewModel.ScrollPosition, true); 
+            }
         }
     }
 }
