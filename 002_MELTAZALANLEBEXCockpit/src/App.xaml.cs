@@ -306,10 +306,10 @@ namespace MELTAZA.LANLEBEX.Cockpit
 
             var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
             var activeDevice = await deviceService.GetSelectedDevice(false);
-            if (activeDevice != null)
+            if (activeDevice != null && !string.IsNullOrEmpty(activeDevice.CustomName))
             {
                 // When a device is selected, the section header shows its custom name instead of
-                // the generic device title.
+                // the generic device title; an empty custom name keeps the generic title.
                 section1Name = activeDevice.CustomName;
             }
             var section1 = new NavigationSection(section1Name);
