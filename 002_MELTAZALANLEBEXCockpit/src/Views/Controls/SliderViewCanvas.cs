@@ -16,7 +16,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
         private int actual;
 
         /// <summary>
-        /// Width and step width from the last layout, reused while the canvas width is unchanged.
+        /// Width and step width from the last layout, reused while the canvas width and the range
+        /// are unchanged.
         /// </summary>
         private int cacheBoundsWidth;
         private int cacheStepWidth;
@@ -145,8 +146,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
             float markerMin = bounds.Left + paddingPx;
             float markerWidth = bounds.Width - 2 * paddingPx;
 
-            // Step width is recomputed only when the canvas width changes, since the calculation
-            // measures every label.
+            // Step width is recomputed only when the canvas width or the range changes, since the
+            // calculation measures every label.
             int stepWidth;
             if (System.Math.Abs(cacheBoundsWidth - bounds.Width) < 0.001 && cacheStepWidth > 0)
                 stepWidth = cacheStepWidth;
@@ -214,6 +215,8 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
             lowest = System.Math.Max(slider.Min, actual + slider.Low);
             highest = System.Math.Min(slider.Max, actual + slider.Hig);
             range = -lowest + highest;
+            // The range or the scale may have changed, so the step width is computed again.
+            cacheStepWidth = 0;
         }
 
         /// <summary>
