@@ -170,7 +170,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
 					{
 						var sliderView = bindable as SliderView;
 						var command = newValue as ICommand;
-						sliderView?.SetCommandCanExecuteChangedListener(command);
+						sliderView?.SetCommandCanExecuteChangedListener(value as ICommand, command);
 					});
 
 		public static readonly BindableProperty IncreaseButtonClickedProperty =
@@ -182,7 +182,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
 					{
 						var sliderView = bindable as SliderView;
 						var command = newValue as ICommand;
-						sliderView?.SetCommandCanExecuteChangedListener(command);
+						sliderView?.SetCommandCanExecuteChangedListener(value as ICommand, command);
 					});
 
 		public static readonly BindableProperty ResetButtonClickedProperty =
@@ -194,20 +194,28 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Controls
 					{
 						var sliderView = bindable as SliderView;
 						var command = newValue as ICommand;
-						sliderView.SetCommandCanExecuteChangedListener(command);
+						sliderView.SetCommandCanExecuteChangedListener(value as ICommand, command);
 					});
 
 		/// <summary>
-		/// Button state is refreshed once now and again on each CanExecuteChanged of the command. A
-		/// null command leaves the current state as it is.
+		/// Button state is refreshed once now and again on each CanExecuteChanged of the command; the
+		/// replaced command is no longer listened to. A null command leaves the current state as it is.
 		/// </summary>
-		private void SetCommandCanExecuteChangedListener(ICommand command)
+		private void SetCommandCanExecuteChangedListener(ICommand oldCommand, ICommand command)
 		{
+			if (oldCommand != null)
+				oldCommand.CanExecuteChanged -= OnCommandCanExecuteChanged;
+
 			if (command == null)
 				return;
 
 			UpdateBoundaries();
-			command.CanExecuteChanged += (sender, args) => UpdateBoundaries();
+			command.CanExecuteChanged += OnCommandCanExecuteChanged;
+		}
+
+		private void OnCommandCanExecuteChanged(object sender, EventArgs args)
+		{
+			UpdateBoundaries();
 		}
 
 		public ICommand DecreaseButtonClicked
