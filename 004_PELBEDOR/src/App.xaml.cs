@@ -153,7 +153,7 @@ namespace PELBEDOR
 
             // Runs on a background task so the constructor returns without waiting for the
             // database. The menu and pages are created only after the database is configured, and
-            // on the main thread because they are UI objects.
+            // on the main thread because they are UI objects. A failure is thrown again there.
             _ = Task.Run(async () =>
               {
                   // Firstly the database must be configured
@@ -162,7 +162,7 @@ namespace PELBEDOR
                   await DatabaseConfiguration.ConfigureDatabase(SimpleIoc.Default.GetInstance<IStorageService>());
                   Device.BeginInvokeOnMainThread(() => { CreateMasterDetail(navigationService, translator); });
 
-              });
+              }).ContinueWith(task => Device.BeginInvokeOnMainThread(() => task.GetAwaiter().GetResult()), TaskContinuationOptions.OnlyOnFaulted);
         }
 
 
