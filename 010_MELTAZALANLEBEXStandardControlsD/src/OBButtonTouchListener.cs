@@ -40,6 +40,12 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 
 			}
 
+			// A cancelled touch (e.g. taken over by a scrolling parent) ends the press without a click.
+			else if (renderer != null && e.Action == MotionEventActions.Cancel)
+			{
+				renderer.Control.Background = new ColorDrawable(OBCorporateStandards.OboGreen.ToAndroid());
+			}
+
 			// Otherwise returning false lets the native view keep handling the touch as usual.
 			return false;
 		}

@@ -82,6 +82,12 @@ namespace Tests.StandardControlsDroid
 
             Tap(control, 10, -5);
             Assert.Equal(1, clicks);
+
+            // A scrolling parent takes the touch over: the press ends without a click.
+            Touch(control, MotionEventActions.Down, 10, 10);
+            Touch(control, MotionEventActions.Cancel, 10, 10);
+            Assert.Equal(OBCorporateStandards.OboGreen.ToAndroid(), ((Android.Graphics.Drawables.ColorDrawable)control.Background).Color);
+            Assert.Equal(1, clicks);
         }
 
         [Fact]
