@@ -269,6 +269,15 @@ namespace Tests.StandardControlsDroid
             camera.IsRecording = false;
             WaitFor(() => File.Exists(Path.Combine(files, "take.mp4")));
             Assert.Null(error);
+
+            // Hidden: the camera closes and its background thread ends; a recording is refused.
+            AndroidSystem.WaitForIdle();
+            var handler = (Android.OS.Handler)renderer.GetType().GetField("BackgroundHandler", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(renderer);
+            camera.IsVisible = false;
+            WaitFor(() => !handler.Looper.Thread.IsAlive);
+            camera.IsRecording = true;
+            Assert.False(camera.IsRecording);
+            Assert.Null(error);
         }
 
         private class TraceContainer : IDependencyRegistrationContainer

@@ -111,6 +111,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// </summary>
         private bool isFlashSupported;
         /// <summary>
+        /// Indicates if the media recorder was started, so that there is a recording to stop.
+        /// </summary>
+        private bool isRecorderStarted;
+        /// <summary>
         /// MediaRecorder instance.
         /// </summary>
         private MediaRecorder mediaRecorder;
@@ -403,7 +407,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// </summary>
         public void StopRecordingVideo()
         {
-            if (activity == null || activity.IsDestroyed) return;
+            // A rejected or failed start clears IsRecording too, which leads here without a
+            // started recorder (or session) to stop.
+            if (activity == null || activity.IsDestroyed || !isRecorderStarted) return;
+            isRecorderStarted = false;
             // The bound property is changed on the UI thread. This raises OnElementPropertyChanged
             // again, which calls StopRecordingVideo a second time.
             activity.RunOnUiThread(() => { Element.IsRecording = false; });
@@ -422,9 +429,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
 
             // Stop recording
             mediaRecorder.Stop();
-            // After Reset the recorder cannot be reused without full setup again, so a new
-            // instance is created for the next recording.
+            // After Reset the recorder cannot be reused without full setup again, so it is
+            // released and a new instance is created for the next recording.
             mediaRecorder.Reset();
+            mediaRecorder.Release();
             mediaRecorder = new MediaRecorder();
 
             // Show Preview when video captured
@@ -522,12 +530,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 // The camera preview can be run in a background thread. This is a Handler for the camera preview
                 PreviewRequestBuilder.Set(CaptureRequest.ControlAfMode, (int) ControlAFMode.ContinuousPicture);
                 PreviewRequestBuilder.Set(CaptureRequest.ControlMode, (int) ControlMode.Auto);
-                // Start the background thread
-                var thread = new HandlerThread("CameraPreview");
-                // Each call starts a new HandlerThread named CameraPreview and replaces
-                // BackgroundHandler with its handler.
-                thread.Start();
-                BackgroundHandler = new Handler(thread.Looper);
+                // Start the background thread, unless it runs; Shutdown stops it.
+                StartBackgroundThread();
                 SetAutoFlash(PreviewRequestBuilder);
                 // Finally, we start displaying the camera preview.
                 PreviewRequest = PreviewRequestBuilder.Build();
@@ -1065,7 +1069,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                             if (activity == null || activity.IsDestroyed) return;
                             // Recording starts only after the session is configured, so the
                             // encoder's surface already receives frames.
-                            activity.RunOnUiThread(() => { mediaRecorder.Start(); });
+                            activity.RunOnUiThread(() => { mediaRecorder.Start(); isRecorderStarted = true; });
                         }
                     }, BackgroundHandler);
             }
