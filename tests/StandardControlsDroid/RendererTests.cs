@@ -280,6 +280,17 @@ namespace Tests.StandardControlsDroid
             Assert.Null(error);
         }
 
+        [Fact]
+        public void CameraRecorderOpensNoCameraForAFacingTheDeviceLacks()
+        {
+            var camera = new MELTAZA.LANLEBEX.StandardControls.OBCameraRecorder { CameraFacingMode = MELTAZA.LANLEBEX.StandardControls.OBCameraRecorder.CameraFacing.Front };
+            var crash = AndroidSystem.LastUncaughtException;
+
+            Render<AView>(camera);
+            AndroidSystem.WaitForIdle();
+            Assert.Same(crash, AndroidSystem.LastUncaughtException);
+        }
+
         private class TraceContainer : IDependencyRegistrationContainer
         {
             public void Register<TInterface, TClass>() where TInterface : class where TClass : class, TInterface { }

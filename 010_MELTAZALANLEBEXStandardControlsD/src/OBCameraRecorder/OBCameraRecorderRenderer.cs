@@ -334,6 +334,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Sets cameraId, previewSize and imageReader. These must exist before
             // ConfigureTransform and OpenCamera below can use them.
             SetUpCameraOutputs(manager, width, height);
+            // No camera faces as requested, or its setup failed: none is opened.
+            if (cameraId == null) return;
             ConfigureTransform(width, height);
             // A fresh recorder is created on every open because CloseCamera releases the previous
             // one.
@@ -346,6 +348,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 {
                     Element.OnError(new RuntimeException("Time out waiting to lock camera opening."));
                     trace?.LogError("Time out waiting to lock camera opening.");
+                    return;
                 }
 
                 // The state listener receives the opened device on BackgroundHandler. The device
@@ -887,7 +890,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 trace?.LogError("Its possible, that the device doesn't support Camera2API");
                 trace?.LogException(npe);
             }
-            // A null result makes SetUpCameraOutputs return without changing any camera state.
+            // A null result makes SetUpCameraOutputs return with no camera ID and no other camera
+            // state changed.
             return null;
         }
 
@@ -899,6 +903,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// <param name="height">The height of <see cref="AutoFitTextureView"/>.</param>
         private void SetUpCameraOutputs(CameraManager manager, int width, int height)
         {
+            this.cameraId = null;
             try
             {
                 var selectedCameraId = SelectCameraId(manager);
@@ -940,8 +945,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 var available = (Java.Lang.Boolean)characteristics.Get(CameraCharacteristics.FlashInfoAvailable);
                 // Flash counts as supported only when the characteristic is present and true.
                 isFlashSupported = available != null && (bool) available;
-                // The camera ID is stored last, so a failure earlier in setup leaves the previous
-                // ID in place.
+                // The camera ID is stored last, so a failure earlier in setup leaves it null.
                 this.cameraId = selectedCameraId;
             }
             catch (CameraAccessException e)
