@@ -84,6 +84,9 @@ int width, int height) { }
 ElementChangedEventArgs<OBVideoView> e) {
       base.OnElementChanged(e);
 
+      // A detached renderer (no new element) has nothing to show.
+      if(Element == null) return;
+
       activity = Context as Activity;
 
       videoView = new SurfaceView(Context);
@@ -238,20 +241,23 @@ player.PlaybackParams.SetSpeed((float)Element.PlaybackSpeed);
       // A fresh source is needed because an earlier pause or completion already cancelled the
       // previous one.
       cts = new CancellationTokenSource();
-      Task.Run(async () => {
+      CancellationToken token = cts.Token;
+      activity.RunOnUiThread(async () => {
         while(true) {
-          // Polls every 100 ms on a worker thread and stops at the next check after cancellation.
+          // Polls every 100 ms on the main thread, where the player and the element are used, and
+          // stops at the next check after this loop's own token is cancelled, the player is
+          // released or the element detached.
+          if(token.IsCancellationRequested || player == null || Element == null) return;
           int pos = player.CurrentPosition;
-          if(cts.IsCancellationRequested) return;
 
           Element.VideoPosition =
 TimeSpan.FromMilliseconds(pos);
 
           await Task.Delay(100);
 
-          if(cts.IsCancellationRequested) return;
+          if(token.IsCancellationRequested) return;
         }
-      }, cts.Token);
+      });
     }
     void UpdatePlaybackSpeed() {
       if(player == null) return;

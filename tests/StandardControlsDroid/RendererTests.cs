@@ -240,13 +240,16 @@ namespace Tests.StandardControlsDroid
             recorder.Stop();
 
             var video = new OBVideoView { FileSource = "clip.mp4" };
-            Render<AView>(video);
+            var renderer = Render<IVisualElementRenderer>(video);
             WaitFor(() => video.VideoDuration > TimeSpan.Zero);
             Assert.InRange(video.VideoDuration.TotalMilliseconds, 350, 1000);
 
             video.IsPlaying = true;
             WaitFor(() => !video.IsPlaying);
             Assert.True(video.VideoPosition > TimeSpan.Zero);
+
+            // Detached, as when its page goes.
+            AndroidSystem.RunOnMainThread(() => renderer.SetElement(null));
         }
 
         [Fact]
