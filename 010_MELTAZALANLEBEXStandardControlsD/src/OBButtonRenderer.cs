@@ -28,8 +28,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 				Control.SetOnTouchListener(OBButtonTouchListener.Instance.Value);
 
 				// Clearing the state list animator removes the default elevation and press
-				// animation on newer API levels.
-				if ((int)Build.VERSION.SdkInt > 21)
+				// animation from API level 21 on, where state list animators exist.
+				if ((int)Build.VERSION.SdkInt >= 21)
 				{
 					Control.StateListAnimator = null;
 				}

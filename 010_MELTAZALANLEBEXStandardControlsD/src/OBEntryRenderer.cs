@@ -54,6 +54,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 						break;
 				}
 
+				// Removed first, so a renderer reused for a new element handles each action once.
+				Control.EditorAction -= Control_EditorAction;
 				Control.EditorAction += Control_EditorAction;
 			}
 		}

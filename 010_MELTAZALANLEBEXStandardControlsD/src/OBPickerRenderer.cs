@@ -40,11 +40,21 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 			{
 				SetupNumberPicker();
 				SetNativeControl(layout);
-				Element.ItemSelected += HandleItemSelected;
-				Element.ItemsChanged += HandleElementItemsChanged;
 			}
 
-			SetupItems();
+			// The handlers follow the element: off the old one, onto the new one.
+			if (e.OldElement != null)
+			{
+				e.OldElement.ItemSelected -= HandleItemSelected;
+				e.OldElement.ItemsChanged -= HandleElementItemsChanged;
+			}
+
+			if (e.NewElement != null)
+			{
+				e.NewElement.ItemSelected += HandleItemSelected;
+				e.NewElement.ItemsChanged += HandleElementItemsChanged;
+				SetupItems();
+			}
 		}
 
 		protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
