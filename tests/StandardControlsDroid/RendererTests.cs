@@ -82,6 +82,12 @@ namespace Tests.StandardControlsDroid
 
             Tap(control, 10, -5);
             Assert.Equal(1, clicks);
+
+            // A scrolling parent takes the touch over: the press ends without a click.
+            Touch(control, MotionEventActions.Down, 10, 10);
+            Touch(control, MotionEventActions.Cancel, 10, 10);
+            Assert.Equal(OBCorporateStandards.OboGreen.ToAndroid(), ((Android.Graphics.Drawables.ColorDrawable)control.Background).Color);
+            Assert.Equal(1, clicks);
         }
 
         [Fact]
@@ -234,13 +240,16 @@ namespace Tests.StandardControlsDroid
             recorder.Stop();
 
             var video = new OBVideoView { FileSource = "clip.mp4" };
-            Render<AView>(video);
+            var renderer = Render<IVisualElementRenderer>(video);
             WaitFor(() => video.VideoDuration > TimeSpan.Zero);
             Assert.InRange(video.VideoDuration.TotalMilliseconds, 350, 1000);
 
             video.IsPlaying = true;
             WaitFor(() => !video.IsPlaying);
             Assert.True(video.VideoPosition > TimeSpan.Zero);
+
+            // Detached, as when its page goes.
+            AndroidSystem.RunOnMainThread(() => renderer.SetElement(null));
         }
 
         [Fact]
@@ -263,6 +272,26 @@ namespace Tests.StandardControlsDroid
             camera.IsRecording = false;
             WaitFor(() => File.Exists(Path.Combine(files, "take.mp4")));
             Assert.Null(error);
+
+            // Hidden: the camera closes and its background thread ends; a recording is refused.
+            AndroidSystem.WaitForIdle();
+            var handler = (Android.OS.Handler)renderer.GetType().GetField("BackgroundHandler", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(renderer);
+            camera.IsVisible = false;
+            WaitFor(() => !handler.Looper.Thread.IsAlive);
+            camera.IsRecording = true;
+            Assert.False(camera.IsRecording);
+            Assert.Null(error);
+        }
+
+        [Fact]
+        public void CameraRecorderOpensNoCameraForAFacingTheDeviceLacks()
+        {
+            var camera = new MELTAZA.LANLEBEX.StandardControls.OBCameraRecorder { CameraFacingMode = MELTAZA.LANLEBEX.StandardControls.OBCameraRecorder.CameraFacing.Front };
+            var crash = AndroidSystem.LastUncaughtException;
+
+            Render<AView>(camera);
+            AndroidSystem.WaitForIdle();
+            Assert.Same(crash, AndroidSystem.LastUncaughtException);
         }
 
         private class TraceContainer : IDependencyRegistrationContainer

@@ -111,6 +111,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// </summary>
         private bool isFlashSupported;
         /// <summary>
+        /// Indicates if the media recorder was started, so that there is a recording to stop.
+        /// </summary>
+        private bool isRecorderStarted;
+        /// <summary>
         /// MediaRecorder instance.
         /// </summary>
         private MediaRecorder mediaRecorder;
@@ -330,6 +334,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Sets cameraId, previewSize and imageReader. These must exist before
             // ConfigureTransform and OpenCamera below can use them.
             SetUpCameraOutputs(manager, width, height);
+            // No camera faces as requested, or its setup failed: none is opened.
+            if (cameraId == null) return;
             ConfigureTransform(width, height);
             // A fresh recorder is created on every open because CloseCamera releases the previous
             // one.
@@ -342,6 +348,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 {
                     Element.OnError(new RuntimeException("Time out waiting to lock camera opening."));
                     trace?.LogError("Time out waiting to lock camera opening.");
+                    return;
                 }
 
                 // The state listener receives the opened device on BackgroundHandler. The device
@@ -403,7 +410,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// </summary>
         public void StopRecordingVideo()
         {
-            if (activity == null || activity.IsDestroyed) return;
+            // A rejected or failed start clears IsRecording too, which leads here without a
+            // started recorder (or session) to stop.
+            if (activity == null || activity.IsDestroyed || !isRecorderStarted) return;
+            isRecorderStarted = false;
             // The bound property is changed on the UI thread. This raises OnElementPropertyChanged
             // again, which calls StopRecordingVideo a second time.
             activity.RunOnUiThread(() => { Element.IsRecording = false; });
@@ -422,9 +432,10 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
 
             // Stop recording
             mediaRecorder.Stop();
-            // After Reset the recorder cannot be reused without full setup again, so a new
-            // instance is created for the next recording.
+            // After Reset the recorder cannot be reused without full setup again, so it is
+            // released and a new instance is created for the next recording.
             mediaRecorder.Reset();
+            mediaRecorder.Release();
             mediaRecorder = new MediaRecorder();
 
             // Show Preview when video captured
@@ -522,12 +533,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 // The camera preview can be run in a background thread. This is a Handler for the camera preview
                 PreviewRequestBuilder.Set(CaptureRequest.ControlAfMode, (int) ControlAFMode.ContinuousPicture);
                 PreviewRequestBuilder.Set(CaptureRequest.ControlMode, (int) ControlMode.Auto);
-                // Start the background thread
-                var thread = new HandlerThread("CameraPreview");
-                // Each call starts a new HandlerThread named CameraPreview and replaces
-                // BackgroundHandler with its handler.
-                thread.Start();
-                BackgroundHandler = new Handler(thread.Looper);
+                // Start the background thread, unless it runs; Shutdown stops it.
+                StartBackgroundThread();
                 SetAutoFlash(PreviewRequestBuilder);
                 // Finally, we start displaying the camera preview.
                 PreviewRequest = PreviewRequestBuilder.Build();
@@ -883,7 +890,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 trace?.LogError("Its possible, that the device doesn't support Camera2API");
                 trace?.LogException(npe);
             }
-            // A null result makes SetUpCameraOutputs return without changing any camera state.
+            // A null result makes SetUpCameraOutputs return with no camera ID and no other camera
+            // state changed.
             return null;
         }
 
@@ -895,6 +903,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// <param name="height">The height of <see cref="AutoFitTextureView"/>.</param>
         private void SetUpCameraOutputs(CameraManager manager, int width, int height)
         {
+            this.cameraId = null;
             try
             {
                 var selectedCameraId = SelectCameraId(manager);
@@ -936,8 +945,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 var available = (Java.Lang.Boolean)characteristics.Get(CameraCharacteristics.FlashInfoAvailable);
                 // Flash counts as supported only when the characteristic is present and true.
                 isFlashSupported = available != null && (bool) available;
-                // The camera ID is stored last, so a failure earlier in setup leaves the previous
-                // ID in place.
+                // The camera ID is stored last, so a failure earlier in setup leaves it null.
                 this.cameraId = selectedCameraId;
             }
             catch (CameraAccessException e)
@@ -1065,7 +1073,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                             if (activity == null || activity.IsDestroyed) return;
                             // Recording starts only after the session is configured, so the
                             // encoder's surface already receives frames.
-                            activity.RunOnUiThread(() => { mediaRecorder.Start(); });
+                            activity.RunOnUiThread(() => { mediaRecorder.Start(); isRecorderStarted = true; });
                         }
                     }, BackgroundHandler);
             }
