@@ -176,5 +176,52 @@ namespace Tests.Pelbedor
             Assert.False(await aborted.Task);
             Assert.Contains(bluetooth.Recorder.Calls, c => c.Method == nameof(IPelbedorBluetoothService.ReconnectAsync));
         }
+
+        [Fact]
+        public async Task Reconnecting_EndedByABluetoothError_IsNoReconnect()
+        {
+            var bluetooth = Recorder<IPelbedorBluetoothService>.Create();
+            bluetooth.Recorder.Answers[nameof(IPelbedorBluetoothService.DisconnectAsync)] = () => Task.FromException(new InvalidOperationException("socket closed"));
+            var manager = new PelbedorConnectionManager(bluetooth.Instance, Recorder<IPelbedorDeviceService>.Create().Instance) { ReconnectFrequence = 20, ReconnectAttemptTimeOut = 5000 };
+            var ended = new TaskCompletionSource<string>();
+            manager.Reconnected += (s, e) => ended.TrySetResult("reconnected");
+            manager.ReconnectingAborted += (s, e) => ended.TrySetResult("aborted");
+
+            manager.StartReconnectionAttempts();
+
+            Assert.Equal("aborted", await ended.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task ConnectionAliveLoop_StartedAgain_StopsThePreviousLoop()
+        {
+            var bluetooth = Recorder<IPelbedorBluetoothService>.Create();
+            bluetooth.Recorder.Answers["get_State"] = () => PelbedorBluetoothService.ConnectionState.Connected;
+            var device = Recorder<IPelbedorDeviceService>.Create();
+            var mode = new TaskCompletionSource<int>();
+            device.Recorder.Answers["get_CanSendCommands"] = () => true;
+            device.Recorder.Answers[nameof(IPelbedorDeviceService.GetModeAsync)] = () => mode.Task;
+            var manager = new PelbedorConnectionManager(bluetooth.Instance, device.Instance);
+            int Polls() { lock (device.Recorder.Calls) return device.Recorder.Calls.Count(c => c.Method == nameof(IPelbedorDeviceService.GetModeAsync)); }
+
+            manager.StartConnectionAliveLoop();
+            await WaitUntil(() => Polls() == 1);
+            manager.StartConnectionAliveLoop();
+            await WaitUntil(() => Polls() == 2);
+            // Both loops read the mode; only the second one polls again, every 2 s.
+            mode.SetResult(0);
+            await WaitUntil(() => Polls() >= 3);
+            await Task.Delay(500);
+            manager.StopConnectionManager();
+
+            Assert.Equal(3, Polls());
+        }
+
+        private static async Task WaitUntil(Func<bool> condition)
+        {
+            for (var end = DateTime.Now.AddSeconds(10); !condition() && DateTime.Now < end;)
+                await Task.Delay(20);
+            Assert.True(condition());
+        }
     }
 }

@@ -7,11 +7,13 @@ namespace Tests.Pelbedor
 {
     /// <summary>
     /// An implementation of any interface that records each call and answers with a completed
-    /// task of the default value.
+    /// task of the default value, or with the answer set for the method's name.
     /// </summary>
     public class Recorder<T> : DispatchProxy where T : class
     {
         public List<(string Method, object[] Args)> Calls { get; } = new List<(string, object[])>();
+
+        public Dictionary<string, Func<object>> Answers { get; } = new Dictionary<string, Func<object>>();
 
         public static (T Instance, Recorder<T> Recorder) Create()
         {
@@ -21,7 +23,10 @@ namespace Tests.Pelbedor
 
         protected override object Invoke(MethodInfo targetMethod, object[] args)
         {
-            Calls.Add((targetMethod.Name, args));
+            lock (Calls)
+                Calls.Add((targetMethod.Name, args));
+            if (Answers.TryGetValue(targetMethod.Name, out var answer))
+                return answer();
             var type = targetMethod.ReturnType;
             if (type == typeof(Task))
                 return Task.CompletedTask;

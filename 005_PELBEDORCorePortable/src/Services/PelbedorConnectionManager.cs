@@ -107,8 +107,9 @@ namespace PELBEDOR.Core.Portable.Services
                 var completedTask =
                     await Task.WhenAny(reconnectTask, timeoutTask);
                 // Any completion of the reconnect loop counts as connected here, including a
-                // faulted or cancelled loop, not only one that set isConnected.
-                if (completedTask == reconnectTask)
+                // cancelled loop, not only one that set isConnected; a faulted loop (a Bluetooth
+                // error) ends the attempts as the timeout does.
+                if (completedTask == reconnectTask && !reconnectTask.IsFaulted)
                 {
                     //Connected
                     reconnectTokenSource.Cancel(false);
@@ -141,7 +142,7 @@ namespace PELBEDOR.Core.Portable.Services
                 }
 
                 // Task.Delay throws TaskCanceledException when the token is cancelled, so the loop
-                // ends faulted rather than by break; WhenAny still returns it as the completed
+                // ends cancelled rather than by break; WhenAny still returns it as the completed
                 // task.
                 await Task.Delay(ReconnectFrequence, ct);
                 await btService.DisconnectAsync(true);
@@ -175,6 +176,9 @@ namespace PELBEDOR.Core.Portable.Services
             // starts.
             connectionAliveTokenSource?.Cancel(false);
             connectionAliveTokenSource = new CancellationTokenSource();
+            // Each loop keeps its own token, so a later start that replaces the source still
+            // stops it.
+            var aliveToken = connectionAliveTokenSource.Token;
 
             Task.Run(async () =>
             {
@@ -185,7 +189,7 @@ namespace PELBEDOR.Core.Portable.Services
                 {
                     try
                     {
-                        if (connectionAliveTokenSource == null || connectionAliveTokenSource.IsCancellationRequested)
+                        if (aliveToken.IsCancellationRequested)
                         {
                             break;
                         }
@@ -229,7 +233,7 @@ namespace PELBEDOR.Core.Portable.Services
                         Analytics.TrackEvent("StartConnectionAliveLoop " + ex.Message);
                         // When the loop was cancelled on purpose the error is not a lost
                         // connection; continue re-checks the token at the top and exits.
-                        if (connectionAliveTokenSource.IsCancellationRequested)
+                        if (aliveToken.IsCancellationRequested)
                         {
                             continue;
                         }
