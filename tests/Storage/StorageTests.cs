@@ -1,9 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MELTAZA.LANLEBEX.Storage.Core;
+using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Droid.Services;
 using SQLite;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace Tests.Storage
@@ -90,6 +93,32 @@ namespace Tests.Storage
             await storage.RecreateDatabaseAsync();
 
             Assert.Null(await storage.ReadAllFromDatabaseAsync<Item>());
+        }
+
+        [Fact]
+        public async Task EncryptionKey_SecureStorageErrors_NeitherOpenWithAnUnsavedKeyNorReplaceTheStoredOne()
+        {
+            // SecureStorage's file lies in the Documents folder of a HOME of the test's own.
+            var home = Environment.GetEnvironmentVariable("HOME");
+            var testHome = Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(testHome, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", testHome);
+            try
+            {
+                var security = new DatabaseDatabaseSecurityService();
+                SecureStorage.NextError = new IOException("keystore busy");
+                await Assert.ThrowsAsync<IOException>(() => security.GenerateEncryptionKey());
+                var key = await security.GenerateEncryptionKey();
+
+                SecureStorage.NextError = new IOException("keystore busy");
+                await Assert.ThrowsAsync<IOException>(() => new DatabaseConnectionService_Droid(security).GetConnectionAsync(storage.DatabaseName));
+                Assert.Equal(key, await security.GetEncryptionKey());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", home);
+                Directory.Delete(testHome, true);
+            }
         }
     }
 }

@@ -19,8 +19,8 @@ namespace PELBEDOR.Core.Portable.Services
         /// <returns>The encryption key.</returns>
         public async Task<string> GetEncryptionKey()
         {
-            // If SecureStorage fails, an empty string is returned, and callers must treat that as
-            // no key.
+            // If SecureStorage fails, the error is rethrown, so a key that could not be read is not
+            // taken as no key and replaced.
             string encryptionKey = "";
             try
             {
@@ -30,6 +30,7 @@ namespace PELBEDOR.Core.Portable.Services
             {
                 Analytics.TrackEvent("Unable to access SecureStorage, EncryptionKey could not be read! " + e.Message);
                 Crashes.TrackError(e);
+                throw;
             }
 
             return encryptionKey;
@@ -41,8 +42,8 @@ namespace PELBEDOR.Core.Portable.Services
         /// <returns>A base 64 encoded encryption key</returns>
         public async Task<string> GenerateEncryptionKey()
         {
-            // The key is returned even if saving fails, so it can be used for this session but
-            // will not be found on the next start.
+            // If saving fails, the error is rethrown, so no database is encrypted with a key that
+            // the next start will not find.
             string key = GenerateKeyInternal();
             try
             {
@@ -52,6 +53,7 @@ namespace PELBEDOR.Core.Portable.Services
             {
                 Analytics.TrackEvent("Unable to access SecureStorage, EncryptionKey could not be saved! " + e.Message);
                 Crashes.TrackError(e);
+                throw;
             }
 
             return key;
@@ -59,7 +61,7 @@ namespace PELBEDOR.Core.Portable.Services
 
         public async Task<string> GetSaltAsync()
         {
-            // Unlike the encryption-key methods, a storage failure here is rethrown and not
+            // As in the encryption-key methods, a storage failure here is rethrown and not
             // hidden.
             string salt = await GetKeyInternal(DB_SALT_KEY);
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials' SecureStorage on Android: keys and values kept in a file under the app's data folder.
+// Stand-in for Xamarin.Essentials' SecureStorage on Android: keys and values kept in a file under the app's data folder; a test can make the next read or write fail, as the Android keystore may.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +16,11 @@ namespace Xamarin.Essentials
     {
         private static readonly object fileLock = new object();
 
+        /// <summary>
+        /// An error the next GetAsync or SetAsync fails with, once; set by tests.
+        /// </summary>
+        public static Exception NextError { get; set; }
+
         private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "xamarin.essentials.securestorage");
 
         /// <summary>
@@ -25,6 +30,8 @@ namespace Xamarin.Essentials
         {
             if (string.IsNullOrWhiteSpace(key))
                 throw new ArgumentNullException(nameof(key));
+            if (TakeNextError() is Exception error)
+                return Task.FromException<string>(error);
             lock (fileLock)
             {
                 return Task.FromResult(Read().TryGetValue(key, out var value) ? value : null);
@@ -37,6 +44,8 @@ namespace Xamarin.Essentials
                 throw new ArgumentNullException(nameof(key));
             if (value == null)
                 throw new ArgumentNullException(nameof(value));
+            if (TakeNextError() is Exception error)
+                return Task.FromException(error);
             lock (fileLock)
             {
                 var values = Read();
@@ -65,6 +74,13 @@ namespace Xamarin.Essentials
                 if (File.Exists(FilePath))
                     File.Delete(FilePath);
             }
+        }
+
+        private static Exception TakeNextError()
+        {
+            var error = NextError;
+            NextError = null;
+            return error;
         }
 
         private static Dictionary<string, string> Read()
