@@ -594,7 +594,7 @@ namespace PELBEDOR.Core.Portable.Services
                 DisplayMode = State.DisplayModes.OneInt,
                 GetCmd = new Command() { Cmd = "bd", Parameter = new byte[] { 0x04 } }
             };
-            await driver.GetStatusValueAsync(requestOverallStepCountState, null, cancellationToken);
+            await driver.GetStatusValueAsync(requestOverallStepCountState, timeout ?? TimeOut, cancellationToken);
             // The step count is parsed from the state's ToString text; anything not a valid uint
             // throws.
             return uint.Parse(requestOverallStepCountState.ToString());
