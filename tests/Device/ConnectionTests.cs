@@ -6,8 +6,10 @@ using MELTAZA.LANLEBEX.Bluetooth;
 using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
 using MELTAZA.LANLEBEX.DeviceRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.Authentication;
+using MELTAZA.LANLEBEX.DeviceRemoting.Channel;
 using MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.VirtualDevice;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE;
 using UneDeviceStandIn;
 using Xunit;
 
@@ -126,6 +128,25 @@ namespace Tests.Device
             Assert.Equal(DeviceConnectionState.Disconnected, driver.DeviceConnectionState);
             Assert.Equal(DataSourceStatus.Closed, channel.SourceStatus);
             Assert.Null(driver.Channel);
+        }
+
+        [Fact]
+        public async Task ConnectAsyncOnAChannelInUse_LeavesTheDeviceFreeToConnectLater()
+        {
+            var first = await DeviceRig.ConnectAsync(device);
+            var second = new UneAdminDeviceDriver { SupportsSimpleAuthentication = true };
+
+            await second.ConnectAsync((Channel)first.Channel);
+            Assert.Equal(DeviceConnectionState.Disconnected, second.DeviceConnectionState);
+
+            await first.DisconnectAsync();
+            await second.ConnectAsync(await DeviceRig.RequestChannelAsync(device));
+            for (var i = 0; second.Channel == null && i < 200; i++)
+            {
+                await Task.Delay(10);
+            }
+
+            Assert.Equal(DeviceConnectionState.Connected, second.DeviceConnectionState);
         }
     }
 }

@@ -564,14 +564,16 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.VirtualDevice
 
             if (channel != null)
             {
-                // An accepted channel belongs to another device. The error is raised on it, and
-                // neither the channel nor the timers are started.
+                // An accepted channel belongs to another device. The error is raised on it, neither
+                // the channel nor the timers are started, and the device is Disconnected again.
                 if (channel.Accepted)
                 {
                     channel.RaiseChannelException(new ChannelException(){
                         RaisingChannel = channel,
                         SourceException = new Exception("Channel already in use by another device.")
                     });
+                    OnDeviceConnectionStateChanged(DeviceConnectionState
+                        .Disconnected);
                     return;
                 }
 
