@@ -671,6 +671,8 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.VirtualDevice
 
             if (DedicatedChannel != null)
             {
+                DedicatedChannel.StatusChange -=
+                    DedicatedChannelWhileConnecting_StatusChange;
                 await DedicatedChannel.StopAsync();
             }
 
