@@ -99,7 +99,7 @@ namespace Xamarin.Essentials
 
         private static void Write(Dictionary<string, string> values)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
             File.WriteAllLines(FilePath, values.Select(v => Encode(v.Key) + " " + Encode(v.Value)));
         }
 
