@@ -58,15 +58,14 @@ namespace PELBEDOR.Core.Portable.Adapter
         /// <returns></returns>
         public bool CanExecute(object parameter)
         {
-            // Returns true only when no canExecute delegate was supplied. The delegate itself is
-            // not invoked here.
+            // Returns true when no canExecute delegate was supplied, else the delegate's result.
             if (this.canExecuteMethod == null)
             {
                 return true;
             }
             else
             {
-                return false;
+                return this.canExecuteMethod().GetAwaiter().GetResult();
             }
         }
 
