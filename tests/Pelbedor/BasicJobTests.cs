@@ -111,13 +111,27 @@ namespace Tests.Pelbedor
         }
 
         [Fact]
-        public async Task Units_ChosenAtFirstLogin_AreStoredInTheSession_AndShownByPages()
+        public async Task Units_ChosenAtFirstLogin_AreStoredInTheSession_AndShownByPages_ASaveTheDatabaseRefusesIsTappedAgain()
         {
             using var app = Started();
             await StoreUser("fitter", "Secret123");
             LogIn(app, "fitter", "Secret123");
             app.WaitFor("Weight unit");
-            app.Do($"tap {app.Number("lbs") - 2}", $"tap {app.Number("ft / in") - 2}", "tap OK");
+            app.Do($"tap {app.Number("lbs") - 2}", $"tap {app.Number("ft / in") - 2}");
+            // Another connection holds the database locked, so the save fails; the page stays, and OK saves once it is free.
+            var path = SimpleIoc.Default.GetInstance<IDatabaseConnection>().GetDatabasePath("pelbedor_database");
+            using (var other = new SQLite.SQLiteConnection(path))
+            {
+                other.Execute("BEGIN EXCLUSIVE");
+                app.Do("tap OK");
+                for (var i = 0; i < 50 && app.Do("").Contains("<OK> (disabled)"); i++)
+                {
+                    Thread.Sleep(200);
+                }
+                Assert.Contains("Weight unit", app.Page);
+                Assert.EndsWith("<OK>", app.Page.TrimEnd());
+            }
+            app.Do("tap OK");
             app.WaitFor(Texts.Translate("lbl_manage_devices_title"));
 
             var user = SimpleIoc.Default.GetInstance<IUserManagementService>().CurrentlyRegisteredUserId;

@@ -179,32 +179,41 @@ namespace PELBEDOR.Core.Portable.ViewModels
             CanExecuteNavigate = false;
             _appSettingsModel.WeightUnitIndex = WeightUnitIndex;
             _appSettingsModel.LengthUnitIndex = LengthUnitIndex;
-            // With no registered user or no session row there is nothing to save, so the page just
-            // goes back.
-            if (_userManagementService.CurrentlyRegisteredUser == null || _currentSessionData == null)
+            try
             {
-                await _navService.GoBack();
-                IsBusy = false;
-                CanExecuteNavigate = true;
-                return;
-            }
+                // With no registered user or no session row there is nothing to save, so the page
+                // just goes back.
+                if (_userManagementService.CurrentlyRegisteredUser == null || _currentSessionData == null)
+                {
+                    await _navService.GoBack();
+                    IsBusy = false;
+                    CanExecuteNavigate = true;
+                    return;
+                }
 
-            _currentSessionData.WeightUnitIndex = WeightUnitIndex;
-            _currentSessionData.LengthUnitIndex = LengthUnitIndex;
-            await UpdateSessionData();
-
-            // On the first unit selection after login the flag is set and saved in a second write,
-            // and the flow goes on to device management instead of going back.
-            if (_userManagementService.LoginState == UserLoginState.LoggedIn &&
-                !_currentSessionData.AppUnitsSettingAlreadySelected)
-            {
-                _currentSessionData.AppUnitsSettingAlreadySelected = true;
+                _currentSessionData.WeightUnitIndex = WeightUnitIndex;
+                _currentSessionData.LengthUnitIndex = LengthUnitIndex;
                 await UpdateSessionData();
-                await _navService.NavigateTo("Manage Devices");
+
+                // On the first unit selection after login the flag is set and saved in a second
+                // write, and the flow goes on to device management instead of going back.
+                if (_userManagementService.LoginState == UserLoginState.LoggedIn &&
+                    !_currentSessionData.AppUnitsSettingAlreadySelected)
+                {
+                    _currentSessionData.AppUnitsSettingAlreadySelected = true;
+                    await UpdateSessionData();
+                    await _navService.NavigateTo("Manage Devices");
+                }
+                else
+                {
+                    await _navService.GoBack();
+                }
             }
-            else
+            catch (Exception e)
             {
-                await _navService.GoBack();
+                // A failed save or navigation leaves the page open with the Set button enabled.
+                Analytics.TrackEvent("ExecuteNavigate " + e.Message);
+                Crashes.TrackError(e);
             }
 
             IsBusy = false;
