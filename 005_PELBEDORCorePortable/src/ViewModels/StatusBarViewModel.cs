@@ -4,9 +4,7 @@ using PELBEDOR.Core.Portable.Models;
 using GalaSoft.MvvmLight;
 using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.StandardControls;
-using MELTAZA.LANLEBEX.DeviceRemoting.Commands;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Data;
-using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Exceptions;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -272,9 +270,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 Analytics.TrackEvent("StartStatusPollingServiceAsync " + ex.Message);
                 Crashes.TrackError(ex);
             }
-            // A command that times out or that the device refuses ends this loop, and the next
-            // connect starts a new one; the connection manager's watchdog takes the link over.
-            catch (Exception ex) when (ex is DeviceCommandTimeoutException || ex is UnknownCommandException)
+            // Any other error of a device query (a command that times out or that the device
+            // refuses, for example) ends this loop, and the next connect starts a new one; the
+            // connection manager's watchdog takes the link over.
+            catch (Exception ex)
             {
                 Analytics.TrackEvent("StartStatusPollingServiceAsync " + ex.Message);
                 pollingServiceIsRunning = false;
