@@ -13,6 +13,7 @@ using MELTAZA.LANLEBEX.Core.Services;
 using MELTAZA.LANLEBEX.Storage.Core;
 using PELBEDOR.Core.Portable.Models.Entities;
 using PELBEDOR.Core.Portable.Services;
+using PELBEDOR.Core.Portable.ViewModels;
 using Security.Data;
 using UneDeviceStandIn;
 using Xamarin.Forms;
@@ -142,6 +143,13 @@ namespace Tests.Pelbedor
             Open("Data Overview", "<Export>");
             var overview = app.Page;
             Assert.Contains("17 3/8 in", overview);
+            // A file where the documents folder goes: the export fails, and Export exports once it is gone.
+            var folder = Path.Combine(AndroidSystem.DataFolder, "sdcard", "Evvodor documents");
+            Directory.CreateDirectory(Path.GetDirectoryName(folder));
+            File.WriteAllText(folder, "");
+            app.Do("tap Export");
+            Until(() => !SimpleIoc.Default.GetInstance<DataOverviewViewModel>().IsCreatingPdf);
+            File.Delete(folder);
 
             app.Do("tap Export");
             app.WaitFor("-> Android is asked: ");

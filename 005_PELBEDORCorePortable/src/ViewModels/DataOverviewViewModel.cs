@@ -577,6 +577,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                 isCreatingPdf = value;
                 RaisePropertyChanged(() => IsCreatingPdf);
+                ExportPdfCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -605,11 +606,16 @@ namespace PELBEDOR.Core.Portable.ViewModels
             // stopped before the Bluetooth disconnect, and both happen before leaving the page.
             CanExecuteNavigate = false;
 
-            connectionManager.StopConnectionManager();
-            await btService.DisconnectAsync(false);
-            
-            // Unconfigured when navigating to "Manage Devices" app itself via closing the app
-            await navService.NavigateTo("Manage Devices");
+            try {
+                connectionManager.StopConnectionManager();
+                await btService.DisconnectAsync(false);
+
+                // Unconfigured when navigating to "Manage Devices" app itself via closing the app
+                await navService.NavigateTo("Manage Devices");
+            } catch (Exception exception) {
+                Analytics.TrackEvent("ExecuteNavigate " + exception.Message);
+                Crashes.TrackError(exception);
+            }
 
             CanExecuteNavigate = true;
             IsBusy = false;
@@ -625,7 +631,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
             IsCreatingPdf = true;
 
-            // The token cancels itself after 10 s. Only cancellation is caught here, and
+            // The token cancels itself after 10 s. A cancelled or failed export is logged, and
             // IsCreatingPdf is reset after it.
             exportPdfCancellationTokenSource = new CancellationTokenSource(EXPORT_PDF_TIMEOUT_MILLISECONDS);
 
@@ -636,8 +642,12 @@ namespace PELBEDOR.Core.Portable.ViewModels
             } catch (TaskCanceledException taskCanceledException) {
                 Analytics.TrackEvent("ExportPdf " + taskCanceledException.Message);
                 Crashes.TrackError(taskCanceledException);
+            } catch (Exception exception) {
+                Analytics.TrackEvent("ExportPdf " + exception.Message);
+                Crashes.TrackError(exception);
             }
 
+            exportPdfCancellationTokenSource.Dispose();
             IsCreatingPdf = false;
         }
 
