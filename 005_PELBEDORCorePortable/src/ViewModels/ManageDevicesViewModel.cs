@@ -101,9 +101,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
             OnAppearing = async () =>
             {
                 systemService.IdleSettings(true);
-                // Not awaited, so the scan below can report devices before the stored list is
-                // loaded; until then, IsStoredDevice filters nothing.
-                InitPage();
+                // Awaited, so the scan below reports devices only once the stored list is loaded
+                // and IsStoredDevice filters them.
+                await InitPage();
                 this.wizardViewModel.ChangeSelection(navService.CurrentPageKey);
 
                 // If no connection is established on the page, set the device status to inactive.
@@ -160,7 +160,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             };
         }
 
-        private async void InitPage()
+        private async Task InitPage()
         {
             await InitDatabase();
         }
@@ -188,8 +188,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     LastTwoConnectedDevices.Clear();
                     foreach (LastConnectedDevices item in storedDevices)
                     {
-                        // Counts entries, not devices added: with entries of Id 5, 4 and 3, where
-                        // 5 has no address, only 4 is shown.
+                        // Counts devices added, so entries without address or name are skipped.
                         if (counter > 1)
                         {
                             break;
@@ -199,8 +198,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
                             // Posted to the main thread, as is the change of
                             // LastTwoConnectedDevicesListIsNotEmpty below, which follows the adds.
                             formsDevice.BeginInvokeOnMainThread(() => LastTwoConnectedDevices.Add(new PelbedorBluetoothManagement(item)));
+                            counter++;
                         }
-                        counter++;
                     }
                     formsDevice.BeginInvokeOnMainThread(() => RaisePropertyChanged(() => LastTwoConnectedDevicesListIsNotEmpty));
                 }
@@ -326,13 +325,13 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             try
             {
-                // Ignores taps while another attempt is running; the flag is set only after the
-                // Bluetooth check passes.
+                // Ignores taps while another attempt is running, including its Bluetooth check.
                 if (isConnectionInProgress)
                 {
                     return;
                 }
 
+                isConnectionInProgress = true;
                 btService.StopScan();
                 try
                 {
@@ -346,19 +345,21 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     {
                         await dialogService.ShowError(translator.Translate("msg_show_enable_bluetooth"), translator.Translate("msg_show_enable_bluetooth_title"), translator.Translate("str_ok"), null);
                     }
+                    isConnectionInProgress = false;
                     return;
                 }
 
-                isConnectionInProgress = true;
                 pelbedorBluetoothManagement.IsConnecting = true;
 
                 systemService.IdleSettings(false);
                 connectionManager.StopConnectionManager();
                 await btService.DisconnectAsync(false);
-                // If the old link is still up after the disconnect, it returns here, leaving
-                // isConnectionInProgress and IsConnecting set and the menu disabled.
+                // If the old link is still up after the disconnect, the attempt ends here.
                 if (btService.State == PelbedorBluetoothService.ConnectionState.Connected)
                 {
+                    systemService.IdleSettings(true);
+                    pelbedorBluetoothManagement.IsConnecting = false;
+                    isConnectionInProgress = false;
                     return;
                 }
 
@@ -428,6 +429,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     connectionManager.StopConnectionManager();
                     await btService.DisconnectAsync(false);
                     btService.StartScan();
+                    systemService.IdleSettings(true);
                 }
 
                 pelbedorBluetoothManagement.IsConnecting = false;
