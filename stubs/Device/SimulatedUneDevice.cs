@@ -266,6 +266,11 @@ namespace UneDeviceStandIn
                 case "di":
                     return Bytes(cmd);
                 case "ds":
+                    if (Settings.NextRollAngles.TryDequeue(out var roll))
+                    {
+                        Settings.RollAngle = roll;
+                    }
+
                     return new byte[] { 0x64 }.Concat(BitConverter.GetBytes(Settings.RollAngle)).Concat(BitConverter.GetBytes(Settings.JointAngle)).ToArray();
                 default:
                     return new byte[] { frame[0], (byte)'x', 0xFF };

@@ -28,6 +28,9 @@ namespace UneDeviceStandIn
 
         public short JointAngle { get; set; } = 172;
 
+        /// <summary>The roll angles of a leg that moves, measured one a reading; the last one read stays the roll angle.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<short> NextRollAngles { get; } = new System.Collections.Concurrent.ConcurrentQueue<short>();
+
         public static UneDeviceSettings FromEnvironment()
         {
             var s = new UneDeviceSettings();

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
@@ -61,7 +63,22 @@ namespace Tests.Pelbedor
             app.Device.Settings.JointAngle = 2;
             app.WaitFor("<Calibrate>\n");
             Assert.DoesNotContain("The knee is not extended enough.", app.Page);
+            // The lower leg tilts forward and back by 20° a reading: no two successive readings
+            // differ by more than 50, but the four readings the page compares do.
+            foreach (var roll in Enumerable.Range(-8, 17).Select(i => 125 - 20 * Math.Abs(i)))
+            {
+                app.Device.Settings.NextRollAngles.Enqueue((short)roll);
+            }
+            app.WaitFor("The user is not standing still.");
+            Assert.Contains("<Calibrate> (disabled)", app.Page);
+            app.WaitFor("<Calibrate>\n");
             app.Do("tap Calibrate");
+            app.WaitFor("The calibration was successful.");
+            // Closed without its answer (as the app closes a dialog when reconnecting ends), the
+            // dialog leaves the page on calibration, not busy.
+            SimpleIoc.Default.GetInstance<IOBDialogService>().CloseDialog();
+            app.WaitFor("<Continue toStance phase>\n");
+            app.Do("tap Calibrate again");
             app.WaitFor("The calibration was successful.");
             app.Do("tap OK");
             app.WaitFor("Calibration mode ended");

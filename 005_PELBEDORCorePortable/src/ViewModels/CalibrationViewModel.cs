@@ -384,6 +384,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             //we are going to start counting (compare) only if the Array is completely filled in
             if (this.tempCounter >= rollAngleArrSize - 1)
             {
+                var isMoving = false;
                 //we read the rollAngleArr twice:
                 //1st time for the first value from the array
                 for (var i = 0; i < this.rollAngleArr.Length - 1; i++)
@@ -391,10 +392,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     //2nd time for the second value from the array in order to compare both
                     for (var j = i + 1; j < this.rollAngleArr.Length; j++)
                     {
-                        // the difference of two values should be > 50
-                        this.isUserNotStandingStill = Math.Abs(this.rollAngleArr[i] - this.rollAngleArr[j]) > 50;
+                        // any pair whose difference is > 50 counts as movement
+                        isMoving = isMoving || Math.Abs(this.rollAngleArr[i] - this.rollAngleArr[j]) > 50;
                     }
                 }
+                this.isUserNotStandingStill = isMoving;
             }
             // Wrapping to zero before the increment keeps the counter non-negative, so the modulo
             // index stays in 0..3 and the buffer is not treated as empty again.
@@ -440,19 +442,20 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 this.UpdateCalibrateButtonText();
                 this.UpdateWizard();
 
-                // The semaphore starts at zero, so navigation waits until the success dialog
-                // returns Yes; any other answer leaves this method waiting and busy.
+                // The semaphore starts at zero, so this method waits until the success dialog
+                // closes; only Yes navigates on, any other answer stays on this page.
                 SemaphoreSlim semaphore = new SemaphoreSlim(0, 1);
+                var succeesfullDialogResult = DialogResult.Aborted;
                 formsDevice.BeginInvokeOnMainThread(async () =>
                 {
-                    var succeesfullDialogResult = await dialogService.ShowCustomDialog("calibrationSucceededDialog");
-                    if (succeesfullDialogResult == DialogResult.Yes)
-                    {
-                        semaphore.Release();
-                    }
+                    succeesfullDialogResult = await dialogService.ShowCustomDialog("calibrationSucceededDialog");
+                    semaphore.Release();
                 });
                 await semaphore.WaitAsync();
-                await this.navService.NavigateTo("Stance Phase");
+                if (succeesfullDialogResult == DialogResult.Yes)
+                {
+                    await this.navService.NavigateTo("Stance Phase");
+                }
             }
             catch (SliderException ex)
             {
