@@ -129,6 +129,12 @@ namespace Tests.Pelbedor
             Assert.Equal("Basismodus", texts["0001"]);
             Assert.Equal("Aus", texts["0055"]);
             Assert.Equal("Calibration mode", texts["0005"]);
+
+            // A connected device that is not among the stored ones has no PIN to show.
+            var storage = SimpleIoc.Default.GetInstance<IStorageService>();
+            Task.Run(async () => await storage.DeleteFromDatabaseAsync((await storage.ReadAllFromDatabaseAsync<LastConnectedDevices>()).Single(d => d.Address == device.Settings.Address))).Wait();
+            Open("Cockpit App Configuration", "<Show Bluetooth PIN>");
+            Assert.DoesNotContain(device.Settings.Pin, app.Do("tap Show Bluetooth PIN"));
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 // previous value. The exception is only logged.
                 storedDevices = tmp as List<LastConnectedDevices>;
                 // This stays -1 when the connected device is not among the stored devices.
-                // ShowBluetoothPinCommand indexes storedDevices with it outside demo mode.
+                // ShowBluetoothPinCommand looks up storedDevices with it outside demo mode.
                 lastSavedComponentIdx = storedDevices.FindIndex(x => x.Address == btService.DeviceAddress && x.Name == btService.DeviceName);
             }
             catch (SQLite.SQLiteException e) {
@@ -247,8 +247,9 @@ namespace PELBEDOR.Core.Portable.ViewModels {
             get { 
                 return this.showBluetoothPinCommand ?? (this.showBluetoothPinCommand = new RelayCommand(async () => {
                     // The PIN is shown for three seconds and then cleared. Demo mode always shows
-                    // "0000" without touching the stored devices.
-                    BluetoothPin = deviceService.InDemoMode ? "0000" : storedDevices[lastSavedComponentIdx].BluetoothPin;
+                    // "0000" without touching the stored devices; a device that is not stored, or
+                    // a failed read, shows none.
+                    BluetoothPin = deviceService.InDemoMode ? "0000" : storedDevices?.ElementAtOrDefault(lastSavedComponentIdx)?.BluetoothPin;
                     await delayService.Delay(3000, default(CancellationToken));
                     BluetoothPin = string.Empty;
                 }, false));
