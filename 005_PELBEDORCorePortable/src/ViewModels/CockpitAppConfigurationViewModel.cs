@@ -277,6 +277,8 @@ namespace PELBEDOR.Core.Portable.ViewModels {
             catch (Exception e) {
                 Analytics.TrackEvent("NextStageTask CockpitAppConfigurationViewModel " + e.Message);
                 Crashes.TrackError(e);
+                CanExecuteNavigate = true;
+                IsBusy = false;
             }
             burgerMenuStates.SetEnableAllEntries(true);
         }
