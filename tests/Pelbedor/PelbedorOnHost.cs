@@ -50,10 +50,10 @@ namespace Tests.Pelbedor
 
         /// <summary>
         /// Accepts the EULA, logs in a user stored as the login dialog stores one after a passed
-        /// unlock PIN check, chooses kg and cm, and connects the simulated device with its PIN;
-        /// returns the "User information" page then shown.
+        /// unlock PIN check, chooses the units (kg and cm where none are given), and connects the
+        /// simulated device with its PIN; returns the "User information" page then shown.
         /// </summary>
-        public string Connect()
+        public string Connect(params string[] units)
         {
             AcceptEula();
             var salt = SimpleIoc.Default.GetInstance<IDatabaseSecurityService>().GetSaltAsync().Result;
@@ -63,7 +63,7 @@ namespace Tests.Pelbedor
             Type("Unlock PIN or password", "Secret123");
             Do("tap Log in");
             WaitFor("Weight unit");
-            Do($"tap {Number("kg") - 2}", $"tap {Number("cm") - 2}", "tap OK");
+            Do((units.Length > 0 ? units : new[] { "kg", "cm" }).Select(unit => $"tap {Number(unit) - 2}").Append("tap OK").ToArray());
             // The scan list may change under the tap; the user taps again.
             for (int i = 0; i < 3 && !Page.Contains("Bluetooth PIN"); i++)
             {

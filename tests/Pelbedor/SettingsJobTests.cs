@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using MELTAZA.LANLEBEX.Core.Services.Dialogs;
@@ -33,6 +34,32 @@ namespace Tests.Pelbedor
 
             Assert.Equal(new[] { 175, 70, 175, 174, 450, 0, 31 },
                 app.ReadBack("SL_BDYHGHT", "SL_BDYWGHT", "SL_KNEXTANG", "SL_FRONTANG", "SL_KNGND", "SL_BILATERAL", "SL_APPDATA1"));
+        }
+
+        [Fact]
+        public void UserInformation_InchesPickedWithADecimalComma_AreTheDistance()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var app = new PelbedorOnHost();
+                app.Connect("lbs", "ft / in");
+                app.WaitFor("(fraction)");
+                // 19 13/16 in is 50.32 cm, taken as 50.5 cm; 22 3/16 in is 56.36 cm, taken as 56.5 cm.
+                app.Do($"tap {app.Number("fraction")}");
+                app.Do($"select {app.Number("list:")} 13/16", "tap OK", $"tap {app.Number("Knee to ground distance")}");
+                Assert.DoesNotContain("must not be above", app.Do($"select {app.Number("list:")} 19", "tap OK"));
+                app.Do($"tap {app.Number("Knee to ground distance")}");
+                app.Do($"select {app.Number("list:")} 22", "tap OK", $"tap {app.Number("fraction")}");
+                app.Do($"select {app.Number("list:")} 3/16", "tap OK");
+                app.Reconnect();
+                Assert.Equal(565, app.ReadBack("SL_KNGND")[0]);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]

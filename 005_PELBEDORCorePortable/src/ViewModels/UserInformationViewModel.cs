@@ -479,11 +479,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 else
                 {
                     // Inches plus the fraction are converted to centimetres and formatted with the
-                    // invariant culture, then run through ConvertKneeToGroundDistance. For
-                    // example, 17 + 0.5 in is 44.45 cm.
+                    // invariant culture, then run through ConvertKneeToGroundDistance, whose
+                    // invariant text is parsed back. For example, 17 + 0.5 in is 44.45 cm.
                     kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString(CultureInfo.InvariantCulture));
 
-                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, out double kneeToGroundDistanceCmDoubleOut))
+                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
 
                     // This truncates rather than rounds, unlike the metric setter: 44.45 cm
@@ -535,11 +535,12 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 }
                 else
                 {
-                    // Unlike the inch setter, this ToString uses the current culture. The TryParse
-                    // below also uses the current culture.
+                    // Unlike the inch setter, this ToString uses the current culture; a decimal
+                    // comma becomes a point in ConvertKneeToGroundDistance, whose invariant text
+                    // the TryParse below reads.
                     kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString());
 
-                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, out double kneeToGroundDistanceCmDoubleOut))
+                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
 
                     kneeToGroundDistancMmInt = (int)(kneeToGroundDistanceCmDoubleOut * 10);
