@@ -185,9 +185,13 @@ namespace Tests.Pelbedor
             app.Calibrate();
             app.Do("tap Continue toOptimization of level walking", "tap Continue toMy modes", "tap Continue toGeneral settings");
             app.WaitFor("Mode change");
+            // Showing the stored values writes none of them (a refused write would say so).
+            app.Device.Settings.Fail = "nack:sp";
             app.Do("tap OK");
             app.WaitFor("Signal volume");
             Assert.Equal(5, app.Mode);
+            Assert.DoesNotContain("The value could not be set on the component.", app.Do(""));
+            app.Device.Settings.Fail = null;
             app.Do($"type {app.Number("Signal volume") + 1} 80", $"type {app.Number("Signal frequency") + 1} 2000",
                 $"type {app.Number("Flexion resistance in safety mode") + 1} 75");
 

@@ -78,10 +78,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
         protected override void UpdateViewModel()
         {
-            // Volume is written to the field, so no value is sent to the device. Pitch goes
-            // through its setter, which sends SL_PITCH whenever the value differs from the field.
+            // Volume and pitch are written to their fields, so no value is sent to the device.
             feedbackVolumeAct = FeedbackVolume.Act;
-            FeedbackPitchAct = FeedbackPitch.Act;
+            feedbackPitchAct = FeedbackPitch.Act;
 
             RaisePropertyChanged(() => FeedbackVolumeAct);
             RaisePropertyChanged(() => FeedbackPitchAct);
