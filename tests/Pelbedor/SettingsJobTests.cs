@@ -228,5 +228,21 @@ namespace Tests.Pelbedor
             var sent = device.Recorder.Calls.Where(c => c.Method == nameof(IPelbedorDeviceService.SetSliderValueAsync)).Select(c => (c.Args[0], c.Args[1])).ToList();
             Assert.Equal(new[] { ((object)"SL_STF", (object)40), ("SL_STFPLUS", 40) }, sent);
         }
+
+        [Fact]
+        public void LevelWalking_RefreshShowsTheYieldingFlexionOfReloadedDeviceData()
+        {
+            var model = new OptimizationOfLevelWalkingModel { YieldingFlexionResistance = new Slider { Act = 65 }, ExtensionResistance = new Slider(), MaxSwingFunctionAngle = new Slider() };
+            var page = new OptimizationOfLevelWalkingViewModel(null, Recorder<IPelbedorDeviceService>.Create().Instance, model, Recorder<IConnectionManager>.Create().Instance, null, null,
+                new Translator(), Recorder<IWizardViewModel>.Create().Instance, Recorder<IUIStateModel>.Create().Instance, null, null, null);
+            var changed = new System.Collections.Generic.List<string>();
+            page.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            model.YieldingFlexionResistance = new Slider { Min = 70, Act = 70 };
+            page.OnAppearing();
+
+            Assert.Contains(nameof(page.YieldingFlexionResistance), changed);
+            Assert.Contains(nameof(page.YieldingFlexionResistanceAct), changed);
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
         /// <summary>
         /// The Act backing fields are filled without their setters, so opening the page sends
-        /// nothing to the device.
+        /// nothing to the device. The yielding flexion, read from the model, is announced too.
         /// </summary>
         protected override void UpdateViewModel()
         {
@@ -71,6 +71,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
             MaxSwingFunctionAngle = model.MaxSwingFunctionAngle;
             maxSwingFunctionAngleAct = MaxSwingFunctionAngle.Act;
 
+            RaisePropertyChanged(nameof(YieldingFlexionResistance));
+            RaisePropertyChanged(nameof(YieldingFlexionResistanceAct));
             RaisePropertyChanged(nameof(ExtensionResistanceAct));
             RaisePropertyChanged(nameof(MaxSwingFunctionAngleAct));
         }
