@@ -336,7 +336,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
 
             // At this point the connection was successful
-            var connected = await service.DeviceProtocolAuthenticateAsync(TimeSpan.FromSeconds(5000), ct);
+            var connected = await service.DeviceProtocolAuthenticateAsync(TimeSpan.FromMilliseconds(5000), ct);
             if (!connected)
             {
                 // Could not authenticate the device, the pin is wrong!

@@ -1171,8 +1171,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 case "SL_BILATERAL":
                 {
                     // SL_BILATERAL is treated as 1 for true; any other value, including null,
-                    // means false.
+                    // means false. The field follows, so the switch shows the restored value.
                     model.Bilateral = (oldValue == 1);
+                    bilateral = model.Bilateral;
                     RaisePropertyChanged(() => Bilateral);
                 } break;
             }
@@ -1252,9 +1253,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
             if (!setSliderValue)
                 return;
 
-            // This stores the current dialog selection, not the fAngle argument. The two are the
-            // same only while currentlySelectedFrontAngle has not changed during the await.
-            model.FrontAngle.Act = currentlySelectedFrontAngle.Value;
+            // This stores the angle this write sent, even if another one was chosen meanwhile.
+            model.FrontAngle.Act = fAngle;
             
             if ((model.AreUserParamsDefaults & 8) == 8)
                 return;

@@ -392,9 +392,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                 var result = await ShowChangeModeDialog();
                 if (result == DialogResult.Positive)
                 {
-                    // FromSeconds(1000) is about 16.7 minutes, while logout uses
-                    // FromMilliseconds(1000), which is 1 second.
-                    await service.SetModeAsync(modeToSet, 0, TimeSpan.FromSeconds(1000), null);
+                    await service.SetModeAsync(modeToSet, 0, TimeSpan.FromMilliseconds(1000), null);
                     IuiStateModel.IsUIEnabled = true;
                 }
                 else
