@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
+using MELTAZA.LANLEBEX.Core.Services.Dialogs;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
@@ -34,6 +37,32 @@ namespace Tests.Pelbedor
         }
 
         [Fact]
+        public void UserInformation_InchesPickedWithADecimalComma_AreTheDistance()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var app = new PelbedorOnHost();
+                app.Connect("lbs", "ft / in");
+                app.WaitFor("(fraction)");
+                // 19 13/16 in is 50.32 cm, taken as 50.5 cm; 22 3/16 in is 56.36 cm, taken as 56.5 cm.
+                app.Do($"tap {app.Number("fraction")}");
+                app.Do($"select {app.Number("list:")} 13/16", "tap OK", $"tap {app.Number("Knee to ground distance")}");
+                Assert.DoesNotContain("must not be above", app.Do($"select {app.Number("list:")} 19", "tap OK"));
+                app.Do($"tap {app.Number("Knee to ground distance")}");
+                app.Do($"select {app.Number("list:")} 22", "tap OK", $"tap {app.Number("fraction")}");
+                app.Do($"select {app.Number("list:")} 3/16", "tap OK");
+                app.Reconnect();
+                Assert.Equal(565, app.ReadBack("SL_KNGND")[0]);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void UserInformation_InDemoMode_ValidInputUnlocksCalibration()
         {
             using var app = new PelbedorOnHost();
@@ -61,7 +90,22 @@ namespace Tests.Pelbedor
             app.Device.Settings.JointAngle = 2;
             app.WaitFor("<Calibrate>\n");
             Assert.DoesNotContain("The knee is not extended enough.", app.Page);
+            // The lower leg tilts forward and back by 20° a reading: no two successive readings
+            // differ by more than 50, but the four readings the page compares do.
+            foreach (var roll in Enumerable.Range(-8, 17).Select(i => 125 - 20 * Math.Abs(i)))
+            {
+                app.Device.Settings.NextRollAngles.Enqueue((short)roll);
+            }
+            app.WaitFor("The user is not standing still.");
+            Assert.Contains("<Calibrate> (disabled)", app.Page);
+            app.WaitFor("<Calibrate>\n");
             app.Do("tap Calibrate");
+            app.WaitFor("The calibration was successful.");
+            // Closed without its answer (as the app closes a dialog when reconnecting ends), the
+            // dialog leaves the page on calibration, not busy.
+            SimpleIoc.Default.GetInstance<IOBDialogService>().CloseDialog();
+            app.WaitFor("<Continue toStance phase>\n");
+            app.Do("tap Calibrate again");
             app.WaitFor("The calibration was successful.");
             app.Do("tap OK");
             app.WaitFor("Calibration mode ended");
@@ -141,9 +185,13 @@ namespace Tests.Pelbedor
             app.Calibrate();
             app.Do("tap Continue toOptimization of level walking", "tap Continue toMy modes", "tap Continue toGeneral settings");
             app.WaitFor("Mode change");
+            // Showing the stored values writes none of them (a refused write would say so).
+            app.Device.Settings.Fail = "nack:sp";
             app.Do("tap OK");
             app.WaitFor("Signal volume");
             Assert.Equal(5, app.Mode);
+            Assert.DoesNotContain("The value could not be set on the component.", app.Do(""));
+            app.Device.Settings.Fail = null;
             app.Do($"type {app.Number("Signal volume") + 1} 80", $"type {app.Number("Signal frequency") + 1} 2000",
                 $"type {app.Number("Flexion resistance in safety mode") + 1} 75");
 
@@ -179,6 +227,22 @@ namespace Tests.Pelbedor
             Assert.Equal(40, stance.StancePhaseFlexResistance.Act);
             var sent = device.Recorder.Calls.Where(c => c.Method == nameof(IPelbedorDeviceService.SetSliderValueAsync)).Select(c => (c.Args[0], c.Args[1])).ToList();
             Assert.Equal(new[] { ((object)"SL_STF", (object)40), ("SL_STFPLUS", 40) }, sent);
+        }
+
+        [Fact]
+        public void LevelWalking_RefreshShowsTheYieldingFlexionOfReloadedDeviceData()
+        {
+            var model = new OptimizationOfLevelWalkingModel { YieldingFlexionResistance = new Slider { Act = 65 }, ExtensionResistance = new Slider(), MaxSwingFunctionAngle = new Slider() };
+            var page = new OptimizationOfLevelWalkingViewModel(null, Recorder<IPelbedorDeviceService>.Create().Instance, model, Recorder<IConnectionManager>.Create().Instance, null, null,
+                new Translator(), Recorder<IWizardViewModel>.Create().Instance, Recorder<IUIStateModel>.Create().Instance, null, null, null);
+            var changed = new System.Collections.Generic.List<string>();
+            page.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            model.YieldingFlexionResistance = new Slider { Min = 70, Act = 70 };
+            page.OnAppearing();
+
+            Assert.Contains(nameof(page.YieldingFlexionResistance), changed);
+            Assert.Contains(nameof(page.YieldingFlexionResistanceAct), changed);
         }
     }
 }

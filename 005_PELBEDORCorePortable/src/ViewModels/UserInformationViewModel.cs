@@ -479,11 +479,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 else
                 {
                     // Inches plus the fraction are converted to centimetres and formatted with the
-                    // invariant culture, then run through ConvertKneeToGroundDistance. For
-                    // example, 17 + 0.5 in is 44.45 cm.
+                    // invariant culture, then run through ConvertKneeToGroundDistance, whose
+                    // invariant text is parsed back. For example, 17 + 0.5 in is 44.45 cm.
                     kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString(CultureInfo.InvariantCulture));
 
-                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, out double kneeToGroundDistanceCmDoubleOut))
+                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
 
                     // This truncates rather than rounds, unlike the metric setter: 44.45 cm
@@ -535,11 +535,12 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 }
                 else
                 {
-                    // Unlike the inch setter, this ToString uses the current culture. The TryParse
-                    // below also uses the current culture.
+                    // Unlike the inch setter, this ToString uses the current culture; a decimal
+                    // comma becomes a point in ConvertKneeToGroundDistance, whose invariant text
+                    // the TryParse below reads.
                     kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString());
 
-                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, out double kneeToGroundDistanceCmDoubleOut))
+                    if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
 
                     kneeToGroundDistancMmInt = (int)(kneeToGroundDistanceCmDoubleOut * 10);
@@ -1170,8 +1171,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 case "SL_BILATERAL":
                 {
                     // SL_BILATERAL is treated as 1 for true; any other value, including null,
-                    // means false.
+                    // means false. The field follows, so the switch shows the restored value.
                     model.Bilateral = (oldValue == 1);
+                    bilateral = model.Bilateral;
                     RaisePropertyChanged(() => Bilateral);
                 } break;
             }
@@ -1251,9 +1253,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
             if (!setSliderValue)
                 return;
 
-            // This stores the current dialog selection, not the fAngle argument. The two are the
-            // same only while currentlySelectedFrontAngle has not changed during the await.
-            model.FrontAngle.Act = currentlySelectedFrontAngle.Value;
+            // This stores the angle this write sent, even if another one was chosen meanwhile.
+            model.FrontAngle.Act = fAngle;
             
             if ((model.AreUserParamsDefaults & 8) == 8)
                 return;
