@@ -662,6 +662,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 {
                     mediaRecorder.Release();
                     mediaRecorder = null;
+                    // A recording the closed camera ran is over: there is none left to stop.
+                    isRecorderStarted = false;
                 }
             }
             catch (InterruptedException e)
