@@ -200,9 +200,8 @@ namespace MELTAZA.LANLEBEX.Storage.Core
 
             await databaseService.DeleteAllAsync(sessionEntities);
 
-            // Blocks the calling thread until every cleanup finishes; a failing cleanup surfaces
-            // as an AggregateException.
-            Task.WaitAll(_cleanups.Select(c => c()).ToArray());
+            // Awaits every cleanup; a failing cleanup surfaces with its own exception.
+            await Task.WhenAll(_cleanups.Select(c => c()).ToArray());
         }
 
         /// <summary>

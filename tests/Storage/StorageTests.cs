@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.OS;
 using MELTAZA.LANLEBEX.Storage.Core;
 using PELBEDOR.Droid.Services;
 using SQLite;
@@ -71,6 +72,22 @@ namespace Tests.Storage
             Assert.False(await storage.BlobstorageContainsKeyAsync("numbers"));
             Assert.True(await storage.DeleteFromBlobstorageAsync("text"));
             Assert.False(await storage.DeleteFromBlobstorageAsync("text"));
+        }
+
+        [Fact]
+        public async Task ClearSessionCache_OnTheUiThreadAwaitsCleanupsThatContinueThere()
+        {
+            var ui = new HandlerThread("ui");
+            ui.Start();
+            var cleanedUp = false;
+            storage.AddCleanupTask(async () => { await Task.Yield(); cleanedUp = true; });
+            var clearing = new TaskCompletionSource<Task>();
+
+            new Handler(ui.Looper).Post(() => clearing.SetResult(storage.ClearSessionCacheAsync()));
+            await clearing.Task.Unwrap().WaitAsync(TimeSpan.FromSeconds(5));
+            ui.QuitSafely();
+
+            Assert.True(cleanedUp);
         }
 
         [Fact]
