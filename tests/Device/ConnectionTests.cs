@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using Android.Bluetooth;
 using MELTAZA.LANLEBEX.Bluetooth;
 using MELTAZA.LANLEBEX.Bluetooth.Droid.Classic;
 using MELTAZA.LANLEBEX.DeviceRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.Authentication;
+using MELTAZA.LANLEBEX.DeviceRemoting.Channel;
 using MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting;
 using MELTAZA.LANLEBEX.DeviceRemoting.VirtualDevice;
 using UneDeviceStandIn;
@@ -34,6 +37,41 @@ namespace Tests.Device
             manager.StopScan();
 
             Assert.Equal(device.Settings.Address, source.Address);
+        }
+
+        [Fact]
+        public async Task ScanDevicesAsyncListsTheDevicesOfItsOwnScan()
+        {
+            var manager = new BluetoothClassicManager_Droid();
+
+            var first = await manager.ScanDevicesAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            var found = first.Count;
+            var second = await manager.ScanDevicesAsync().WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.Contains(first, d => d.Address == device.Settings.Address);
+            Assert.Contains(second, d => d.Address == device.Settings.Address);
+            Assert.Equal(found, first.Count);
+        }
+
+        [Fact]
+        public async Task RequestAndScanEndWhenCancelledOrWhenDiscoveryCannotStart()
+        {
+            var manager = new BluetoothClassicManager_Droid();
+            var filter = new ChannelFilter { AddressFilter = device.Settings.Address, AddressCompareMethod = CompareMethod.Equals };
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+                manager.RequestSpecificChannel(filter, new CancellationToken(true)).WaitAsync(TimeSpan.FromSeconds(5)));
+            BluetoothAdapter.DefaultAdapter.Disable();
+            try
+            {
+                Assert.Null(await manager.RequestSpecificChannel(filter).WaitAsync(TimeSpan.FromSeconds(5)));
+                Assert.Empty(await manager.ScanDevicesAsync().WaitAsync(TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                manager.StopScan();
+                BluetoothAdapter.DefaultAdapter.Enable();
+            }
         }
 
         [Fact]

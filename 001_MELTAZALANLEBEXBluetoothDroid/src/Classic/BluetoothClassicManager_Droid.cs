@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
         /// Holds the addresses already seen in this scan, so that repeat broadcasts update a
         /// device's name instead of adding it twice.
         /// </summary>
-        private readonly HashSet<string> scanResult = new HashSet<string>();
+        private readonly ConcurrentDictionary<string, bool> scanResult = new ConcurrentDictionary<string, bool>();
         private readonly object deviceListLock = new object();
 
         public ObservableCollection<IBluetoothDataSource> DeviceList { get; }
@@ -174,6 +175,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                                     {
                                         DeviceDiscovered -= discoveredCreated;
                                         DeviceDiscoveryFinished -= finished;
+                                        StartScanFailed -= finished;
 
                                         // Cleared before the task completes: a continuation run
                                         // inline may start the next request, whose flag must stay.
@@ -190,15 +192,22 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
 
                          this.DeviceDiscovered += discoveredCreated;
                          this.DeviceDiscoveryFinished += finished;
+                         // A discovery that cannot start ends the request as a finished one.
+                         this.StartScanFailed += finished;
                          this.StartScan();
-                     }, token);
+                     }, token).ContinueWith(t =>
+                                            {
+                                                // The token was cancelled before the delegate ran.
+                                                requestSpecificChannelRunning = false;
+                                                tcs.TrySetCanceled();
+                                            }, TaskContinuationOptions.OnlyOnCanceled);
 
             return tcs.Task;
         }
 
         /// <summary>
-        /// Returns every device reported until the next DeviceDiscoveryFinished. The handlers added
-        /// here are never removed, so each call leaves its subscriptions behind.
+        /// Returns every device reported until the next DeviceDiscoveryFinished, or an empty list
+        /// if discovery cannot start. The handlers added here remove themselves then.
         /// </summary>
         public Task<List<IBluetoothDataSource>> ScanDevicesAsync()
         {
@@ -206,23 +215,25 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
             scanDevicesAsyncRunning = true;
             var tcs = new TaskCompletionSource<List<IBluetoothDataSource>>();
 
-            // Discovery is started here and again through StartScan. StartScan cancels the first
-            // run before restarting it.
-            if (!btAdapter.StartDiscovery())
-            {
-                OnStartScanFailed();
-            }
-
             Task.Run(() =>
                      {
                          var result = new List<IBluetoothDataSource>();
-                         DeviceDiscoveryFinished += (e, x) =>
-                                                    {
-                                                        tcs.TrySetResult(result);
-                                                        scanDevicesAsyncRunning = false;
-                                                        IsScanning = false;
-                                                    };
-                         DeviceDiscovered += (sender, device) => result.Add(device);
+                         BluetoothDataSourceDiscoveredEventHandler discovered = (sender, device) => result.Add(device);
+                         EventHandler finished = null;
+                         finished = (e, x) =>
+                                    {
+                                        DeviceDiscovered -= discovered;
+                                        DeviceDiscoveryFinished -= finished;
+                                        StartScanFailed -= finished;
+                                        // Cleared before the task completes: its continuation may
+                                        // start the next scan at once, whose flags must stay.
+                                        scanDevicesAsyncRunning = false;
+                                        IsScanning = false;
+                                        tcs.TrySetResult(result);
+                                    };
+                         DeviceDiscoveryFinished += finished;
+                         DeviceDiscovered += discovered;
+                         StartScanFailed += finished;
                          this.StartScan();
                      });
 
@@ -235,7 +246,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
             
             // Android may broadcast the same address again, often once the name has resolved. In
             // that case only the stored entry's name is updated and DeviceUpdated is raised.
-            if (scanResult.Contains(device.Address))
+            if (scanResult.ContainsKey(device.Address))
             {
                 // Update alias
                 lock (deviceListLock)
@@ -257,7 +268,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                 return;
             }
 
-            scanResult.Add(device.Address);
+            scanResult.TryAdd(device.Address, true);
 
             // Devices without a name are held back and polled, so listeners never receive a
             // nameless entry.
@@ -314,7 +325,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                              {
                                  // If the name never arrived, the address is forgotten so that a
                                  // later broadcast can try the lookup again.
-                                 scanResult.Remove(device.Address);
+                                 scanResult.TryRemove(device.Address, out _);
                              }
 
                              lock (nameLookupLock)

@@ -17,8 +17,8 @@ namespace Android.Bluetooth
 
     /// <summary>
     /// The Bluetooth adapter. Discovery reports each device in range with an ActionFound broadcast,
-    /// then ActionDiscoveryFinished; a cancelled round ends without a broadcast. The device in
-    /// range at start is the simulated UNE device of the UNE_DEVICE_* settings.
+    /// then ActionDiscoveryFinished, which a cancelled round also broadcasts. The device in range
+    /// at start is the simulated UNE device of the UNE_DEVICE_* settings.
     /// </summary>
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
@@ -101,7 +101,12 @@ namespace Android.Bluetooth
         public bool CancelDiscovery()
         {
             Interlocked.Increment(ref discoveryRound);
-            IsDiscovering = false;
+            if (IsDiscovering)
+            {
+                IsDiscovering = false;
+                Broadcast(new Intent(ActionDiscoveryFinished));
+            }
+
             return true;
         }
 
