@@ -112,11 +112,12 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid
 
     /// <summary>
     /// Must be forwarded from the activity's permission callback; otherwise the task from
-    /// RequestAccessLocationPermissionAsync never completes. Only the first grant result is read.
+    /// RequestAccessLocationPermissionAsync never completes. Only the first grant result is read;
+    /// an interrupted request, with no results, counts as not granted.
     /// </summary>
     public void OnRequestPermissionsResultCallback(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) {
-      if(requestCode == REQUEST_ACCESS_LOCATION_ID && grantResults.Length > 0) {
-        accessLocationPermissionTcs?.TrySetResult(grantResults[0] == Permission.Granted);
+      if(requestCode == REQUEST_ACCESS_LOCATION_ID) {
+        accessLocationPermissionTcs?.TrySetResult(grantResults.Length > 0 && grantResults[0] == Permission.Granted);
       }
     }
 

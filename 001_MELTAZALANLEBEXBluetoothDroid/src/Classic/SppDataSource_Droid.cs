@@ -344,6 +344,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                 catch (Java.IO.IOException)
                 {
                     trace?.LogInfo("Socket disconnected", TAG);
+                    this.socket.Close();
                     this.ConnectionLost();
                     break;
                 }
@@ -410,6 +411,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
             {
                 trace?.LogError("Exception in Bluetooth connection", TAG);
                 trace?.LogException(ex, TAG);
+                socket?.Close();
 
                 return Task.FromResult(false);
             }
