@@ -106,12 +106,12 @@ namespace PELBEDOR.Droid
             if (!SimpleIoc.Default.IsRegistered<IDataOverviewExportService>())
             {
                 this.exportHelperService = new ExportHelperService();
-                SimpleIoc.Default.Register<IDataOverviewExportService>(() => new DataOverviewExportServiceDroid(this, exportHelperService));
+                SimpleIoc.Default.Register<IDataOverviewExportService>(() => new DataOverviewExportServiceDroid(ApplicationContext, exportHelperService));
             }
 
             if (!SimpleIoc.Default.IsRegistered<IDeviceSecurityService>())
             {
-                SimpleIoc.Default.Register<IDeviceSecurityService>(() => new DeviceSecurityServiceDroid(this));
+                SimpleIoc.Default.Register<IDeviceSecurityService>(() => new DeviceSecurityServiceDroid(ApplicationContext));
             }
         }
 

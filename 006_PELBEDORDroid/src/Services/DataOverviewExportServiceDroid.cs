@@ -88,12 +88,13 @@ namespace PELBEDOR.Droid.Services
             }
             var filePath = new Java.IO.File(folderName, exportHelper.FileName).Path;
             // An existing file with the same name is overwritten.
-            FileStream fileStream = System.IO.File.Create(filePath);
-            document.Save(fileStream);
-            // Closing the document before the stream lets the document finish writing into the
-            // still open stream.
-            document.Close(true);
-            fileStream.Close();
+            using (FileStream fileStream = System.IO.File.Create(filePath))
+            {
+                document.Save(fileStream);
+                // Closing the document before the stream lets the document finish writing into the
+                // still open stream.
+                document.Close(true);
+            }
 
             // The saved PDF is opened right after export, and this runs on the worker thread from
             // ExportPdf.
