@@ -9,6 +9,7 @@ using PELBEDOR.Droid.Services;
 using SQLite;
 using Xamarin.Essentials;
 using Xunit;
+using Environment = System.Environment;
 
 namespace Tests.Storage
 {
