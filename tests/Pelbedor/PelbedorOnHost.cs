@@ -214,6 +214,10 @@ namespace Tests.Pelbedor
 
         public void Dispose()
         {
+            // The watchdog and the PIN page's timeout end with the app's process: left running,
+            // they would take the closed link for a lost one, or time out, on the next test's app.
+            SimpleIoc.Default.GetInstance<IConnectionManager>().StopConnectionManager();
+            SimpleIoc.Default.GetInstance<MELTAZA.LANLEBEX.Core.Timer.ITimer>().Dispose();
             if (connected)
             {
                 // Closed as the app closes it, so that its reading thread ends before Android is reset.
