@@ -1,4 +1,4 @@
-// Stand-in for the PCLCrypto package (not served here): the members 009's EncryptionService calls,
+// Stand-in for the PCLCrypto package (not served here): the members the security library's EncryptionService calls,
 // handing on to System.Security.Cryptography.
 using System;
 using System.Text;

@@ -16,7 +16,7 @@ namespace Tests.Cockpit
 {
     /// <summary>
     /// Runs Cockpit on the host stand-in as the README's command does: its Android start
-    /// (017's launcher activity) with the app's data in a folder of its own.
+    /// (Cockpit's Android launcher activity) with the app's data in a folder of its own.
     /// </summary>
     public sealed class CockpitRig : IDisposable
     {

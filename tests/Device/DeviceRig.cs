@@ -15,7 +15,7 @@ using UneDeviceStandIn;
 namespace Tests.Device
 {
     /// <summary>
-    /// Joins the device path as the app does: 001's manager on the Android stand-in hands out a
+    /// Joins the device path as the app does: the Android Bluetooth manager on the Android stand-in hands out a
     /// Channel to a simulated device, and the driver connects over it.
     /// </summary>
     internal static class DeviceRig
@@ -57,7 +57,7 @@ namespace Tests.Device
         {
             var driver = new UneAdminDeviceDriver { SupportsSimpleAuthentication = true };
             await driver.ConnectAsync(await RequestChannelAsync(device));
-            // As 005 does: the channel links when its Connected status arrives, after ConnectAsync.
+            // As PELBEDOR does: the channel links when its Connected status arrives, after ConnectAsync.
             for (var i = 0; driver.Channel == null && i < 200; i++)
             {
                 await Task.Delay(10);
@@ -74,7 +74,7 @@ namespace Tests.Device
             return driver;
         }
 
-        /// <summary>Resolves the trace 001 asks for.</summary>
+        /// <summary>Resolves the trace the Bluetooth manager asks for.</summary>
         private class TraceContainer : IDependencyRegistrationContainer, ITrace
         {
             public void Register<TInterface, TClass>() where TInterface : class where TClass : class, TInterface { }

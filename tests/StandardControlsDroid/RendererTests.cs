@@ -23,7 +23,7 @@ using MotionEventActions = Android.Views.MotionEventActions;
 namespace Tests.StandardControlsDroid
 {
     /// <summary>
-    /// Each renderer of 010, made for its control as the host makes it (the exported renderer of
+    /// Each renderer of the StandardControls' Android library, made for its control as the host makes it (the exported renderer of
     /// the element), driven through its native view.
     /// </summary>
     [Collection("Forms")]
