@@ -124,26 +124,20 @@ namespace MELTAZA.LANLEBEX.Storage.Core
         public async Task<T> ReadFromDatabaseAsync<T>(Expression<Func<T, bool>> predicate) where T : new()
         {
             if (!(await databaseService.TableExistsAsync<T>())) return default(T);
-            var item = await databaseService.GetAsync(predicate);
-
-            return item;
+            return await databaseService.GetAsync(predicate);
         }
 
         public async Task<IEnumerable<T>> ReadAllFromDatabaseAsync<T>(Expression<Func<T, bool>> predicate) where T : new()
         {
             // Returns null, not an empty list, when the table does not exist.
             if (!(await databaseService.TableExistsAsync<T>())) return null;
-            var list = await databaseService.GetAllAsync(predicate);
-
-            return list;
+            return await databaseService.GetAllAsync(predicate);
         }
 
         public async Task<IEnumerable<T>> ReadAllFromDatabaseAsync<T>() where T : new()
         {
             if (!(await databaseService.TableExistsAsync<T>())) return null;
-            var liste = await databaseService.GetAllAsync<T>();
-
-            return liste;
+            return await databaseService.GetAllAsync<T>();
         }
         /// <summary>
         /// Writes the given object to blob storage with the given key
