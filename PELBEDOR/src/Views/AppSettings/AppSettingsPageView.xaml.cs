@@ -27,19 +27,17 @@ namespace PELBEDOR.Views.AppSettings
         /// </summary>
         private void OnWeightUnitOptionSelected(OBCheckOptionItem item)
         {
-            var option = WeightUnitCheckOption;
-            if (option != null)
+            if (WeightUnitCheckOption != null)
             {
-                viewModel.WeightUnitChangedCommand.Execute(option.OptionItemSelected);
+                viewModel.WeightUnitChangedCommand.Execute(WeightUnitCheckOption.OptionItemSelected);
             }
         }
 
         private void OnLengthUnitOptionSelected(OBCheckOptionItem item)
         {
-            var option = LengthUnitCheckOption;
-            if (option != null)
+            if (LengthUnitCheckOption != null)
             {
-                viewModel.LengthUnitChangedCommand.Execute(option.OptionItemSelected);
+                viewModel.LengthUnitChangedCommand.Execute(LengthUnitCheckOption.OptionItemSelected);
             }
         }
     }

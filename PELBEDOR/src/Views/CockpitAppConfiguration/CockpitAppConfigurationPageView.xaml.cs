@@ -53,10 +53,9 @@ namespace PELBEDOR.Views.CockpitAppConfiguration
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var service = keyboardService;
-                    if (service != null)
+                    if (keyboardService != null)
                     {
-                        await service.HideKeyboard();
+                        await keyboardService.HideKeyboard();
                     }
                 });
             });

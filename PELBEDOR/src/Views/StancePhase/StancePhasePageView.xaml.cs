@@ -19,10 +19,9 @@ namespace PELBEDOR.Views.StancePhase
         /// </summary>
         private void OnCheckOptionItemSelected(OBCheckOptionItem optionitem)
         {
-            var checkOption = StandingFunctionTypeCheckOption;
-            if (checkOption != null)
+            if (StandingFunctionTypeCheckOption != null)
             {
-                checkOption.SelectedIndex = checkOption.OptionItemSelected;
+                StandingFunctionTypeCheckOption.SelectedIndex = StandingFunctionTypeCheckOption.OptionItemSelected;
             }
         }
     }

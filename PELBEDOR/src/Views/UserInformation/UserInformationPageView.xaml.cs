@@ -144,10 +144,9 @@ namespace PELBEDOR.Views.UserInformation
         /// </summary>
         private void OnBilateralFunctionOptionSelected(OBCheckOptionItem optionitem)
         {
-            var checkOption = BilateralFunctionCheckOption;
-            if (checkOption != null)
+            if (BilateralFunctionCheckOption != null)
             {
-                checkOption.SelectedIndex = checkOption.OptionItemSelected;
+                BilateralFunctionCheckOption.SelectedIndex = BilateralFunctionCheckOption.OptionItemSelected;
             }
         }
     }
