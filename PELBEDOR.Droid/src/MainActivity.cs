@@ -168,7 +168,7 @@ namespace PELBEDOR.Droid
         /// <returns>True if the location manager is enabled</returns>
         public Task<bool> RequestLocationAsync()
         {
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 locationTcs = new TaskCompletionSource<bool>();
                 StartActivityForResult(new Intent(Android.Provider.Settings.ActionLocationSourceSettings), ENABLE_LOCATION_ID);

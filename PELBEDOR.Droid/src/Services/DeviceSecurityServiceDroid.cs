@@ -38,12 +38,12 @@ namespace PELBEDOR.Droid.Services
             KeyguardManager manager = (KeyguardManager)context.GetSystemService(Context.KeyguardService);
             // API 23 and up report any lock (PIN, pattern, password, or a locked SIM); API 16 to
             // 22 only know the keyguard state; anything older counts as unsecured.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 return manager.IsDeviceSecure;
             }
 
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 return manager.IsKeyguardSecure;
             }
