@@ -72,7 +72,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 		/// <summary>
 		/// The down arrow moves to the next item, a higher index, and stops at MaxValue.
 		/// </summary>
-		private void HandleDownButtonclick(object sender, EventArgs e)
+		private void HandleDownButtonClick(object sender, EventArgs e)
 		{
 			if (picker.Value < picker.MaxValue)
 			{
@@ -107,11 +107,11 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 		}
 
 		/// <summary>
-		/// Converts dp to pixels despite the name: 40 dp at density 2.0 gives 80 px.
+		/// Converts dp to pixels: 40 dp at density 2.0 gives 80 px.
 		/// </summary>
-		private int PixelsToDp(int pixels)
+		private int DpToPixels(int dp)
 		{
-			return (int) TypedValue.ApplyDimension(ComplexUnitType.Dip, pixels, Resources.DisplayMetrics);
+			return (int) TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, Resources.DisplayMetrics);
 		}
 
 		/// <summary>
@@ -131,22 +131,22 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 				{
 					// A field missing on the running Android version ends in NoSuchFieldException,
 					// which is logged and the next child tried.
-					var selectorWheelPaint = numberPicker.Class.GetDeclaredField("mSelectionDivider");
-					selectorWheelPaint.Accessible = true;
-					selectorWheelPaint.Set(numberPicker, new ColorDrawable(dividerColor));
+					var selectionDividerField = numberPicker.Class.GetDeclaredField("mSelectionDivider");
+					selectionDividerField.Accessible = true;
+					selectionDividerField.Set(numberPicker, new ColorDrawable(dividerColor));
 
-					var mField = numberPicker.Class.GetDeclaredField("mSelectorWheelPaint");
-					mField.Accessible = true;
+					var selectorWheelPaintField = numberPicker.Class.GetDeclaredField("mSelectorWheelPaint");
+					selectorWheelPaintField.Accessible = true;
 
-					var mEdit = (EditText) child;
-					mEdit.SetTextSize(complexUnitType, textSize);
-					mEdit.SetTypeface(mEdit.Typeface, style);
-					mEdit.SetTextColor(textColor);
+					var editText = (EditText) child;
+					editText.SetTextSize(complexUnitType, textSize);
+					editText.SetTypeface(editText.Typeface, style);
+					editText.SetTextColor(textColor);
 
-					Paint wheelPaint = (Paint) mField.Get(numberPicker);
+					Paint wheelPaint = (Paint) selectorWheelPaintField.Get(numberPicker);
 					wheelPaint.TextSize = TypedValue.ApplyDimension(complexUnitType, textSize, numberPicker.Resources.DisplayMetrics);
 					wheelPaint.Color = textColor;
-					wheelPaint.SetTypeface(mEdit.Typeface);
+					wheelPaint.SetTypeface(editText.Typeface);
 
 					numberPicker.Invalidate();
 					return true;
@@ -190,12 +190,12 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 			layout.Orientation = Android.Widget.Orientation.Vertical;
 			layout.SetGravity(Android.Views.GravityFlags.Center);
 			var lparms = new LinearLayout.LayoutParams(-1, -1);
-			lparms.SetMargins(0, 0, 0, PixelsToDp(10));
+			lparms.SetMargins(0, 0, 0, DpToPixels(10));
 			layout.LayoutParameters = lparms;
 
 			upButton = new ImageButton(Context, null, Resource.Style.SpinnerButtonStyle);
 			upButton.SetImageResource(Resource.Drawable.button_background_spinner_up);
-			upButton.LayoutParameters = new LinearLayout.LayoutParams(PixelsToDp(ARROW_SIZE_IN_DP), PixelsToDp(ARROW_SIZE_IN_DP)){ BottomMargin = PixelsToDp(10) };
+			upButton.LayoutParameters = new LinearLayout.LayoutParams(DpToPixels(ARROW_SIZE_IN_DP), DpToPixels(ARROW_SIZE_IN_DP)){ BottomMargin = DpToPixels(10) };
 			upButton.Click += HandleUpButtonClick;
 			layout.AddView(upButton);
 
@@ -217,8 +217,8 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 			// The down arrow reuses the up image, rotated 180 degrees.
 			downButton.SetImageResource(Resource.Drawable.button_background_spinner_up);
 			downButton.Rotation = 180;
-			downButton.LayoutParameters = new LinearLayout.LayoutParams(PixelsToDp(ARROW_SIZE_IN_DP), PixelsToDp(ARROW_SIZE_IN_DP)){ TopMargin = PixelsToDp(10) };
-			downButton.Click += HandleDownButtonclick;
+			downButton.LayoutParameters = new LinearLayout.LayoutParams(DpToPixels(ARROW_SIZE_IN_DP), DpToPixels(ARROW_SIZE_IN_DP)){ TopMargin = DpToPixels(10) };
+			downButton.Click += HandleDownButtonClick;
 			layout.AddView(downButton);
 
 			// The listener is attached last so the setup above raises no value changes.
