@@ -29,7 +29,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 
 				// Clearing the state list animator removes the default elevation and press
 				// animation from API level 21 on, where state list animators exist.
-				if ((int)Build.VERSION.SdkInt >= 21)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				{
 					Control.StateListAnimator = null;
 				}

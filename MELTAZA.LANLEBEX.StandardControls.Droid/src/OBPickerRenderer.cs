@@ -189,7 +189,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 			layout = new LinearLayout(Context);
 			layout.Orientation = Android.Widget.Orientation.Vertical;
 			layout.SetGravity(Android.Views.GravityFlags.Center);
-			var lparms = new LinearLayout.LayoutParams(-1, -1);
+			var lparms = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent);
 			lparms.SetMargins(0, 0, 0, DpToPixels(10));
 			layout.LayoutParameters = lparms;
 
