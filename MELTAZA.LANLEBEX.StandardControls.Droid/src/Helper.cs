@@ -47,7 +47,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 				// Word wrap relies on the width wrapping its content, so LayoutParameters must
 				// already be set when this runs.
 				case ObLineBreakMode.WordWrap:
-					((View)control).LayoutParameters.Width = ViewGroup.LayoutParams.WrapContent;
+					control.LayoutParameters.Width = ViewGroup.LayoutParams.WrapContent;
 					break;
 
 				case ObLineBreakMode.HeadTruncation:
@@ -67,7 +67,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid
 
 				// Unknown modes behave like WordWrap.
 				default:
-					((View)control).LayoutParameters.Width = ViewGroup.LayoutParams.WrapContent;
+					control.LayoutParameters.Width = ViewGroup.LayoutParams.WrapContent;
 					break;
 			}
 		}
