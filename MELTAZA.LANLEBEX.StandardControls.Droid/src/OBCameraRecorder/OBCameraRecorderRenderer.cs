@@ -100,7 +100,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// <summary>
         /// Listener for camera state.
         /// </summary>
-        private CameraStateListener camerStateListener;
+        private CameraStateListener cameraStateListener;
         private readonly ImageAvailableListener imageAvailableListener;
         /// <summary>
         /// Image reader.
@@ -256,9 +256,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             var viewRect = new RectF(0, 0, viewWidth, viewHeight);
             // For a landscape-natural device, the buffer's width and height are swapped before
             // mapping, so the rectangle matches the sensor's output as it lands on the view.
-            var bufferRotation = isDefaultLandscape ? previewSize.Height : previewSize.Width;
+            var bufferWidth = isDefaultLandscape ? previewSize.Height : previewSize.Width;
             var bufferHeight = isDefaultLandscape ? previewSize.Width : previewSize.Height;
-            var bufferRect = new RectF(0, 0, bufferHeight, bufferRotation);
+            var bufferRect = new RectF(0, 0, bufferHeight, bufferWidth);
             float centerX = viewRect.CenterX();
             float centerY = viewRect.CenterY();
             // Centres the buffer rectangle on the view. SetRectToRect and the later rotate and
@@ -267,7 +267,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             matrix.SetRectToRect(viewRect, bufferRect, Matrix.ScaleToFit.Fill);
             // The scale is computed before the rotation is applied. It uses the unrotated buffer
             // dimensions and lets the rotation parity decide which sides are compared.
-            var estScale = GetPreviewTransformScale(viewHeight, bufferHeight, viewWidth, bufferRotation, rotation);
+            var estScale = GetPreviewTransformScale(viewHeight, bufferHeight, viewWidth, bufferWidth, rotation);
             // Rotation goes before scaling so that the scale applies to the already-rotated image.
             // Both use the view centre as the pivot.
             matrix.PostRotate(GetPreviewTransformRotationDegrees(rotation), centerX, centerY);
@@ -353,7 +353,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
 
                 // The state listener receives the opened device on BackgroundHandler. The device
                 // fields are filled in asynchronously, not when this call returns.
-                manager.OpenCamera(cameraId, camerStateListener, BackgroundHandler);
+                manager.OpenCamera(cameraId, cameraStateListener, BackgroundHandler);
             }
             catch (CameraAccessException e)
             {
@@ -485,7 +485,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Context is cast to Activity. Every camera path checks this field for null and
             // IsDestroyed.
             activity = Context as Activity;
-            camerStateListener = new CameraStateListener(this);
+            cameraStateListener = new CameraStateListener(this);
         }
 
         /// <summary>
