@@ -706,8 +706,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // 270 degrees, and wraps the sum to 0–359. For example, rotation 0 maps to 90; with a
             // sensor orientation of 90 this gives (90 + 90 + 270) % 360 = 90. Rotation 1 maps to
             // 0; with a sensor of 270 this gives (0 + 270 + 270) % 360 = 180.
-            var ret = (Orientations[rotation] + sensorOrientation + 270) % 360;
-            return ret;
+            return (Orientations[rotation] + sensorOrientation + 270) % 360;
         }
 
         /// <summary>
@@ -743,7 +742,6 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private float GetPreviewTransformScale(int viewHeight, int previewHeight, int viewWidth, int previewWidth,
             int rotation)
         {
-            var cameraElement = Element;
             var scaleHeight = (float) viewHeight / previewHeight;
             var scaleWidth = (float) viewWidth / previewWidth;
             // Swap preview width & height depend on rotation
@@ -759,7 +757,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Uniform takes the larger factor, so the preview fills the view and the overflow is
             // cropped. Any other mode takes the smaller factor, so the whole frame fits inside the
             // view. In the example above, Uniform yields 3 and the other modes yield 2.25.
-            return cameraElement.StretchMode == StretchModeType.Uniform
+            return Element.StretchMode == StretchModeType.Uniform
                 ? Math.Max(scaleHeight, scaleWidth)
                 : Math.Min(scaleHeight, scaleWidth);
         }
@@ -865,8 +863,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 foreach (var cameraId in cameraIds)
                 {
                     var characteristics = manager.GetCameraCharacteristics(cameraId);
-                    var cameraElement = Element;
-                    var cameraFacingRequired = CameraFacingToLensFacing(cameraElement.CameraFacingMode);
+                    var cameraFacingRequired = CameraFacingToLensFacing(Element.CameraFacingMode);
                     var cameraFacing = (Integer) characteristics.Get(CameraCharacteristics.LensFacing);
                     // Cameras that do not report a lens facing, or whose facing differs from the
                     // requested one, are skipped.
@@ -970,10 +967,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private void SetUpMediaRecorder()
         {
             if (activity == null || activity.IsDestroyed || mediaRecorder == null) return;
-            var cameraElement = Element;
             // The audio source has to be set before the output format, and the audio encoder after
             // it, following MediaRecorder's required call order.
-            if (cameraElement.RecordAudio)
+            if (Element.RecordAudio)
             {
                 mediaRecorder.SetAudioSource(AudioSource.Mic);
             }
@@ -981,14 +977,14 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             mediaRecorder.SetOutputFormat(OutputFormat.Mpeg4);
 
             // Use the same file path that is already stored in the OBCameraRecorder control.
-            var file = new File(activity.GetExternalFilesDir(null), cameraElement.VideoPath);
+            var file = new File(activity.GetExternalFilesDir(null), Element.VideoPath);
             mediaRecorder.SetOutputFile(file.AbsolutePath);
             // Encoding uses 10 Mbit/s at 30 frames per second.
             mediaRecorder.SetVideoEncodingBitRate(10000000);
             mediaRecorder.SetVideoFrameRate(30);
             mediaRecorder.SetVideoSize(videoSize.Width, videoSize.Height);
             mediaRecorder.SetVideoEncoder(VideoEncoder.H264);
-            if (cameraElement.RecordAudio)
+            if (Element.RecordAudio)
             {
                 mediaRecorder.SetAudioEncoder(AudioEncoder.Aac);
             }
@@ -1137,10 +1133,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private void TakePicture()
         {
             if (activity == null || activity.IsDestroyed) return;
-            var cameraElement = Element;
             // The target file is given to the image listener before focus is locked, because the
             // listener writes the JPEG when it arrives.
-            var file = new File(activity.GetExternalFilesDir(null), cameraElement.ImagePath);
+            var file = new File(activity.GetExternalFilesDir(null), Element.ImagePath);
             imageAvailableListener.File = file;
             // Starts the still sequence: lock focus, then precapture, then capture, each step
             // driven by the capture listener through State.
