@@ -233,9 +233,8 @@ TimeSpan.FromMilliseconds(player.Duration);
 
       if(player == null) return;
 
-      PlaybackParams playbackParams =
+      player.PlaybackParams =
 player.PlaybackParams.SetSpeed((float)Element.PlaybackSpeed);
-      player.PlaybackParams = playbackParams;
       player.Start();
 
       // A fresh source is needed because an earlier pause or completion already cancelled the
@@ -262,9 +261,8 @@ TimeSpan.FromMilliseconds(pos);
     void UpdatePlaybackSpeed() {
       if(player == null) return;
 
-      PlaybackParams playbackParams =
+      player.PlaybackParams =
 player.PlaybackParams.SetSpeed((float)Element.PlaybackSpeed);
-      player.PlaybackParams = playbackParams;
     }
     void UpdatePlayState() {
       if(Element.IsPlaying) {
