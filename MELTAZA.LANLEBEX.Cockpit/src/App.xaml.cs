@@ -82,7 +82,7 @@ namespace MELTAZA.LANLEBEX.Cockpit
         {
             localizer = SimpleIoc.Default.GetInstance<ILocalize>();
             localizer.LanguageChangedProgrammatically += LocalizerOnLanguageChangedProgrammatically;
-            localizer.LanguagListSet(new[] { "en", "de", "es", "fr", "it", "nl", "sv", "tr", "ja", "pt", "ru", "zh" });
+            localizer.LanguageListSet(new[] { "en", "de", "es", "fr", "it", "nl", "sv", "tr", "ja", "pt", "ru", "zh" });
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace MELTAZA.LANLEBEX.Cockpit
                     && !string.IsNullOrEmpty(selectedDevice.Language) 
                     && localizer!=null)
                 {
-                    localizer.Language = localizer.Languate_GetISOCodeByCaption(selectedDevice.Language);
+                    localizer.Language = localizer.Language_GetISOCodeByCaption(selectedDevice.Language);
                 }
                 // Runs even if the language did not change, so a renamed device still updates the
                 // section header.

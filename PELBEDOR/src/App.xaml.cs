@@ -144,7 +144,7 @@ namespace PELBEDOR
             // ILocalize is not registered in this method, so it must already be in the container
             // from the earlier setup, or GetInstance throws here.
             var localize = SimpleIoc.Default.GetInstance<ILocalize>();
-            localize.LanguagListSet(new[] { "en", "de", "es", "fr", "it", "ja", "nl", "pt", "ru", "sv", "tr", "zh" });
+            localize.LanguageListSet(new[] { "en", "de", "es", "fr", "it", "ja", "nl", "pt", "ru", "sv", "tr", "zh" });
 
         }
 

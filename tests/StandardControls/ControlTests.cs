@@ -22,12 +22,12 @@ namespace Tests.StandardControls
         public void TranslateGivesTheResourceText()
         {
             var localizer = new Localizer();
-            localizer.LanguagListSet(new[] { "en", "de" });
-            localizer.Language = localizer.Languate_GetISOCodeByCaption("english");
+            localizer.LanguageListSet(new[] { "en", "de" });
+            localizer.Language = localizer.Language_GetISOCodeByCaption("english");
 
             Assert.Equal("en", localizer.Language);
             Assert.Equal("OK", new TestTranslate { Text = "str_ok" }.ProvideValue(null));
-            Assert.Equal("de", localizer.Languate_GetISOCodeByCaption("deutsch"));
+            Assert.Equal("de", localizer.Language_GetISOCodeByCaption("deutsch"));
         }
 
         [Fact]

@@ -22,12 +22,12 @@ namespace MELTAZA.LANLEBEX.StandardControls.Localization
         /// <summary>
         /// Sets the ISO codes of the languages the app has.
         /// </summary>
-        void LanguagListSet(string[] isoCodes);
+        void LanguageListSet(string[] isoCodes);
 
         /// <summary>
         /// The ISO code of the language with this native caption; null if the app has none.
         /// </summary>
-        string Languate_GetISOCodeByCaption(string caption);
+        string Language_GetISOCodeByCaption(string caption);
 
         string Language_GetCaptionByISOCode(string isoCode);
 

@@ -35,13 +35,13 @@ namespace MELTAZA.LANLEBEX.StandardControls.Localization
             }
         }
 
-        public void LanguagListSet(string[] isoCodes)
+        public void LanguageListSet(string[] isoCodes)
         {
             languages = isoCodes;
             if (language != null && !languages.Contains(language)) SetCulture(DefaultLanguage());
         }
 
-        public string Languate_GetISOCodeByCaption(string caption) =>
+        public string Language_GetISOCodeByCaption(string caption) =>
             languages.FirstOrDefault(iso => string.Equals(Language_GetCaptionByISOCode(iso), caption, StringComparison.OrdinalIgnoreCase));
 
         public string Language_GetCaptionByISOCode(string isoCode) =>

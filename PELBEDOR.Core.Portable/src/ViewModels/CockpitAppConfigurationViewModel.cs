@@ -493,7 +493,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
         }
 
         private void ChangeTexts(XContainer doc, string lng) {
-            var newLngISO = localize.Languate_GetISOCodeByCaption(lng);
+            var newLngISO = localize.Language_GetISOCodeByCaption(lng);
 
             if (doc == null) {
                 return;
