@@ -100,7 +100,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         /// <summary>
         /// Listener for camera state.
         /// </summary>
-        private CameraStateListener camerStateListener;
+        private CameraStateListener cameraStateListener;
         private readonly ImageAvailableListener imageAvailableListener;
         /// <summary>
         /// Image reader.
@@ -256,9 +256,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             var viewRect = new RectF(0, 0, viewWidth, viewHeight);
             // For a landscape-natural device, the buffer's width and height are swapped before
             // mapping, so the rectangle matches the sensor's output as it lands on the view.
-            var bufferRotation = isDefaultLandscape ? previewSize.Height : previewSize.Width;
+            var bufferWidth = isDefaultLandscape ? previewSize.Height : previewSize.Width;
             var bufferHeight = isDefaultLandscape ? previewSize.Width : previewSize.Height;
-            var bufferRect = new RectF(0, 0, bufferHeight, bufferRotation);
+            var bufferRect = new RectF(0, 0, bufferHeight, bufferWidth);
             float centerX = viewRect.CenterX();
             float centerY = viewRect.CenterY();
             // Centres the buffer rectangle on the view. SetRectToRect and the later rotate and
@@ -267,7 +267,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             matrix.SetRectToRect(viewRect, bufferRect, Matrix.ScaleToFit.Fill);
             // The scale is computed before the rotation is applied. It uses the unrotated buffer
             // dimensions and lets the rotation parity decide which sides are compared.
-            var estScale = GetPreviewTransformScale(viewHeight, bufferHeight, viewWidth, bufferRotation, rotation);
+            var estScale = GetPreviewTransformScale(viewHeight, bufferHeight, viewWidth, bufferWidth, rotation);
             // Rotation goes before scaling so that the scale applies to the already-rotated image.
             // Both use the view centre as the pivot.
             matrix.PostRotate(GetPreviewTransformRotationDegrees(rotation), centerX, centerY);
@@ -353,7 +353,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
 
                 // The state listener receives the opened device on BackgroundHandler. The device
                 // fields are filled in asynchronously, not when this call returns.
-                manager.OpenCamera(cameraId, camerStateListener, BackgroundHandler);
+                manager.OpenCamera(cameraId, cameraStateListener, BackgroundHandler);
             }
             catch (CameraAccessException e)
             {
@@ -485,7 +485,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Context is cast to Activity. Every camera path checks this field for null and
             // IsDestroyed.
             activity = Context as Activity;
-            camerStateListener = new CameraStateListener(this);
+            cameraStateListener = new CameraStateListener(this);
         }
 
         /// <summary>
@@ -706,8 +706,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // 270 degrees, and wraps the sum to 0–359. For example, rotation 0 maps to 90; with a
             // sensor orientation of 90 this gives (90 + 90 + 270) % 360 = 90. Rotation 1 maps to
             // 0; with a sensor of 270 this gives (0 + 270 + 270) % 360 = 180.
-            var ret = (Orientations[rotation] + sensorOrientation + 270) % 360;
-            return ret;
+            return (Orientations[rotation] + sensorOrientation + 270) % 360;
         }
 
         /// <summary>
@@ -743,7 +742,6 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private float GetPreviewTransformScale(int viewHeight, int previewHeight, int viewWidth, int previewWidth,
             int rotation)
         {
-            var cameraElement = Element;
             var scaleHeight = (float) viewHeight / previewHeight;
             var scaleWidth = (float) viewWidth / previewWidth;
             // Swap preview width & height depend on rotation
@@ -759,7 +757,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             // Uniform takes the larger factor, so the preview fills the view and the overflow is
             // cropped. Any other mode takes the smaller factor, so the whole frame fits inside the
             // view. In the example above, Uniform yields 3 and the other modes yield 2.25.
-            return cameraElement.StretchMode == StretchModeType.Uniform
+            return Element.StretchMode == StretchModeType.Uniform
                 ? Math.Max(scaleHeight, scaleWidth)
                 : Math.Min(scaleHeight, scaleWidth);
         }
@@ -865,8 +863,7 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
                 foreach (var cameraId in cameraIds)
                 {
                     var characteristics = manager.GetCameraCharacteristics(cameraId);
-                    var cameraElement = Element;
-                    var cameraFacingRequired = CameraFacingToLensFacing(cameraElement.CameraFacingMode);
+                    var cameraFacingRequired = CameraFacingToLensFacing(Element.CameraFacingMode);
                     var cameraFacing = (Integer) characteristics.Get(CameraCharacteristics.LensFacing);
                     // Cameras that do not report a lens facing, or whose facing differs from the
                     // requested one, are skipped.
@@ -970,10 +967,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private void SetUpMediaRecorder()
         {
             if (activity == null || activity.IsDestroyed || mediaRecorder == null) return;
-            var cameraElement = Element;
             // The audio source has to be set before the output format, and the audio encoder after
             // it, following MediaRecorder's required call order.
-            if (cameraElement.RecordAudio)
+            if (Element.RecordAudio)
             {
                 mediaRecorder.SetAudioSource(AudioSource.Mic);
             }
@@ -981,14 +977,14 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
             mediaRecorder.SetOutputFormat(OutputFormat.Mpeg4);
 
             // Use the same file path that is already stored in the OBCameraRecorder control.
-            var file = new File(activity.GetExternalFilesDir(null), cameraElement.VideoPath);
+            var file = new File(activity.GetExternalFilesDir(null), Element.VideoPath);
             mediaRecorder.SetOutputFile(file.AbsolutePath);
             // Encoding uses 10 Mbit/s at 30 frames per second.
             mediaRecorder.SetVideoEncodingBitRate(10000000);
             mediaRecorder.SetVideoFrameRate(30);
             mediaRecorder.SetVideoSize(videoSize.Width, videoSize.Height);
             mediaRecorder.SetVideoEncoder(VideoEncoder.H264);
-            if (cameraElement.RecordAudio)
+            if (Element.RecordAudio)
             {
                 mediaRecorder.SetAudioEncoder(AudioEncoder.Aac);
             }
@@ -1137,10 +1133,9 @@ namespace MELTAZA.LANLEBEX.StandardControls.Droid.OBCameraRecorder
         private void TakePicture()
         {
             if (activity == null || activity.IsDestroyed) return;
-            var cameraElement = Element;
             // The target file is given to the image listener before focus is locked, because the
             // listener writes the JPEG when it arrives.
-            var file = new File(activity.GetExternalFilesDir(null), cameraElement.ImagePath);
+            var file = new File(activity.GetExternalFilesDir(null), Element.ImagePath);
             imageAvailableListener.File = file;
             // Starts the still sequence: lock focus, then precapture, then capture, each step
             // driven by the capture listener through State.
