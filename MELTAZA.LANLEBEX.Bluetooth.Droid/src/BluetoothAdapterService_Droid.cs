@@ -38,7 +38,7 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid
       broadcastReceiver.RegisterReceiver();
 
       // Above Android P the fine location permission is asked for instead of the coarse one.
-      if((int)Android.OS.Build.VERSION.SdkInt > (int)Android.OS.BuildVersionCodes.P) {
+      if(Android.OS.Build.VERSION.SdkInt > Android.OS.BuildVersionCodes.P) {
         requiredLocationPermission = Android.Manifest.Permission.AccessFineLocation;
       }
     }

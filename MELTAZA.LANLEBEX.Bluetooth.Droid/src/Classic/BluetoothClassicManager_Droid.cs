@@ -252,14 +252,14 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                 lock (deviceListLock)
                 {
                     var currentDevice = DeviceList.FirstOrDefault(e => e.Address.Equals(device.Address));
-                    if ((currentDevice != null))
+                    if (currentDevice != null)
                     {
-                        if (((currentDevice as IVirtualDataSource)?.Name == null)
-                            || !((currentDevice as IVirtualDataSource).Name.Equals(device.Name)))
+                        if ((currentDevice.Name == null)
+                            || !currentDevice.Name.Equals(device.Name))
                         {
                             trace?.LogInfo(
-                                           $"Updating name from {(currentDevice as IVirtualDataSource)?.Name} to {device.Name}");
-                            (currentDevice as IVirtualDataSource).Name = device.Name;
+                                           $"Updating name from {currentDevice.Name} to {device.Name}");
+                            currentDevice.Name = device.Name;
                             DeviceUpdated?.Invoke(this, currentDevice);
                         }
                     }
