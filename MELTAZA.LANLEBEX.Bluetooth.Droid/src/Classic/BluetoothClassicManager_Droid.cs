@@ -274,12 +274,12 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
             // nameless entry.
             if (device.Name != null)
             {
-                var dev1 = new SppDataSource_Droid(device) {UseInsecureRfcommSocket = UseInsecureRfcommSocketDefaultSetting};
-                OnDeviceDiscovered(dev1);
+                var dev = new SppDataSource_Droid(device) {UseInsecureRfcommSocket = UseInsecureRfcommSocketDefaultSetting};
+                OnDeviceDiscovered(dev);
 
                 lock (deviceListLock)
                 {
-                    DeviceList.Add(dev1);
+                    DeviceList.Add(dev);
                 }
             }
             else
