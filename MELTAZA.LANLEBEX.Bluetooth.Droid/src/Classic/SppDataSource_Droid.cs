@@ -36,8 +36,8 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
         /// <summary>
         /// This is the standard Bluetooth serial port profile service UUID.
         /// </summary>
-        private const string SPP_UUID_KEY = "00001101-0000-1000-8000-00805f9b34fb";
-        private static readonly UUID sppUuid = UUID.FromString(SPP_UUID_KEY);
+        private const string SPP_UUID = "00001101-0000-1000-8000-00805f9b34fb";
+        private static readonly UUID sppUuid = UUID.FromString(SPP_UUID);
 
         private static readonly string TAG = "BluetoothService";
         private readonly BluetoothAdapter adapter;
