@@ -147,17 +147,17 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
         {
             try
             {
-                var protocol = new ViennaProtocol()
+                var viennaProtocol = new ViennaProtocol()
                 {
                     Enabled = !supportsSimpleAuthentication
                 };
-                channel.Protocols.Add(protocol);
+                channel.Protocols.Add(viennaProtocol);
 
-                var protocol2 = new BasicProtocol()
+                var basicProtocol = new BasicProtocol()
                 {
                     Enabled = supportsSimpleAuthentication
                 };
-                channel.Protocols.Add(protocol2);
+                channel.Protocols.Add(basicProtocol);
             }
             catch (Exception)
             {
@@ -193,8 +193,8 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
             }
 
             var buff = AsciiEncoding.GetBytes(cmd);
-            var str = new MemoryStream();
-            var writer = new BinaryWriter(str);
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
             writer.Write(buff);
             if (parameter != null)
             {
@@ -202,7 +202,7 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
             }
 
             ((ViennaProtocol)Channel.Protocols["VIENNAPROTOCOL"])
-                .Send(str);
+                .Send(stream);
 
             return true;
         }
@@ -224,9 +224,9 @@ namespace MELTAZA.LANLEBEX.DeviceRemoting.ViennaRemoting
         /// </summary>
         protected override bool OnProtocolReceived(ProtocolEvent ev)
         {
-            if (ev is ViennaProtocolEvent vv)
+            if (ev is ViennaProtocolEvent viennaEvent)
             {
-                ViennaProtocolReceived?.Invoke(vv);
+                ViennaProtocolReceived?.Invoke(viennaEvent);
                 return true;
             }
 
