@@ -252,14 +252,14 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
                 lock (deviceListLock)
                 {
                     var currentDevice = DeviceList.FirstOrDefault(e => e.Address.Equals(device.Address));
-                    if ((currentDevice != null))
+                    if (currentDevice != null)
                     {
-                        if (((currentDevice as IVirtualDataSource)?.Name == null)
-                            || !((currentDevice as IVirtualDataSource).Name.Equals(device.Name)))
+                        if ((currentDevice.Name == null)
+                            || !currentDevice.Name.Equals(device.Name))
                         {
                             trace?.LogInfo(
-                                           $"Updating name from {(currentDevice as IVirtualDataSource)?.Name} to {device.Name}");
-                            (currentDevice as IVirtualDataSource).Name = device.Name;
+                                           $"Updating name from {currentDevice.Name} to {device.Name}");
+                            currentDevice.Name = device.Name;
                             DeviceUpdated?.Invoke(this, currentDevice);
                         }
                     }
@@ -274,12 +274,12 @@ namespace MELTAZA.LANLEBEX.Bluetooth.Droid.Classic
             // nameless entry.
             if (device.Name != null)
             {
-                var dev1 = new SppDataSource_Droid(device) {UseInsecureRfcommSocket = UseInsecureRfcommSocketDefaultSetting};
-                OnDeviceDiscovered(dev1);
+                var dev = new SppDataSource_Droid(device) {UseInsecureRfcommSocket = UseInsecureRfcommSocketDefaultSetting};
+                OnDeviceDiscovered(dev);
 
                 lock (deviceListLock)
                 {
-                    DeviceList.Add(dev1);
+                    DeviceList.Add(dev);
                 }
             }
             else
