@@ -115,7 +115,7 @@ namespace MELTAZA.LANLEBEX.Vienna.Core.Services
             State = ConnectionState.Connecting;
             bluetoothChannel.StatusChange += ChannelOnStatusChange;
 
-            await driver.ConnectAsync(channel as Channel);
+            await driver.ConnectAsync(channel);
 
             // The driver links the channel on its own status event, which may come after ours.
             for (var time = 0; time < 2000; time += 100)
