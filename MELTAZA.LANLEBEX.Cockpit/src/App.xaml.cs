@@ -66,10 +66,8 @@ namespace MELTAZA.LANLEBEX.Cockpit
                     Device.BeginInvokeOnMainThread(CreateMasterDetail);
                     // This is a potential source of memory leaks, but they are not important as the objects involved are never released 
                     var deviceService = SimpleIoc.Default.GetInstance<ICockpitDeviceService>();
-                    // Both events share one handler name; the compiler picks the overload that
-                    // matches each event's delegate type.
                     deviceService.AppIsOnlineStateChanged += DeviceServiceOnAppIsOnlineStateChanged;
-                    deviceService.SelectedDeviceChanged += DeviceServiceOnAppIsOnlineStateChanged;
+                    deviceService.SelectedDeviceChanged += DeviceServiceOnSelectedDeviceChanged;
                     deviceService.CurrentlySelectedModeIndexChanged += DeviceServiceOnCurrentlySelectedModeIndexChanged;
 
                     DialogConfiguration.InitializeDialogs();
@@ -150,7 +148,7 @@ namespace MELTAZA.LANLEBEX.Cockpit
         /// as a caption, which is mapped to an ISO code for the app-wide locale. localizer is null
         /// until InitializeLocalization has run.
         /// </summary>
-        private async void DeviceServiceOnAppIsOnlineStateChanged(object sender, EventArgs e)
+        private async void DeviceServiceOnSelectedDeviceChanged(object sender, EventArgs e)
         {
 
             // So that the app wide locale gets the ISO language codes
