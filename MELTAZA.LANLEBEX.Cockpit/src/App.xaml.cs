@@ -58,7 +58,7 @@ namespace MELTAZA.LANLEBEX.Cockpit
                     Messenger.Reset();
                     // Messenger.Reset above drops every earlier registration, so after it this is
                     // the only handler; each CreateMasterDetailMessage rebuilds the whole menu.
-                    Messenger.Default.Register<CreateMasterDetailMessage>(this, obj => CreateMasterDetail());
+                    Messenger.Default.Register<CreateMasterDetailMessage>(this, message => CreateMasterDetail());
                     
 
                     // due to page navigation optimization. This is necessary. otherwise null ref exception is thrown
