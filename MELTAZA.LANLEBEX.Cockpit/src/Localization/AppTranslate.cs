@@ -25,8 +25,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Localization
         /// </summary>
         public static string Translate(string textItemId)
         {
-            var t = new AppTranslate();
-            return Translate(textItemId, t);
+            return Translate(textItemId, new AppTranslate());
         }
     }
 }
