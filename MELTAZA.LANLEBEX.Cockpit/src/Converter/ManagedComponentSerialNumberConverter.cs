@@ -31,9 +31,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Converter
                 // returned instead of an empty serial.
                 if (index >= 0 && index < deviceData.Length - 1)
                 {
-                    var serialNumber = deviceData.Remove(0, index + 1);
-                
-                    return serialNumber;
+                    return deviceData.Remove(0, index + 1);
                 }
                 
             }

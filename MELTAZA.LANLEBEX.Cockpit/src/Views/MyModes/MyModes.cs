@@ -18,8 +18,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.MyModes
 			// The bound view model is kept so OnAppearing and info bar changes can be forwarded to
 			// it.
 			mymodesViewModel = ViewModelBinder.BindViewModel<MyModesViewModel>(this);
-			var viewGaugeFullScreen = new MyModesView() { BindingContext = mymodesViewModel };
-			this.MainContentView = viewGaugeFullScreen;
+			this.MainContentView = new MyModesView() { BindingContext = mymodesViewModel };
 			this.NavigationBar.HideBackButton = true;
 		}
 
