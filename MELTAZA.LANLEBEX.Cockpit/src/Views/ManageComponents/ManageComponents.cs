@@ -1,5 +1,3 @@
-using Xamarin.Forms;
-
 using MELTAZA.LANLEBEX.Cockpit.Common;
 using MELTAZA.LANLEBEX.Cockpit.Core.ViewModel;
 using MELTAZA.LANLEBEX.Cockpit.Localization;
@@ -18,7 +16,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.ManageComponents
             this.manageComponentViewModel = ViewModelBinder.BindViewModel<ManageComponentViewModel>(this);
 
             Title = AppTranslate.Translate("nav_manage");
-            MainContentView = new ManageComponentsView() as ContentView;
+            MainContentView = new ManageComponentsView();
             NavigationBar.HideBackButton = true;
         }
         #region Default Function
