@@ -20,7 +20,6 @@ namespace MELTAZA.LANLEBEX.Cockpit.Views.Status
 
             Title = AppTranslate.Translate("nav_status");
 
-            statusViewModel = this.BindViewModel<StatusViewModel>();
             MainContentView = new StatusView {BindingContext = statusViewModel};
 
             NavigationBar.HideBackButton = true;
