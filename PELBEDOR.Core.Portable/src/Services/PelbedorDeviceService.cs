@@ -32,11 +32,11 @@ namespace PELBEDOR.Core.Portable.Services
         /// The simple-authentication check applies only when the driver is a UneDeviceDriver; any
         /// other driver type needs just the full authentication.
         /// </summary>
-        public bool IsAuthenticated => ((IUneDeviceDriver)driver).IsAuthenticated
+        public bool IsAuthenticated => driver.IsAuthenticated
                                        && (!(driver is UneDeviceDriver uneDriver)
                                            || driver.IsSimpleAuthenticated);
 
-        public bool IsConfigured => ((IUneDeviceDriver)driver).DriverConfig != null;
+        public bool IsConfigured => driver.DriverConfig != null;
         /// <summary>
         /// Commands need both a loaded configuration and authentication; SetModeAsync and
         /// GetModeAsync check this before touching the driver.
@@ -47,8 +47,8 @@ namespace PELBEDOR.Core.Portable.Services
 
         public UneDevice DriverConfig
         {
-            get => ((IUneDeviceDriver)driver).DriverConfig;
-            set => ((IUneDeviceDriver)driver).DriverConfig = value;
+            get => driver.DriverConfig;
+            set => driver.DriverConfig = value;
         }
 
         public PelbedorDeviceService(IUneDeviceDriverFull driver)
@@ -430,7 +430,7 @@ namespace PELBEDOR.Core.Portable.Services
             // The two parameter bytes select which dump the following ReadCalibrationStateAsync
             // reads, so this must run first.
             var param = new byte[] { 0, 9 };
-            await ((IUneAdminDeviceDriver)driver).ConfigureDumpBytes(param);
+            await driver.ConfigureDumpBytes(param);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace PELBEDOR.Core.Portable.Services
                 currentCalibrationParameters.JointAngle = 0;
                 return currentCalibrationParameters;
             }
-            var dump = await ((IUneAdminDeviceDriver)driver).ReadSingleDump();
+            var dump = await driver.ReadSingleDump();
             // The dump holds two 16-bit values in the platform byte order: roll angle at offset 0
             // and joint angle at offset 2, so it needs at least 4 bytes.
             currentCalibrationParameters.RollAngle = BitConverter.ToInt16(dump, 0);
@@ -586,7 +586,7 @@ namespace PELBEDOR.Core.Portable.Services
         {
             if (InDemoMode)
             {
-                return (uint)100;
+                return 100;
             }
 
             State requestOverallStepCountState = new State()
