@@ -415,9 +415,9 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 var doc = XDocument.Parse(service.DriverConfig.RemoteXml2);
 
                 // Name im XML
-                var nameXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element((XName)"NamV2");
+                var nameXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element("NamV2");
                 if(nameXml == null) {
-                    nameXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element((XName)"Nam");
+                    nameXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element("Nam");
                     if(nameXml == null) {
                         return false; // Name nicht gefunden
                     }
@@ -425,9 +425,9 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 nameXml.Value = ComponentName;
 
                 // Spracheinstellung im XML
-                var langXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element((XName)"LngV2");
+                var langXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element("LngV2");
                 if(langXml == null) {
-                    langXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element((XName)"Lng");
+                    langXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element("Lng");
                     if(langXml == null) {
                         return false; // Language nicht gefunden
                     }
@@ -442,7 +442,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 langXml.Value = kvp.Value;
 
                 // Count im XML
-                var countXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element((XName)"Cnt");
+                var countXml = doc.Descendants("XML02")?.FirstOrDefault()?.Element("Cnt");
                 if(countXml == null) {
                     return false; // Count nicht gefunden
                 }
@@ -499,7 +499,7 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 return;
             }
 
-            var elements = doc.Descendants("XML02")?.FirstOrDefault()?.Element((System.Xml.Linq.XName)"STRGS")
+            var elements = doc.Descendants("XML02")?.FirstOrDefault()?.Element("STRGS")
                 ?.Elements();
 
             // If the XML has no XML02 or STRGS element, elements is null and this loop throws.
@@ -508,10 +508,10 @@ namespace PELBEDOR.Core.Portable.ViewModels {
                 // Entries are matched by their ind value. Only entries that have a known text get
                 // their txt replaced with the translation for the new language. All other entries
                 // are left as they are.
-                var kvp = model.CockpitAppTexts.FirstOrDefault(x => x.Key == item.Element((System.Xml.Linq.XName)"ind")?.Value);
+                var kvp = model.CockpitAppTexts.FirstOrDefault(x => x.Key == item.Element("ind")?.Value);
                 if(!string.IsNullOrEmpty(kvp.Value)) {
                     // Austausch
-                    var txt_elem = item.Element((System.Xml.Linq.XName)"txt");
+                    var txt_elem = item.Element("txt");
                     if(txt_elem != null) {
                         txt_elem.Value = translator.TranslateToLng(kvp.Value, new System.Globalization.CultureInfo(newLngISO));
                     }
