@@ -28,9 +28,7 @@ namespace PELBEDOR.Core.Portable.Helper
             }
             // No assembly is passed here, so Xamarin.Forms decides which assembly holds the
             // resource.
-            var imageSource = ImageSource.FromResource(Source, default(Assembly));
-
-            return imageSource;
+            return ImageSource.FromResource(Source, default(Assembly));
         }
     }
 }

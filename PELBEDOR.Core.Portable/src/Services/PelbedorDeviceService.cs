@@ -33,7 +33,7 @@ namespace PELBEDOR.Core.Portable.Services
         /// other driver type needs just the full authentication.
         /// </summary>
         public bool IsAuthenticated => driver.IsAuthenticated
-                                       && (!(driver is UneDeviceDriver uneDriver)
+                                       && (!(driver is UneDeviceDriver)
                                            || driver.IsSimpleAuthenticated);
 
         public bool IsConfigured => driver.DriverConfig != null;

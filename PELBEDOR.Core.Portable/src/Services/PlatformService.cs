@@ -20,8 +20,7 @@ namespace PELBEDOR.Core.Portable.Services
                 stringBuilder.Append(x.ToString("x2"));
             }
 
-            input = stringBuilder.ToString();
-            return input;
+            return stringBuilder.ToString();
         }
     }
 }

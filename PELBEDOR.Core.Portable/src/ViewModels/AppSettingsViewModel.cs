@@ -47,9 +47,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 // Settings are read for the currently registered user id; when no row matches, the
                 // indices fall back to what the app settings model already holds.
-                SessionData temp =
+                _currentSessionData =
                                 await _storageService.ReadFromDatabaseAsync<SessionData>(v => v.Id == _userManagementService.CurrentlyRegisteredUserId);
-                _currentSessionData = temp;
                 // Resetting to -1 first means the assignments below always differ from the stored
                 // value, so PropertyChanged fires even when the page reappears with the same
                 // indices.

@@ -87,10 +87,9 @@ namespace PELBEDOR.Core.Portable.ViewModels {
         private async Task InitUserData() {
             try {
                 // zuerst alle devices aus der db holen, für Bluetooth Pin
-                var tmp = await storageService.ReadAllFromDatabaseAsync<LastConnectedDevices>();
                 // If the database read throws, storedDevices stays null and the index keeps its
                 // previous value. The exception is only logged.
-                storedDevices = tmp as List<LastConnectedDevices>;
+                storedDevices = await storageService.ReadAllFromDatabaseAsync<LastConnectedDevices>() as List<LastConnectedDevices>;
                 // This stays -1 when the connected device is not among the stored devices.
                 // ShowBluetoothPinCommand looks up storedDevices with it outside demo mode.
                 lastSavedComponentIdx = storedDevices.FindIndex(x => x.Address == btService.DeviceAddress && x.Name == btService.DeviceName);
@@ -284,14 +283,13 @@ namespace PELBEDOR.Core.Portable.ViewModels {
         }
 
         private async Task<DialogResult> ShowDataTransferDialog() {
-            DialogResult res = await dialogService.ShowDialog(
+            return await dialogService.ShowDialog(
                     headlineText: translator.Translate("msg_data_transfer_title"),
                     messageText: translator.Translate("msg_data_transfer_text"),
                     imagePath: null,
                     okButtonText: translator.Translate("str_ok"),
                     cancelButtonText: null,
                     dialogMessageType: DialogMessageType.OkCancel);
-            return res;
         }
 
         private async Task<bool> DoCockpitappTransfer(bool doNavigation) {

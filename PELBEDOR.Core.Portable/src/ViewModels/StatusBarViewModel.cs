@@ -304,8 +304,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     if (pelbedorBluetoothService.State == PelbedorBluetoothService.ConnectionState.Connected
                         && service.CanSendCommands)
                     {
-                        int batteryPercentage = await this.uneAdminDeviceDriverAdapter.GetBatteryPercentageAsync(default, token);
-                        this.BatteryPercentage = batteryPercentage;
+                        this.BatteryPercentage = await this.uneAdminDeviceDriverAdapter.GetBatteryPercentageAsync(default, token);
 
                         DeviceChargingCommandResult isDeviceCharging = await this.uneAdminDeviceDriverAdapter.GetDeviceChargingAsync(default, token);
                         this.IsDeviceCharging = isDeviceCharging.IsCharging;
