@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Services;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 
@@ -181,7 +182,7 @@ namespace PELBEDOR.Core.Portable.Models
             {
                 return this.ToDouble(bodyWeightAct);
             }
-            return this.ToDouble(bodyWeightAct) / 2.20462;
+            return this.ToDouble(bodyWeightAct) / CommonConsts.KG_TO_LBS_FACTOR;
         }
         /// <summary>
         /// For example, 5 ft 9 in gives 69 inches.

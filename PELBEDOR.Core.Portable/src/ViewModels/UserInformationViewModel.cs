@@ -169,7 +169,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // dialog sets before it assigns this property. The string value is used only
                     // as the displayed key. For example, 5 ft 8 in is 68 in × 2.54 = 172.72 cm,
                     // which rounds to 173 for validation.
-                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * 2.54;
+                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * CommonConsts.CM_TO_INCH_FACTOR;
 
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
@@ -217,7 +217,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     // Uses the same conversion as the feet setter, with the inch dialog's freshly
                     // stored selection.
-                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * 2.54;
+                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * CommonConsts.CM_TO_INCH_FACTOR;
 
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
@@ -481,7 +481,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // Inches plus the fraction are converted to centimetres and formatted with the
                     // invariant culture, then run through ConvertKneeToGroundDistance, whose
                     // invariant text is parsed back. For example, 17 + 0.5 in is 44.45 cm.
-                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString(CultureInfo.InvariantCulture));
+                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * CommonConsts.CM_TO_INCH_FACTOR).ToString(CultureInfo.InvariantCulture));
 
                     if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
@@ -538,7 +538,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // Unlike the inch setter, this ToString uses the current culture; a decimal
                     // comma becomes a point in ConvertKneeToGroundDistance, whose invariant text
                     // the TryParse below reads.
-                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString());
+                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * CommonConsts.CM_TO_INCH_FACTOR).ToString());
 
                     if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
@@ -1221,7 +1221,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             model.BodyWeight.Act = bodyWeight;
             // The pound figure comes from the rounded kilogram value. For example, 70 kg × 2.20462
             // = 154.32, stored as 154.
-            model.BodyWeightLbs = Math.Round(bodyWeight * 2.20462);
+            model.BodyWeightLbs = Math.Round(bodyWeight * CommonConsts.KG_TO_LBS_FACTOR);
            
             if ((model.AreUserParamsDefaults & 2) == 2)
                 return;
@@ -1312,7 +1312,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                             // Centimetres are converted to whole inches, then split into feet and
                             // inches. For example, 173 cm is 68.11, which rounds to 68 in, giving
                             // 5 ft 8 in.
-                            var bodyHeightInches1 = Math.Round(bodyHeight / 2.54);
+                            var bodyHeightInches1 = Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
                             currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, (int)bodyHeightInches1/12);
                             currentlySelectedBodyHeightInch = model.LookUpParameter(BodyHeightInchEntries, (int)bodyHeightInches1 % 12);
                             bodyHeightFeetPart = currentlySelectedBodyHeightFeet.Key;
@@ -1337,7 +1337,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 }
                 else //Convert body height to inches and then lookup bodyHeightFeetPart and bodyHeightInchPart.
                 {
-                    var bodyHeightInches = (int)Math.Round(bodyHeight / 2.54);
+                    var bodyHeightInches = (int)Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
@@ -1375,8 +1375,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // selected unit, for example 70 kg is shown as 154 lbs.
                     if (Math.Abs(bodyWeightInKg + 1) > 0.1)
                     {
-                        bodyWeightAct = appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * 2.20462).ToString();
-                        model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * 2.20462);
+                        bodyWeightAct = appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR).ToString();
+                        model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                     }
                     else
                     {
@@ -1394,14 +1394,14 @@ namespace PELBEDOR.Core.Portable.ViewModels
                             bodyWeightAct = model.BodyWeight.Act.ToString();
                             break;
                         case 1:
-                            model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * 2.20462);
+                            model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                             bodyWeightAct = model.BodyWeightLbs.ToString();
                             break;
                         default:
                             break;
                     }
 
-                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * 2.20462)).ToString());
+                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR)).ToString());
                 }
             }
             else
@@ -1453,7 +1453,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         case 1:
                             // The unrounded millimetres are converted to inches for the pickers.
                             // For example, 452 mm ÷ 25.4 is 17.80 in.
-                            var kneeToGroundInch = kneeToGroundDistance * 0.1 / 2.54;
+                            var kneeToGroundInch = kneeToGroundDistance * 0.1 / CommonConsts.CM_TO_INCH_FACTOR;
                             var kneeToGroundInchTuple = model.GetSelectedValues(KneeToGroundDistanceInchEntries, KneeToGroundDistanceFractionEntries, kneeToGroundInch);
                             currentlySelectedKneeToGroundDistanceInch = kneeToGroundInchTuple.Item1;
                             currentlySelectedKneeToGroundDistanceFraction = kneeToGroundInchTuple.Item2;
@@ -1481,7 +1481,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     //Round up first then convert to inches for accurate conversions since the doubles in C# are inaccurate..
                     var result = (int)Math.Round(model.KneeToGroundDistance.Act * 0.1);
-                    var toInches = result / 2.54;
+                    var toInches = result / CommonConsts.CM_TO_INCH_FACTOR;
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
