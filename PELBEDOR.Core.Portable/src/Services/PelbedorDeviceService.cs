@@ -11,6 +11,7 @@ using System.Reflection;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using MELTAZA.LANLEBEX.Core.Trace;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Exceptions;
 using GalaSoft.MvvmLight.Ioc;
 using PELBEDOR.Core.Portable.Models;
@@ -429,7 +430,7 @@ namespace PELBEDOR.Core.Portable.Services
 
             // The two parameter bytes select which dump the following ReadCalibrationStateAsync
             // reads, so this must run first.
-            var param = new byte[] { 0, 9 };
+            var param = new byte[] { PelbedorDeviceDriverConstants.DUMP_DDD_ROLL_ID, PelbedorDeviceDriverConstants.DUMP_JOINT_ANGLE_ID };
             await driver.ConfigureDumpBytes(param);
         }
 
