@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.ViewModels;
 using CommonServiceLocator;
 using MELTAZA.LANLEBEX.Core.Services;
@@ -172,10 +173,9 @@ namespace PELBEDOR.Core.Portable.Services
                         break;
                 }
 
-                // Leaving MyModes asks only while a mode is active, where an ActiveModeId of 0
-                // means none is active.
+                // Leaving MyModes asks only while a mode other than the basic mode is active.
                 if ((CurrentPageKey == "MyModes" &&
-                     ServiceLocator.Current.GetInstance<MyModesViewModel>().ActiveModeId != 0)
+                     ServiceLocator.Current.GetInstance<MyModesViewModel>().ActiveModeId != ModeIds.basicMode)
                     || CurrentPageKey == "General Settings")
                 {
                     if (!alreadyAsked)

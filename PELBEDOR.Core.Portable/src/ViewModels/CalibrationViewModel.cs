@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using PELBEDOR.Core.Portable.ViewModels.ControlTemplate;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.Adapter;
@@ -183,7 +184,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                 if (this.IuiStateModel.IsUIEnabled)
                 {
-                    await this.service.SetModeAsync(0, 0, TimeSpan.FromMilliseconds(1000), OnSliderFailure);
+                    await this.service.SetModeAsync(ModeIds.basicMode, 0, TimeSpan.FromMilliseconds(1000), OnSliderFailure);
                 }
             };
 

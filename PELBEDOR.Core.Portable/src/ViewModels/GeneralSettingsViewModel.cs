@@ -1,4 +1,5 @@
 using System;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
 using PELBEDOR.Core.Portable.ViewModels.ControlTemplate;
@@ -43,7 +44,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             // requested before the base disappearing logic runs.
             OnDisappearing = async () => {
                 if (IuiStateModel.IsUIEnabled) {
-                    await service.SetModeAsync(0, 0, TimeSpan.FromMilliseconds(1000), OnSliderFailure);
+                    await service.SetModeAsync(ModeIds.basicMode, 0, TimeSpan.FromMilliseconds(1000), OnSliderFailure);
                 }
                 ShouldExecuteOnDisappearing();
             };

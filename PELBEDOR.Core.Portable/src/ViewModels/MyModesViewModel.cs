@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
 using GalaSoft.MvvmLight;
@@ -49,7 +50,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 if (connectionManager.CurrentPageKey != "MyModes")
                 {
-                    ActiveModeId = 0;
+                    ActiveModeId = ModeIds.basicMode;
                 }
 
                 ShouldExecuteOnAppearing();
@@ -59,7 +60,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 if (connectionManager.CurrentPageKey != "MyModes")
                 {
-                    ActiveModeId = 0;
+                    ActiveModeId = ModeIds.basicMode;
                 }
 
                 ShouldExecuteOnDisappearing();

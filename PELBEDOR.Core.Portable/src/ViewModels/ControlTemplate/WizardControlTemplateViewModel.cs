@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Exceptions;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
@@ -197,7 +198,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
             // would have no channel, and its errors are swallowed by the empty callback.
             if (!connectionManager.Reconnecting && service.IsAuthenticated)
             {
-                await service.SetModeAsync(0, 0, TimeSpan.FromMilliseconds(1000), (a, b, ex) => { });
+                await service.SetModeAsync(ModeIds.basicMode, 0, TimeSpan.FromMilliseconds(1000), (a, b, ex) => { });
             }
 
             this.userManagement.LoginState = await userManagement.Logout();
@@ -368,7 +369,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                 return;
             }
 
-            var modeToSet = 0;
+            var modeToSet = ModeIds.basicMode;
             switch (navService.CurrentPageKey)
             {
                 case "General Settings":
