@@ -178,7 +178,7 @@ namespace PELBEDOR.Core.Portable.Models
         /// </summary>
         public double GetBodyWeightInKg(int pickerIdx, string bodyWeightAct)
         {
-            if (pickerIdx == 0)
+            if (pickerIdx == (int)WeightUnit.Kilograms)
             {
                 return this.ToDouble(bodyWeightAct);
             }

@@ -103,8 +103,8 @@ namespace PELBEDOR.Core.Portable.Services {
             connectionManager.StopConnectionManager();
 
             await pelbedorBluetoothService.DisconnectAsync(false);
-            appSettingsModel.LengthUnitIndex = 0;
-            appSettingsModel.WeightUnitIndex = 0;
+            appSettingsModel.LengthUnitIndex = (int)LengthUnit.Meter;
+            appSettingsModel.WeightUnitIndex = (int)WeightUnit.Kilograms;
 
             CurrentlyRegisteredUser = null;
             CurrentlyRegisteredUserId = 0;

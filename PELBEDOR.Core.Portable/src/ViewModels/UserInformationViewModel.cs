@@ -783,7 +783,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         
                         // LengthUnitIndex 0 means metric. The same index drives the switch cases 0
                         // and 1 in the error and update methods.
-                        IsMetricLengthUnit = (currentSessionData.LengthUnitIndex == 0);
+                        IsMetricLengthUnit = (currentSessionData.LengthUnitIndex == (int)LengthUnit.Meter);
                         // WeightUnitIndex is used directly as an index into WeightUnitOptions, so
                         // it must lie within that list.
                         BodyWeightUnitLabel = appSettingsModel.WeightUnitOptions[currentSessionData.WeightUnitIndex];
@@ -800,7 +800,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     currentlySelectedKneeExtensionAngle = new KeyValuePair<string, int>("", 0);
                     currentlySelectedFrontAngle = new KeyValuePair<string, int>("", 0);
                     
-                    IsMetricLengthUnit = (appSettingsModel.LengthUnitIndex == 0);
+                    IsMetricLengthUnit = (appSettingsModel.LengthUnitIndex == (int)LengthUnit.Meter);
                     BodyWeightUnitLabel = appSettingsModel.WeightUnitOptions[appSettingsModel.WeightUnitIndex];
                 }
 
@@ -951,7 +951,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.LengthUnitIndex)
             {
-                case 0: //acquire and update error msg
+                case (int)LengthUnit.Meter: //acquire and update error msg
                     // An empty field shows no error. A value that is not an integer keeps whatever
                     // error was already shown.
                     if (BodyHeightCm == string.Empty)
@@ -970,7 +970,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         }
                     }
                     break;
-                case 1:
+                case (int)LengthUnit.Imperial:
                     // In imperial mode the comparison uses bodyHeightCmDouble, which is 0 after
                     // clearing, so an empty selection shows the minimum error. The limit strings
                     // are fixed text and do not come from model.BodyHeight.
@@ -992,7 +992,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.WeightUnitIndex)
             {
-                case 0:
+                case (int)WeightUnit.Kilograms:
                     if (BodyWeightAct == string.Empty)
                     {
                         BodyWeightError = string.Empty;
@@ -1006,7 +1006,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         BodyWeightError = textParsingService.BuildMinOrMaxRangeErrorString(model.BodyWeight.Max.ToString() + " " + translator.Translate("str_kg"), UserParamsKeys.ErrorType.Max);
                     }
                     break;
-                case 1:
+                case (int)WeightUnit.Pounds:
                     if (BodyWeightAct == string.Empty)
                     {
                         BodyWeightError = string.Empty;
@@ -1029,7 +1029,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.LengthUnitIndex)
             {
-                case 0:
+                case (int)LengthUnit.Meter:
                     if (KneeToGroundDistanceCm == string.Empty)
                     {
                         KneeToGroundDistanceError = string.Empty;
@@ -1045,7 +1045,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         KneeToGroundDistanceError = textParsingService.BuildMinOrMaxRangeErrorString((model.KneeToGroundDistance.Max * 0.1).ToString() + " " + translator.Translate("str_length_metric"), UserParamsKeys.ErrorType.Max);
                     }
                     break;
-                case 1:
+                case (int)LengthUnit.Imperial:
                     // The imperial case has no empty check, so 0 mm shows the minimum error.
                     if (kneeToGroundDistancMmInt < model.KneeToGroundDistance.Min)
                     {
@@ -1305,10 +1305,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             bodyHeightCm = bodyHeight.ToString(); //in cm
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             // Centimetres are converted to whole inches, then split into feet and
                             // inches. For example, 173 cm is 68.11, which rounds to 68 in, giving
                             // 5 ft 8 in.
@@ -1341,10 +1341,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             bodyHeightCm = bodyHeight.ToString();
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, bodyHeightInches / 12);
                             model.BodyHeightFeetPart = currentlySelectedBodyHeightFeet.Value;
                             bodyHeightFeetPart = model.BodyHeightFeetPart.ToString();
@@ -1375,7 +1375,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // selected unit, for example 70 kg is shown as 154 lbs.
                     if (Math.Abs(bodyWeightInKg + 1) > 0.1)
                     {
-                        bodyWeightAct = appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR).ToString();
+                        bodyWeightAct = appSettingsModel.WeightUnitIndex == (int)WeightUnit.Kilograms ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR).ToString();
                         model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                     }
                     else
@@ -1389,11 +1389,11 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     switch (appSettingsModel.WeightUnitIndex)
                     {
-                        case 0:
+                        case (int)WeightUnit.Kilograms:
                             model.BodyWeight.Act = bodyWeightInKg;
                             bodyWeightAct = model.BodyWeight.Act.ToString();
                             break;
-                        case 1:
+                        case (int)WeightUnit.Pounds:
                             model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                             bodyWeightAct = model.BodyWeightLbs.ToString();
                             break;
@@ -1401,7 +1401,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                             break;
                     }
 
-                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR)).ToString());
+                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == (int)WeightUnit.Kilograms ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR)).ToString());
                 }
             }
             else
@@ -1447,10 +1447,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             kneeToGroundDistanceCm = model.ConvertKneeToGroundDistance(kneeToGroundDistanceCm);
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             // The unrounded millimetres are converted to inches for the pickers.
                             // For example, 452 mm ÷ 25.4 is 17.80 in.
                             var kneeToGroundInch = kneeToGroundDistance * 0.1 / CommonConsts.CM_TO_INCH_FACTOR;
@@ -1485,10 +1485,10 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             kneeToGroundDistanceCm = result.ToString();
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             var selectedValues = model.GetSelectedValues(KneeToGroundDistanceInchEntries, KneeToGroundDistanceFractionEntries, toInches);
                             currentlySelectedKneeToGroundDistanceInch = selectedValues.Item1;
                             kneeToGroundDistanceInchPart = currentlySelectedKneeToGroundDistanceInch.Value.ToString();
