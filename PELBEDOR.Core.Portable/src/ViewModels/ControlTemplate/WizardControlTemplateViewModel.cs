@@ -54,7 +54,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
         /// Translation key for the connection-loss message. A loss during calibration switches it
         /// to the calibration error.
         /// </summary>
-        private string messgi = "warn_reconnect";
+        private string connectionLossMessageKey = "warn_reconnect";
 
         public WizardControlTemplateViewModel(IConnectionManager connectionManager, IOBDialogService dialogService,
             IValidationService validationService, ITranslator translator, IOBNavigationService navService, IWizardViewModel wizardViewModel,
@@ -258,7 +258,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                     connectionLossDialogVisible = true;
                     await dialogService.ShowDialog(
                         translator.Translate("str_info"),
-                    translator.Translate(messgi),
+                    translator.Translate(connectionLossMessageKey),
                     null, translator.Translate("str_ok"));
                 }
 
@@ -309,12 +309,12 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
         /// </summary>
         private async void ConnectionManager_ConnectionLost(object sender, ConnectionlostInfo e)
         {
-            messgi = "warn_reconnect";
+            connectionLossMessageKey = "warn_reconnect";
             if (navService.CurrentPageKey == "Calibration")
             {
                 Device.BeginInvokeOnMainThread((async () =>
                 {
-                    messgi = "err_calibration";
+                    connectionLossMessageKey = "err_calibration";
                     IuiStateModel.IsUIEnabled = false;   // Hack for preventing crash after Connection was lost during - Calibration      
                     wizardViewModel.SetActiveStates();
                     await App.NavigateTo("Manage Devices");
