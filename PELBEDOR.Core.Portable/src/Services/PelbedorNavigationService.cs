@@ -199,15 +199,15 @@ namespace PELBEDOR.Core.Portable.Services
                 {
                     if (!alreadyAsked)
                     {
-                        DialogResult exceptionForGeneralSettingsOnOtherPage = await _dialogService.ShowDialog(
+                        DialogResult calibrationLeft = await _dialogService.ShowDialog(
                             _translator.Translate("warn_align_mode_inactive_title"),
                             _translator.Translate("warn_align_mode_inactive_details"),
                             null,
                             _translator.Translate("str_ok"),
                             _translator.Translate("str_cancel"));
 
-                        if (exceptionForGeneralSettingsOnOtherPage == DialogResult.No ||
-                            exceptionForGeneralSettingsOnOtherPage == DialogResult.Cancel)
+                        if (calibrationLeft == DialogResult.No ||
+                            calibrationLeft == DialogResult.Cancel)
                         {
                             return false;
                         }

@@ -9,20 +9,20 @@ namespace PELBEDOR.Core.Portable.Services {
         }
 
         public string BuildMinOrMaxRangeErrorString(string rangeMinOrMax, UserParamsKeys.ErrorType errType) {
-            string translationKey = string.Empty;
+            string errorString = string.Empty;
 
             switch (errType) {
                 case UserParamsKeys.ErrorType.Min:
-                    translationKey = translator.Translate("err_user_min_parameter");
-                    translationKey = translationKey.Replace("%rangeMin%", rangeMinOrMax);
+                    errorString = translator.Translate("err_user_min_parameter");
+                    errorString = errorString.Replace("%rangeMin%", rangeMinOrMax);
                     break;
                 case UserParamsKeys.ErrorType.Max:
-                    translationKey = translator.Translate("err_user_max_parameter");
-                    translationKey = translationKey.Replace("%rangeMax%", rangeMinOrMax);
+                    errorString = translator.Translate("err_user_max_parameter");
+                    errorString = errorString.Replace("%rangeMax%", rangeMinOrMax);
                     break;
             }
 
-            return translationKey;
+            return errorString;
         }
 
         public string BuildInvalidInputErrorString(string limitParam) {

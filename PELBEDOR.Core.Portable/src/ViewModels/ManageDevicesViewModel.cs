@@ -482,18 +482,18 @@ namespace PELBEDOR.Core.Portable.ViewModels
             {
                 // A stored entry with the same name and address means the device is known and uses
                 // the token connect; otherwise the PIN flow.
-                var storedToken = await storageService.ReadFromDatabaseAsync<LastConnectedDevices>(e => e.Name == pelbedorBluetoothManagement.Name && e.Address == pelbedorBluetoothManagement.Address);
+                var storedDevice = await storageService.ReadFromDatabaseAsync<LastConnectedDevices>(e => e.Name == pelbedorBluetoothManagement.Name && e.Address == pelbedorBluetoothManagement.Address);
 
                 if (ct.IsCancellationRequested)
                 {
                     return false;
                 }
 
-                if (storedToken == null)
+                if (storedDevice == null)
                 {
                     return await ConnectToNewDevice(pelbedorBluetoothManagement, ct);
                 }
-                return await ConnectToKnownDevice(storedToken, pelbedorBluetoothManagement, ct);
+                return await ConnectToKnownDevice(storedDevice, pelbedorBluetoothManagement, ct);
             }
             catch (Exception ex)
             {

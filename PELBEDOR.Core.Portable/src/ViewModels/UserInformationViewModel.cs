@@ -1312,9 +1312,9 @@ namespace PELBEDOR.Core.Portable.ViewModels
                             // Centimetres are converted to whole inches, then split into feet and
                             // inches. For example, 173 cm is 68.11, which rounds to 68 in, giving
                             // 5 ft 8 in.
-                            var bodyHeightInches1 = Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
-                            currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, (int)bodyHeightInches1/12);
-                            currentlySelectedBodyHeightInch = model.LookUpParameter(BodyHeightInchEntries, (int)bodyHeightInches1 % 12);
+                            var bodyHeightInches = Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
+                            currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, (int)bodyHeightInches/12);
+                            currentlySelectedBodyHeightInch = model.LookUpParameter(BodyHeightInchEntries, (int)bodyHeightInches % 12);
                             bodyHeightFeetPart = currentlySelectedBodyHeightFeet.Key;
                             bodyHeightInchPart = currentlySelectedBodyHeightInch.Key;
 
