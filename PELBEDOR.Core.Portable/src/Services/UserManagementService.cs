@@ -119,7 +119,7 @@ namespace PELBEDOR.Core.Portable.Services {
                 return UserLoginState.LoggedIn;
             }
 
-            // A PIN of the right form that 009 rejects gets the invalid-PIN message; any other
+            // A PIN of the right form that is rejected gets the invalid-PIN message; any other
             // input was taken as a password, and its login failed.
             var errorMessagetranslationKey = UnlockPinResult == UnlockPinResult.WrongPin ?
                 "err_invalid_unlock_pin" : "str_login_failed";
