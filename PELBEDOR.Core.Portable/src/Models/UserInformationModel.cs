@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Services;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 
@@ -177,11 +178,11 @@ namespace PELBEDOR.Core.Portable.Models
         /// </summary>
         public double GetBodyWeightInKg(int pickerIdx, string bodyWeightAct)
         {
-            if (pickerIdx == 0)
+            if (pickerIdx == (int)WeightUnit.Kilograms)
             {
                 return this.ToDouble(bodyWeightAct);
             }
-            return this.ToDouble(bodyWeightAct) / 2.20462;
+            return this.ToDouble(bodyWeightAct) / CommonConsts.KG_TO_LBS_FACTOR;
         }
         /// <summary>
         /// For example, 5 ft 9 in gives 69 inches.

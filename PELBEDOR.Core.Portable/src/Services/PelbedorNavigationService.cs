@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.ViewModels;
 using CommonServiceLocator;
 using MELTAZA.LANLEBEX.Core.Services;
@@ -172,10 +173,9 @@ namespace PELBEDOR.Core.Portable.Services
                         break;
                 }
 
-                // Leaving MyModes asks only while a mode is active, where an ActiveModeId of 0
-                // means none is active.
+                // Leaving MyModes asks only while a mode other than the basic mode is active.
                 if ((CurrentPageKey == "MyModes" &&
-                     ServiceLocator.Current.GetInstance<MyModesViewModel>().ActiveModeId != 0)
+                     ServiceLocator.Current.GetInstance<MyModesViewModel>().ActiveModeId != ModeIds.basicMode)
                     || CurrentPageKey == "General Settings")
                 {
                     if (!alreadyAsked)
@@ -199,15 +199,15 @@ namespace PELBEDOR.Core.Portable.Services
                 {
                     if (!alreadyAsked)
                     {
-                        DialogResult exceptionForGeneralSettingsOnOtherPage = await _dialogService.ShowDialog(
+                        DialogResult calibrationLeft = await _dialogService.ShowDialog(
                             _translator.Translate("warn_align_mode_inactive_title"),
                             _translator.Translate("warn_align_mode_inactive_details"),
                             null,
                             _translator.Translate("str_ok"),
                             _translator.Translate("str_cancel"));
 
-                        if (exceptionForGeneralSettingsOnOtherPage == DialogResult.No ||
-                            exceptionForGeneralSettingsOnOtherPage == DialogResult.Cancel)
+                        if (calibrationLeft == DialogResult.No ||
+                            calibrationLeft == DialogResult.Cancel)
                         {
                             return false;
                         }

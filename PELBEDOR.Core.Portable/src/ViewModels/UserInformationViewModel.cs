@@ -169,7 +169,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // dialog sets before it assigns this property. The string value is used only
                     // as the displayed key. For example, 5 ft 8 in is 68 in × 2.54 = 172.72 cm,
                     // which rounds to 173 for validation.
-                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * 2.54;
+                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * CommonConsts.CM_TO_INCH_FACTOR;
 
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
@@ -217,7 +217,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     // Uses the same conversion as the feet setter, with the inch dialog's freshly
                     // stored selection.
-                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * 2.54;
+                    bodyHeightCmDouble = model.ParseBodyHeightToInches(currentlySelectedBodyHeightFeet.Value, currentlySelectedBodyHeightInch.Value) * CommonConsts.CM_TO_INCH_FACTOR;
 
                     if (!validationService.ValidateBodyHeightInCm(model, (int)Math.Round(bodyHeightCmDouble)))
                     {
@@ -481,7 +481,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // Inches plus the fraction are converted to centimetres and formatted with the
                     // invariant culture, then run through ConvertKneeToGroundDistance, whose
                     // invariant text is parsed back. For example, 17 + 0.5 in is 44.45 cm.
-                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString(CultureInfo.InvariantCulture));
+                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * CommonConsts.CM_TO_INCH_FACTOR).ToString(CultureInfo.InvariantCulture));
 
                     if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
@@ -538,7 +538,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // Unlike the inch setter, this ToString uses the current culture; a decimal
                     // comma becomes a point in ConvertKneeToGroundDistance, whose invariant text
                     // the TryParse below reads.
-                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * 2.54).ToString());
+                    kneeToGroundDistanceCmDouble = model.ConvertKneeToGroundDistance((model.ParseKneeToGroundDistanceToInches(currentlySelectedKneeToGroundDistanceInch.Value, currentlySelectedKneeToGroundDistanceFraction.Value) * CommonConsts.CM_TO_INCH_FACTOR).ToString());
 
                     if (!Double.TryParse(kneeToGroundDistanceCmDouble, NumberStyles.Float, CultureInfo.InvariantCulture, out double kneeToGroundDistanceCmDoubleOut))
                         return;
@@ -783,7 +783,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         
                         // LengthUnitIndex 0 means metric. The same index drives the switch cases 0
                         // and 1 in the error and update methods.
-                        IsMetricLengthUnit = (currentSessionData.LengthUnitIndex == 0);
+                        IsMetricLengthUnit = (currentSessionData.LengthUnitIndex == (int)LengthUnit.Meter);
                         // WeightUnitIndex is used directly as an index into WeightUnitOptions, so
                         // it must lie within that list.
                         BodyWeightUnitLabel = appSettingsModel.WeightUnitOptions[currentSessionData.WeightUnitIndex];
@@ -800,7 +800,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     currentlySelectedKneeExtensionAngle = new KeyValuePair<string, int>("", 0);
                     currentlySelectedFrontAngle = new KeyValuePair<string, int>("", 0);
                     
-                    IsMetricLengthUnit = (appSettingsModel.LengthUnitIndex == 0);
+                    IsMetricLengthUnit = (appSettingsModel.LengthUnitIndex == (int)LengthUnit.Meter);
                     BodyWeightUnitLabel = appSettingsModel.WeightUnitOptions[appSettingsModel.WeightUnitIndex];
                 }
 
@@ -951,7 +951,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.LengthUnitIndex)
             {
-                case 0: //acquire and update error msg
+                case (int)LengthUnit.Meter: //acquire and update error msg
                     // An empty field shows no error. A value that is not an integer keeps whatever
                     // error was already shown.
                     if (BodyHeightCm == string.Empty)
@@ -970,7 +970,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         }
                     }
                     break;
-                case 1:
+                case (int)LengthUnit.Imperial:
                     // In imperial mode the comparison uses bodyHeightCmDouble, which is 0 after
                     // clearing, so an empty selection shows the minimum error. The limit strings
                     // are fixed text and do not come from model.BodyHeight.
@@ -992,7 +992,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.WeightUnitIndex)
             {
-                case 0:
+                case (int)WeightUnit.Kilograms:
                     if (BodyWeightAct == string.Empty)
                     {
                         BodyWeightError = string.Empty;
@@ -1006,7 +1006,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         BodyWeightError = textParsingService.BuildMinOrMaxRangeErrorString(model.BodyWeight.Max.ToString() + " " + translator.Translate("str_kg"), UserParamsKeys.ErrorType.Max);
                     }
                     break;
-                case 1:
+                case (int)WeightUnit.Pounds:
                     if (BodyWeightAct == string.Empty)
                     {
                         BodyWeightError = string.Empty;
@@ -1029,7 +1029,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
         {
             switch (appSettingsModel.LengthUnitIndex)
             {
-                case 0:
+                case (int)LengthUnit.Meter:
                     if (KneeToGroundDistanceCm == string.Empty)
                     {
                         KneeToGroundDistanceError = string.Empty;
@@ -1045,7 +1045,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
                         KneeToGroundDistanceError = textParsingService.BuildMinOrMaxRangeErrorString((model.KneeToGroundDistance.Max * 0.1).ToString() + " " + translator.Translate("str_length_metric"), UserParamsKeys.ErrorType.Max);
                     }
                     break;
-                case 1:
+                case (int)LengthUnit.Imperial:
                     // The imperial case has no empty check, so 0 mm shows the minimum error.
                     if (kneeToGroundDistancMmInt < model.KneeToGroundDistance.Min)
                     {
@@ -1221,7 +1221,7 @@ namespace PELBEDOR.Core.Portable.ViewModels
             model.BodyWeight.Act = bodyWeight;
             // The pound figure comes from the rounded kilogram value. For example, 70 kg × 2.20462
             // = 154.32, stored as 154.
-            model.BodyWeightLbs = Math.Round(bodyWeight * 2.20462);
+            model.BodyWeightLbs = Math.Round(bodyWeight * CommonConsts.KG_TO_LBS_FACTOR);
            
             if ((model.AreUserParamsDefaults & 2) == 2)
                 return;
@@ -1305,16 +1305,16 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             bodyHeightCm = bodyHeight.ToString(); //in cm
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             // Centimetres are converted to whole inches, then split into feet and
                             // inches. For example, 173 cm is 68.11, which rounds to 68 in, giving
                             // 5 ft 8 in.
-                            var bodyHeightInches1 = Math.Round(bodyHeight / 2.54);
-                            currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, (int)bodyHeightInches1/12);
-                            currentlySelectedBodyHeightInch = model.LookUpParameter(BodyHeightInchEntries, (int)bodyHeightInches1 % 12);
+                            var bodyHeightInches = Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
+                            currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, (int)bodyHeightInches/12);
+                            currentlySelectedBodyHeightInch = model.LookUpParameter(BodyHeightInchEntries, (int)bodyHeightInches % 12);
                             bodyHeightFeetPart = currentlySelectedBodyHeightFeet.Key;
                             bodyHeightInchPart = currentlySelectedBodyHeightInch.Key;
 
@@ -1337,14 +1337,14 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 }
                 else //Convert body height to inches and then lookup bodyHeightFeetPart and bodyHeightInchPart.
                 {
-                    var bodyHeightInches = (int)Math.Round(bodyHeight / 2.54);
+                    var bodyHeightInches = (int)Math.Round(bodyHeight / CommonConsts.CM_TO_INCH_FACTOR);
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             bodyHeightCm = bodyHeight.ToString();
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             currentlySelectedBodyHeightFeet = model.LookUpParameter(BodyHeightFeetEntries, bodyHeightInches / 12);
                             model.BodyHeightFeetPart = currentlySelectedBodyHeightFeet.Value;
                             bodyHeightFeetPart = model.BodyHeightFeetPart.ToString();
@@ -1375,8 +1375,8 @@ namespace PELBEDOR.Core.Portable.ViewModels
                     // selected unit, for example 70 kg is shown as 154 lbs.
                     if (Math.Abs(bodyWeightInKg + 1) > 0.1)
                     {
-                        bodyWeightAct = appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * 2.20462).ToString();
-                        model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * 2.20462);
+                        bodyWeightAct = appSettingsModel.WeightUnitIndex == (int)WeightUnit.Kilograms ? bodyWeightInKg.ToString() : Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR).ToString();
+                        model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                     }
                     else
                     {
@@ -1389,19 +1389,19 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     switch (appSettingsModel.WeightUnitIndex)
                     {
-                        case 0:
+                        case (int)WeightUnit.Kilograms:
                             model.BodyWeight.Act = bodyWeightInKg;
                             bodyWeightAct = model.BodyWeight.Act.ToString();
                             break;
-                        case 1:
-                            model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * 2.20462);
+                        case (int)WeightUnit.Pounds:
+                            model.BodyWeightLbs = (int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR);
                             bodyWeightAct = model.BodyWeightLbs.ToString();
                             break;
                         default:
                             break;
                     }
 
-                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == 0 ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * 2.20462)).ToString());
+                    bodyWeightAct = (appSettingsModel.WeightUnitIndex == (int)WeightUnit.Kilograms ? bodyWeightInKg.ToString() : ((int)Math.Round(bodyWeightInKg * CommonConsts.KG_TO_LBS_FACTOR)).ToString());
                 }
             }
             else
@@ -1447,13 +1447,13 @@ namespace PELBEDOR.Core.Portable.ViewModels
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             kneeToGroundDistanceCm = model.ConvertKneeToGroundDistance(kneeToGroundDistanceCm);
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             // The unrounded millimetres are converted to inches for the pickers.
                             // For example, 452 mm ÷ 25.4 is 17.80 in.
-                            var kneeToGroundInch = kneeToGroundDistance * 0.1 / 2.54;
+                            var kneeToGroundInch = kneeToGroundDistance * 0.1 / CommonConsts.CM_TO_INCH_FACTOR;
                             var kneeToGroundInchTuple = model.GetSelectedValues(KneeToGroundDistanceInchEntries, KneeToGroundDistanceFractionEntries, kneeToGroundInch);
                             currentlySelectedKneeToGroundDistanceInch = kneeToGroundInchTuple.Item1;
                             currentlySelectedKneeToGroundDistanceFraction = kneeToGroundInchTuple.Item2;
@@ -1481,14 +1481,14 @@ namespace PELBEDOR.Core.Portable.ViewModels
                 {
                     //Round up first then convert to inches for accurate conversions since the doubles in C# are inaccurate..
                     var result = (int)Math.Round(model.KneeToGroundDistance.Act * 0.1);
-                    var toInches = result / 2.54;
+                    var toInches = result / CommonConsts.CM_TO_INCH_FACTOR;
 
                     switch (appSettingsModel.LengthUnitIndex)
                     {
-                        case 0:
+                        case (int)LengthUnit.Meter:
                             kneeToGroundDistanceCm = result.ToString();
                             break;
-                        case 1:
+                        case (int)LengthUnit.Imperial:
                             var selectedValues = model.GetSelectedValues(KneeToGroundDistanceInchEntries, KneeToGroundDistanceFractionEntries, toInches);
                             currentlySelectedKneeToGroundDistanceInch = selectedValues.Item1;
                             kneeToGroundDistanceInchPart = currentlySelectedKneeToGroundDistanceInch.Value.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using PELBEDOR.Core.Portable.Constants;
 using PELBEDOR.Core.Portable.Exceptions;
 using PELBEDOR.Core.Portable.Models;
 using PELBEDOR.Core.Portable.Services;
@@ -53,7 +54,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
         /// Translation key for the connection-loss message. A loss during calibration switches it
         /// to the calibration error.
         /// </summary>
-        private string messgi = "warn_reconnect";
+        private string connectionLossMessageKey = "warn_reconnect";
 
         public WizardControlTemplateViewModel(IConnectionManager connectionManager, IOBDialogService dialogService,
             IValidationService validationService, ITranslator translator, IOBNavigationService navService, IWizardViewModel wizardViewModel,
@@ -197,7 +198,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
             // would have no channel, and its errors are swallowed by the empty callback.
             if (!connectionManager.Reconnecting && service.IsAuthenticated)
             {
-                await service.SetModeAsync(0, 0, TimeSpan.FromMilliseconds(1000), (a, b, ex) => { });
+                await service.SetModeAsync(ModeIds.basicMode, 0, TimeSpan.FromMilliseconds(1000), (a, b, ex) => { });
             }
 
             this.userManagement.LoginState = await userManagement.Logout();
@@ -257,7 +258,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                     connectionLossDialogVisible = true;
                     await dialogService.ShowDialog(
                         translator.Translate("str_info"),
-                    translator.Translate(messgi),
+                    translator.Translate(connectionLossMessageKey),
                     null, translator.Translate("str_ok"));
                 }
 
@@ -308,12 +309,12 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
         /// </summary>
         private async void ConnectionManager_ConnectionLost(object sender, ConnectionlostInfo e)
         {
-            messgi = "warn_reconnect";
+            connectionLossMessageKey = "warn_reconnect";
             if (navService.CurrentPageKey == "Calibration")
             {
                 Device.BeginInvokeOnMainThread((async () =>
                 {
-                    messgi = "err_calibration";
+                    connectionLossMessageKey = "err_calibration";
                     IuiStateModel.IsUIEnabled = false;   // Hack for preventing crash after Connection was lost during - Calibration      
                     wizardViewModel.SetActiveStates();
                     await App.NavigateTo("Manage Devices");
@@ -368,7 +369,7 @@ namespace PELBEDOR.Core.Portable.ViewModels.ControlTemplate
                 return;
             }
 
-            var modeToSet = 0;
+            var modeToSet = ModeIds.basicMode;
             switch (navService.CurrentPageKey)
             {
                 case "General Settings":
