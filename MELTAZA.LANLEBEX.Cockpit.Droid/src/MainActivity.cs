@@ -43,7 +43,7 @@ namespace MELTAZA.LANLEBEX.Cockpit.Droid
         {
             DIProvider.Init(new DependencyRegistrationContainer());
             SimpleIoc.Default.Register<ITrace, OBTrace_Droid>();
-            SimpleIoc.Default.Register<IDatabaseSecurityService, DatabaseDatabaseSecurityService>();
+            SimpleIoc.Default.Register<IDatabaseSecurityService, DatabaseSecurityService>();
             SimpleIoc.Default.Register<IDatabaseConnection, DatabaseConnectionService_Droid>();
             SimpleIoc.Default.Register<IBluetoothManager, BluetoothClassicManager_Droid>();
             SimpleIoc.Default.Register<IDatabaseMigrationService>(() => new DatabaseMigrationService_Droid(this));

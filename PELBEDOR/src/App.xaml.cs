@@ -99,7 +99,7 @@ namespace PELBEDOR
                     return new OBTimer();
                 });
             }
-            SimpleIoc.Default.Register<IDatabaseSecurityService, DatabaseDatabaseSecurityService>();
+            SimpleIoc.Default.Register<IDatabaseSecurityService, DatabaseSecurityService>();
             SimpleIoc.Default.Register<IStorageService, OBStorageService>();
             SimpleIoc.Default.Register<IUserInformationModel, UserInformationModel>();
             SimpleIoc.Default.Register<IUserManagementService, UserManagementService>();

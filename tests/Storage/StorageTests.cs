@@ -123,7 +123,7 @@ namespace Tests.Storage
             Environment.SetEnvironmentVariable("HOME", testHome);
             try
             {
-                var security = new DatabaseDatabaseSecurityService();
+                var security = new DatabaseSecurityService();
                 SecureStorage.NextError = new IOException("keystore busy");
                 await Assert.ThrowsAsync<IOException>(() => security.GenerateEncryptionKey());
                 var key = await security.GenerateEncryptionKey();

@@ -8,7 +8,7 @@ using Xamarin.Essentials;
 
 namespace PELBEDOR.Core.Portable.Services
 {
-    public class DatabaseDatabaseSecurityService : IDatabaseSecurityService
+    public class DatabaseSecurityService : IDatabaseSecurityService
     {
         private const string DB_ENCRYPTION_KEY = "db_encryption_key";
         private const string DB_SALT_KEY = "db_salt_key";
