@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Constants;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Exceptions;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Model;
 
@@ -116,7 +117,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
             // carrying only the 3-byte prefix.
             do
             {
-                var cmd = new WriteXmlDeviceCommand("bw", 
+                var cmd = new WriteXmlDeviceCommand(CommandCodes.WRITE_XML12, 
                     CreateXmlParameter(index, bytesWritten, xmlData), timeout, cancellationToken);
                 
                 SendSynced(cmd);

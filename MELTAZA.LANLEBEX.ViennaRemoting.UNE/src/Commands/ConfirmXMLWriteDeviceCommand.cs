@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using MELTAZA.LANLEBEX.DeviceRemoting.ProtocolHandling;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Constants;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Data;
 
 namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
@@ -15,7 +16,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
 
         public ConfirmXMlWriteDeviceCommand(TimeSpan? timeout, CancellationToken cancellationToken): base(timeout, cancellationToken)
         {
-            Command = "bx";
+            Command = CommandCodes.CONFIRM_WXML_WRITE;
             Parameter = new byte[1];
             Parameter[0] = 0;
         }
