@@ -27,7 +27,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
             // Rewinds so the echo of the command code plus one byte can be skipped from the start.
             data.Position = 0;
             // At most 34 payload bytes are passed on to the parser.
-            var values = DataConverter.MemoryStreamToByteBuffer(data, state.GetCmd.Cmd.Length + 1, 34);
+            var values = DataConverter.MemoryStreamToByteBuffer(data, state.GetCmd.Cmd.Length + 1, State.MAX_STATUSVALUE_LENGTH);
             if (values == null)
             {
                 // Thrown when the reply holds nothing past the echo, so an empty payload faults

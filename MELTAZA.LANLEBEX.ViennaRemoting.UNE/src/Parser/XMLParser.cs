@@ -108,7 +108,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Parser
                 int elementType = ParseUnsigned16BitHexElement(element.Element("mod"));
                 // Mode 0x08 is not a real slider but marks the device as having deep sleep; its
                 // index is remembered so modes that list it get DeepSleep instead of a slider.
-                if (elementType == 0x08)
+                if (elementType == (int)SliderType.Sleep)
                 {
                     uneDevice.DeepSleep = true;
                     deepSleepIndex = sliderIndex;
