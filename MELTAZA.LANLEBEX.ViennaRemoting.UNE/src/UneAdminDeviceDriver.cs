@@ -93,7 +93,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE
         /// <returns>True if successful</returns>
         public Task<bool> ConfirmXMLWrite(TimeSpan? timeout = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var cmd = new ConfirmXMlWriteDeviceCommand(timeout, cancellationToken);
+            var cmd = new ConfirmXMLWriteDeviceCommand(timeout, cancellationToken);
             SendSynced(cmd);
 
             return cmd.Task;

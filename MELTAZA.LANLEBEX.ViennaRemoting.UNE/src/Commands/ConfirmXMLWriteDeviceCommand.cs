@@ -11,10 +11,10 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
     /// Handles the raw protocol event directly instead of the error-aware base, so it can match the
     /// echoed command.
     /// </summary>
-    internal class ConfirmXMlWriteDeviceCommand : DeviceCommand<bool>
+    internal class ConfirmXMLWriteDeviceCommand : DeviceCommand<bool>
     {
 
-        public ConfirmXMlWriteDeviceCommand(TimeSpan? timeout, CancellationToken cancellationToken): base(timeout, cancellationToken)
+        public ConfirmXMLWriteDeviceCommand(TimeSpan? timeout, CancellationToken cancellationToken): base(timeout, cancellationToken)
         {
             Command = CommandCodes.CONFIRM_WXML_WRITE;
             Parameter = new byte[1];
