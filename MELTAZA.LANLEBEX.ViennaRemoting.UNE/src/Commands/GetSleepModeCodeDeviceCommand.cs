@@ -22,7 +22,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
             return val[0];
         }
 
-        protected override byte OnError(MemoryStream ev)
+        protected override byte OnError(MemoryStream data)
         {
             return 0;
         }

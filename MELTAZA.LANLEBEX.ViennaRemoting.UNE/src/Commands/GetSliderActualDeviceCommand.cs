@@ -24,10 +24,10 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
 
         protected override int OnSuccess(MemoryStream data)
         {
-            var stuff = new byte[4];
+            var hexValue = new byte[4];
             // The value arrives as four ASCII hex characters, e.g. "FFFE" is -2.
-            data.Read(stuff, 0, 4);
-            var actual = DataConverter.Signed16BitHexToInt(stuff);
+            data.Read(hexValue, 0, 4);
+            var actual = DataConverter.Signed16BitHexToInt(hexValue);
             slider.Act = actual;
 
             return 0;

@@ -24,10 +24,10 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
 
         protected override bool OnSuccess(MemoryStream data)
         {
-            var stuff = new byte[4];
-            data.Read(stuff, 0, 4);
+            var hexValue = new byte[4];
+            data.Read(hexValue, 0, 4);
             // Four hex characters decoded as signed 16-bit, e.g. "0010" is 16.
-            var adjust = DataConverter.Signed16BitHexToInt(stuff);
+            var adjust = DataConverter.Signed16BitHexToInt(hexValue);
             slider.Adj = adjust;
 
             return true;

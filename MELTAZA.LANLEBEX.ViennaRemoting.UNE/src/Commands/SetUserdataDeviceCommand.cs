@@ -22,7 +22,7 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
         {
             // Layout: day, month, year low/high, four status bytes, 10 app name bytes, 14 user
             // name bytes.
-            var buffur = new byte[32];
+            var buffer = new byte[32];
             // Local time is used, so the stamped date follows the host's time zone.
             var datetime = DateTime.Now;
 
@@ -38,18 +38,18 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
             var userNamesBytes = DataConverter.TextToBytes(userName);
             var yearData = BitConverter.GetBytes(datetime.Year);
 
-            buffur[0] = Convert.ToByte(datetime.Day);
-            buffur[1] = Convert.ToByte(datetime.Month);
+            buffer[0] = Convert.ToByte(datetime.Day);
+            buffer[1] = Convert.ToByte(datetime.Month);
             // Low byte then high byte of the year; e.g. 2024 gives 0xE8, 0x07.
-            buffur[2] = yearData[0];
-            buffur[3] = yearData[1];
-            buffur[4] = 0x00;   /* manipulation status tag */
-            buffur[5] = 0x00;   /* manipulation status tag */
-            buffur[6] = 0x00;
-            buffur[7] = 0x00;
-            Array.Copy(appNameBytes, 0, buffur, 8, appNameBytes.Length);
-            Array.Copy(userNamesBytes, 0, buffur, 18, userNamesBytes.Length);
-            return buffur;
+            buffer[2] = yearData[0];
+            buffer[3] = yearData[1];
+            buffer[4] = 0x00;   /* manipulation status tag */
+            buffer[5] = 0x00;   /* manipulation status tag */
+            buffer[6] = 0x00;
+            buffer[7] = 0x00;
+            Array.Copy(appNameBytes, 0, buffer, 8, appNameBytes.Length);
+            Array.Copy(userNamesBytes, 0, buffer, 18, userNamesBytes.Length);
+            return buffer;
         }
 
         protected override bool OnSuccess(MemoryStream data)
