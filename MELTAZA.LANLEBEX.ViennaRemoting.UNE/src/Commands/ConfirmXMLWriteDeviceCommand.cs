@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using MELTAZA.LANLEBEX.DeviceRemoting.ProtocolHandling;
+using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Constants;
 using MELTAZA.LANLEBEX.ViennaRemoting.UNE.Data;
 
 namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
@@ -10,12 +11,12 @@ namespace MELTAZA.LANLEBEX.ViennaRemoting.UNE.Commands
     /// Handles the raw protocol event directly instead of the error-aware base, so it can match the
     /// echoed command.
     /// </summary>
-    internal class ConfirmXMlWriteDeviceCommand : DeviceCommand<bool>
+    internal class ConfirmXMLWriteDeviceCommand : DeviceCommand<bool>
     {
 
-        public ConfirmXMlWriteDeviceCommand(TimeSpan? timeout, CancellationToken cancellationToken): base(timeout, cancellationToken)
+        public ConfirmXMLWriteDeviceCommand(TimeSpan? timeout, CancellationToken cancellationToken): base(timeout, cancellationToken)
         {
-            Command = "bx";
+            Command = CommandCodes.CONFIRM_WXML_WRITE;
             Parameter = new byte[1];
             Parameter[0] = 0;
         }
